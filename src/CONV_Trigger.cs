@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// A tower height at which the attached conversation becomes due.
+/// </summary>
+public class CONV_Trigger : MonoBehaviour {
+	public float RequiredTower;
+	public Conversation Conversation;
+
+	public void OnDrawGizmosSelected() {
+		// Rebinds to the sibling Conversation each time the object is selected in the editor.
+		Conversation = GetComponent<Conversation>();
+	}
+
+	[ContextMenu("Pull requirement")]
+	public void Pull() {
+		// The requirement comes from the trailing digits and dots of parent name plus own name,
+		// e.g. "Floor" + "12.5" gives 12.5.
+		string name = transform.parent.name + this.name;
+		int prfixL = name.Length;
+		while (prfixL > 0 && (char.IsNumber(name[prfixL-1]) || name[prfixL-1] == '.')) {
+			prfixL --;
+		}
+		RequiredTower = float.Parse(name.Substring(prfixL));
+	}
+}

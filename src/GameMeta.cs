@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+public struct GameMeta
+{
+    public string ChannelId;
+    public string DeviceName;
+
+    public float Resource_Standard;
+    public float Resource_Premium;
+    public float Resource_Prestige;
+
+    public DateTime UpdateTime;
+    public TimeSpan PlayTime;
+
+    public int SerialVersion;
+    public bool IsCorrupt;
+
+    /// <summary>
+    /// Versions above 4 are treated as not loadable; 4 and below are accepted.
+    /// </summary>
+    public bool Incompatible => SerialVersion > 4;
+    
+    public override string ToString()
+    {
+        return "Scraps: " + UIGame.StringifyValue(Resource_Standard, false)
+        + " Gems: " + UIGame.StringifyValue(Resource_Premium, false);
+    }
+}

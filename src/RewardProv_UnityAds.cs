@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Inherits every default, so it never reports ready and is never shown.
+/// </summary>
+public class RewardProv_UnityAds : RewardProvider
+{
+}

@@ -1,0 +1,10 @@
+public static class ISerializdExt2
+{
+    /// <summary>
+    /// Counterpart of CheckDuplicatesChar for items without the char slot constraint.
+    /// </summary>
+    public static void CheckDuplicates<T>(this T[] items)
+        where T : ISerializedItem
+    {
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using Debug = Game.Debug;
+using System.Collections.Generic;
+
+public class StageExtras : MonoBehaviour
+{
+	public Transform SaleSign;
+
+	private List<TechItem> items = new List<TechItem>();
+	
+	public void OnEnable()
+	{
+		var game = Game.Instance;
+		
+		// The item list is refreshed on every enable.
+		game.Technology.GetItems(true, items);
+	}
+
+	public void Update()
+	{
+		var game = Game.Instance;
+
+		if (SaleSign != null)
+		{
+			int activeCount = 0;
+			
+			// The sale sign is shown only after coordinator step 200 has passed, and only when any
+			// tech item has an active bonus.
+			if (game.Coordinator.HasPassed(200))
+			{
+				for (int i = 0; i < items.Count; i++)
+				{
+					var item = items[i];
+					var data = item.GetLevelData();
+					var bonusData = data.Bonus.GetBonusData();
+
+					if (bonusData.IsActive) activeCount++;
+				}	
+			}
+			
+			SaleSign.gameObject.SetActive(activeCount > 0);
+		}
+	}
+}

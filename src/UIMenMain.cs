@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Carries no behaviour beyond UIPage.
+/// </summary>
+public class UIMenMain : UIPage
+{
+
+}
