@@ -488,7 +488,7 @@ public class CameraManager : Singleton<CameraManager>
 
         private static CameraSummationStack.EaseFunctionDelegate easeFunction;
 
-        public CameraSummationStack()
+        public CameraSummationStack() : base(CameraSummation.Aggregate, EaseInOut)
         {
         }
 

@@ -1510,6 +1510,22 @@ public class Coordinator : MonoBehaviour
 			serializer.Serialize(ref coordinator.tutState);
 		else
 			serializer.SerializeInline((uint)0);
+
+		// Conversation picks are stored from format version 5 onward: for the sets under the
+		// coordinator, in hierarchy order, a count and one byte each. Extra saved picks are read
+		// and dropped.
+		if (serializer.Version >= 5)
+		{
+			ConversationSet[] sets = coordinator != null ? coordinator.GetComponentsInChildren<ConversationSet>(true) : new ConversationSet[0];
+			byte setCount = serializer.SerializeInline((byte)sets.Length);
+			for (int i = 0; i < setCount; i++)
+				ConversationSet.Serialize(serializer, i < sets.Length ? sets[i] : null);
+
+			ConversationSetInline[] inlineSets = coordinator != null ? coordinator.GetComponentsInChildren<ConversationSetInline>(true) : new ConversationSetInline[0];
+			byte inlineCount = serializer.SerializeInline((byte)inlineSets.Length);
+			for (int i = 0; i < inlineCount; i++)
+				ConversationSetInline.Serialize(serializer, i < inlineSets.Length ? inlineSets[i] : null);
+		}
 	}
 
 	static int[] _intArr;

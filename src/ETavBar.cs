@@ -1,5 +1,5 @@
 using UnityEngine;
-using Debug = Game.Debug;
+using Debug = Debug2;
 
 /// <summary>
 /// Behaves exactly like ETavTable.

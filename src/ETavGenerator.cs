@@ -1,6 +1,6 @@
 using UnityEngine;
 using UI = UnityEngine.UI;
-using Debug = Game.Debug;
+using Debug = Debug2;
 
 public class ETavGenerator : Entity
 {

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Debug = Game.Debug;
+using Debug = Debug2;
 using Random = UnityEngine.Random;
 
 public class ETavStool : ETavGenerator

@@ -1,6 +1,4 @@
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.Events;
 using System;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Analytics;
 
 public class Game : Singleton<Game> {
-	public const int SerialVersion	= 4;
+	public const int SerialVersion	= 5;
 
 	public const float	LevelXP_TowerMerged = 6.25f / 1000.0f;
 	public const float	LevelXP_CrateOpened = 0.0016666667f;
@@ -703,6 +703,9 @@ public class Game : Singleton<Game> {
 			// game board data
             WEarth.Serialize(serializer, game != null ? game.Earth : null);
             WTavern.Serialize(serializer, game != null ? game.Tavern : null);
+			// Quest charge is stored from format version 5 onward.
+			if (serializer.Version >= 5)
+				Quest.Serialize(serializer, game != null ? game.Quest : null);
 
 			// apply loaded data
 			if (game != null) {

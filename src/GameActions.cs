@@ -1,8 +1,4 @@
-using egl_time;
-using UltimateCats;
 using UnityEngine;
-using Stores;
-using Stores.Core;
 
 public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInteractionUpdate, IInteractionCancel {
 	public UIWorld					GameUI;

@@ -18,9 +18,9 @@ public struct GameMeta
     public bool IsCorrupt;
 
     /// <summary>
-    /// Versions above 4 are treated as not loadable; 4 and below are accepted.
+    /// Versions above Game.SerialVersion, the one this build writes, are treated as not loadable.
     /// </summary>
-    public bool Incompatible => SerialVersion > 4;
+    public bool Incompatible => SerialVersion > Game.SerialVersion;
     
     public override string ToString()
     {

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using TMPro;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Floating income label drawn from a prefab pool; repeated income merges into one label, which

@@ -1,6 +1,5 @@
 using System.Globalization;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 [System.Serializable]
 public struct MultiLang {

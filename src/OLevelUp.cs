@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Level-up banner: the frame swings in, the title pops at 1.6 s, a pulse flashes, and it sends

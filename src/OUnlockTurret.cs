@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Tower unlock showcase: a copy of the tower is placed in the overlay camera over the world tower,

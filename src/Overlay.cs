@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
-using Coffee.UIExtensions;
 
 /// <summary>
 /// Base overlay: tells the camera manager when it opens or closes and keeps a dim layer while

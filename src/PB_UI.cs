@@ -563,7 +563,7 @@ public class DLG_IdleIncome : DLG_MessageBox
     public override void Activate()
     {
         // Zoom to the center
-        camModification = Singleton<Scene>.Instance.CameraManager.BeginModification(new Vector3(0f, 0f, 0.2f), Quaternion.AngleAxis(1.5f, Vector3.right));
+        camModification = Singleton<Scene>.Instance.CameraManager.BeginModification(new Vector3(0f, 0f, 0.2f), Quaternion.AngleAxis(1.5f, Vector3.right), 0f, float.MaxValue);
         isDoubled = false;
         base.Activate();
     }
@@ -618,7 +618,7 @@ public class DLG_IdleIncome : DLG_MessageBox
         // Lump idle and burst
         ResourceSet I = simTime.DeferredIncomeStd;
 
-        TechnologyState Ntts = Game.Technology.State;
+        Upgrade.StateData Ntts = Game.Technology.State;
 
         // In case there's an idle upgrade to be purcahsed, maake the title indicate as such
         bool idleCap = IdleUpgrade.PurchaseCount == 0 || (!IdleUpgrade.IsComplete && Singleton<Game>.Instance.CanAfford(IdleUpgrade.GetLevelData().Cost));
@@ -647,7 +647,9 @@ public class DLG_IdleIncome : DLG_MessageBox
         if (I.Amount > 0)
         {
             ResourceItem RI = Game.GetResource(Currency.Standard);
-            scrapModif = RI.CreateDisplayModifier(I.Amount);
+            // The float.MaxValue delay holds the amount back until EndModifier restarts it; it is
+            // then revealed over one second.
+            scrapModif = RI.CreateDisplayModifier(I.Amount, 1f, float.MaxValue);
         }
     }
 

@@ -113,7 +113,7 @@ public class Phoenix : Entity
 			
 			Game.Deliver(new Game.ResourceDelivery(set, 0.8f, set.ResourceId != Currency.Standard ? 0.5f : 1f)
 							.SetSourceWorld(bagDropPosition)
-							.MakeBounce(new Vector3(1, 0, 1), Vector3.zero), ignoreOffline: true);
+							.MakeBounce(new Vector3(1, 0, 1), Vector3.zero), true);
 			
 			if(IncomeDisplay != null)
 			{

@@ -51,7 +51,7 @@ public class PhoenixManager : MonoBehaviour
 								 UnityEngine.Random.value < game.Technology.State.PhoenixChance ? PhoenixPrefab :
 								 BlueBirdPrefab;
 				
-				Phoenix phoenix = prefab.Instantiate(stage.transform, keepScale: true, moveToContainer: true);
+				Phoenix phoenix = prefab.Instantiate(stage.transform, true);
 				phoenix.InitialiseManager(this, path.BeginWalker());
 				stage.RegisterEntity(phoenix);
 				phoenixes.Add(phoenix);

@@ -10,8 +10,7 @@ public abstract class RewardProvider_OnResult : RewardProvider
 
     /// <summary>
     /// The callback is cleared before dispatch, so a rewarded event followed by a closed event
-    /// delivers only the first result. The result argument is only logged; the queued value is
-    /// always true.
+    /// delivers only the first result.
     /// </summary>
     protected void NotifySuccess(bool result)
     {
@@ -20,7 +19,7 @@ public abstract class RewardProvider_OnResult : RewardProvider
             var callback = onResult;
             onResult = null;
 
-            AdvertManager.NotifyAdComplete(callback, true);
+            AdvertManager.NotifyAdComplete(callback, result);
         }
     }
 }

@@ -212,7 +212,7 @@ public class SGlobe : Stage
 		Game game = Singleton<Game>.Instance;
 
 		// The sky gradient spans levels 13 to 20; e.g. level 16.5 samples it at 0.5.
-		var level = game.ComputeLevelStats().LevelF - 13;
+		var level = game.ComputeLevelStats(2.5f).LevelF - 13;
 		SetClearColour(SkyGradient.Evaluate(Mathf.Clamp01(level / 7f)));
 		if (Mech != null)
 			Mech.SetLevelF(level);
@@ -267,7 +267,7 @@ public class SGlobe : Stage
 			MissileDecal.AddItem(MissileDecal.transform.InverseTransformPoint(position));
 		}
 
-		Scene.CameraManager.Shake(0.03f, 0.2f);
+		Scene.Instance.CameraManager.Shake(0.03f, 0.2f);
 	}
 
 	public Vector3 GetPositionAtSurface(Vector3 pos, int height = 0)

@@ -112,6 +112,7 @@ public class Scene : Singleton<Scene> {
 }
 
     public void OnApplicationQuit() {
+        NotifyIdleBegin(true);
     }
 
     public void NotifySceneLoaded() {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Debug = Game.Debug;
+using Debug = Debug2;
 
 public class Stage : EntityContainer, ISerializedItemNotable
 {

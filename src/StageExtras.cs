@@ -1,5 +1,5 @@
 using UnityEngine;
-using Debug = Game.Debug;
+using Debug = Debug2;
 using System.Collections.Generic;
 
 public class StageExtras : MonoBehaviour

@@ -1,4 +1,4 @@
-using Debug = Game.Debug;
+using Debug = Debug2;
 using UnityEngine;
 
 public static class StageSlottedExt

@@ -76,7 +76,7 @@ public class UIAchievementBar : MonoBehaviour
 	{
 		// Busy is created on enable and disposed on disable, so the scene counts this popup as
 		// busy exactly while it is shown.
-		busy = new Scene.Busy(Scene.Busy.Reason.Achievement);
+		busy = new Scene.Busy(Scene.BusyId_Achievement);
 	}
 
 	public void OnDisable()

@@ -305,7 +305,7 @@ public class UIMenu : UIPage
 	public void OpenLeaderboard()
 	{
 		// Opening leaderboards page.
-		GPGames.Instance.ShowLeaderboardsUI();
+		GPGames.Instance.ShowLeaderboardsUI(null);
 	}
 
 	/// <summary>

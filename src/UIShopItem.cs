@@ -1,7 +1,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 public class UIShopItem : MonoBehaviour, IUIItem<UIShopItem, TowerType> {

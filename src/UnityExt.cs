@@ -15,7 +15,7 @@ public static class UnityExt
 	/// The source is deactivated while cloning, so the clone stays inactive until parent and layer
 	/// are set. It becomes active only when enable is true.
 	/// </summary>
-	public static T Instantiate<T>(this T component, Transform parent, bool enable, bool inheritLayer = true) where T : Component
+	public static T Instantiate<T>(this T component, Transform parent, bool enable = true, bool inheritLayer = true) where T : Component
 	{
 		bool wasActive = component.gameObject.activeSelf;
 		if (wasActive)

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = Game.Debug;
+using Debug = Debug2;
 using TMPro;
 /// <summary>
 /// Cross-promotion carousel with a countdown clock. itemI is the target item index and itemF eases

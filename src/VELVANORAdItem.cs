@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = Game.Debug;
+using Debug = Debug2;
 using TMPro;
 
 public class VELVANORAdItem : MonoBehaviour

@@ -1,0 +1,4 @@
+public interface IBoxed<T>
+{
+	T Value { get; }
+}

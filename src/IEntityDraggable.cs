@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks entities the player may drag.
+/// </summary>
+public interface IEntityDraggable
+{
+}

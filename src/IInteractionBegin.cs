@@ -1,0 +1,4 @@
+public interface IInteractionBegin
+{
+	void BeginInteraction(Performance performance);
+}

@@ -1,0 +1,4 @@
+public interface IInteractionCancel
+{
+	void CancelInteraction(Performance performance);
+}

@@ -1,0 +1,4 @@
+public interface IInteractionConfirm
+{
+	void ConfirmInteraction(Performance performance);
+}

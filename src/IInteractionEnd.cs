@@ -1,0 +1,4 @@
+public interface IInteractionEnd
+{
+	void EndInteraction(Performance performance);
+}

@@ -1,0 +1,4 @@
+public interface IInteractionHover
+{
+	void HoverInteraction(Performance performance);
+}

@@ -1,0 +1,4 @@
+public interface IInteractionUpdate
+{
+	void UpdateInteraction(Performance performance);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Lets a behaviour veto its interactions while it is active and enabled.
+/// </summary>
+public interface IInteractionValid
+{
+	bool IsInteractionValid { get; }
+}

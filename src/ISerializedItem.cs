@@ -1,0 +1,6 @@
+/// <summary>
+/// Items checked by ISerializdExt2.CheckDuplicates.
+/// </summary>
+public interface ISerializedItem
+{
+}
