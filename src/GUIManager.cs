@@ -57,10 +57,11 @@ public class GUIManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The top manager (no ParentManager) is where the device's back key belongs, calling SendBack;
-	/// the Input stand-in has no keys yet, so nothing is polled.
+	/// The top manager (no ParentManager) is where the device's back key belongs.
 	/// </summary>
 	public void Update() {
+		if (Input.GetKeyDown(KeyCode.Escape) && ParentManager == null)
+			SendBack();
 	}
 
 	/// <summary>

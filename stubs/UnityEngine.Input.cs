@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	public enum KeyCode { None = 0, Escape = 27 }
+
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public struct Touch
@@ -25,12 +27,21 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return pressed[button]; }
 		public static bool GetMouseButtonUp(int button) { return released[button]; }
 
+		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+
+		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
+
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 
 		// Not Unity's: the start and tests set input here between frames. A press or release is seen
 		// by the next frame only (Down/Up and Began/Ended last that one frame), so a frame must run
 		// between a press and its release.
+
+		/// <summary>
+		/// A key pressed and released within one frame (the device's back key is Escape).
+		/// </summary>
+		public static void PressKey(KeyCode key) { keysDown.Add(key); }
 
 		public static void SetMousePosition(Vector3 position) { mouse = position; }
 
@@ -78,6 +89,7 @@ namespace UnityEngine
 		public static void NextFrame()
 		{
 			for (int i = 0; i < held.Length; i++) pressed[i] = released[i] = false;
+			keysDown.Clear();
 			for (int i = touches.Count - 1; i >= 0; i--)
 			{
 				var touch = touches[i];
@@ -95,6 +107,7 @@ namespace UnityEngine
 			mouse = Vector3.zero;
 			for (int i = 0; i < held.Length; i++) held[i] = pressed[i] = released[i] = false;
 			touches.Clear();
+			keysDown.Clear();
 		}
 
 		static int IndexOfTouch(int fingerId)
