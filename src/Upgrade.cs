@@ -32,7 +32,7 @@ public class Upgrade : MonoBehaviour
     /// </summary>
     private static void SplitCommand(string command, out string cmd, out string cmdItm, out string cmdProp, out string op, out string value)
     {
-        // The first run of '+', '=', '-', '*', '/' is the operator. With no operator, cmd is the
+        // The first run of '+', '=', '-', '*', '/', '>' is the operator. With no operator, cmd is the
         // whole line and op and value are empty, so ApplyModifier throws on the empty op.
         int opStart = 0;
         for (; opStart < command.Length; opStart++)
@@ -158,7 +158,7 @@ public class Upgrade : MonoBehaviour
 
     private static bool IsOp(char c)
     {
-        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/';
+        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/' || c == '>';
     }
 
     /// <summary>
