@@ -337,9 +337,7 @@ public class DLG_CloudConflict : DialogBox
 
         if (IMG_LCorrupt != null)
         {
-            // The local marker also shows when the cloud save is incompatible, because it tests
-            // cloud.Incompatible.
-            IMG_LCorrupt.gameObject.SetActive(local.IsCorrupt || cloud.Incompatible);
+            IMG_LCorrupt.gameObject.SetActive(local.IsCorrupt || local.Incompatible);
         }
 
         // This only stores the callback. The dialog is already shown at the top of the method.
