@@ -288,7 +288,7 @@ public class BulletBatch : MonoBehaviour {
 				mesh.triangles = indices;
 			}
 		}
-		return false;
+		return true;
 	}
 
 	public Vector3 GetItemPosition(Instance item, float dst, Vector3 target) {

@@ -32,12 +32,8 @@ public class NormalProcessor : MonoBehaviour
                 array[triangles[i + j]] = vector4;
                 Vector3 vector5 = vertices[triangles[i + j]];
                 Vector3 b = Vector3.zero;
-                // The first face at a position is skipped here; the sum starts from zero and takes
-                // faces from the second one on.
-                if (dictionary.TryGetValue(vector5, out b))
-                {
-                    b += vector4;
-                }
+                dictionary.TryGetValue(vector5, out b);
+                b += vector4;
                 dictionary[vector5] = b;
             }
         }

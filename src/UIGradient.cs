@@ -92,7 +92,7 @@ public class UIGradient: Graphic
 	{
 		// Shifts angle by whole turns to the one nearest the span's midpoint, so spans such as 350
 		// to 370 still contain 0.
-		angle -= Mathf.Round(((BottomAngFrom+BottomAngTo)/2f - angle)/360f)*360f;
+		angle += Mathf.Round(((BottomAngFrom+BottomAngTo)/2f - angle)/360f)*360f;
 		return BottomAngFrom<=angle && BottomAngTo>=angle;
 	} 
 }
