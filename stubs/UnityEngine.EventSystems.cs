@@ -44,6 +44,24 @@ namespace UnityEngine.EventSystems
 			base.OnDisable();
 		}
 
+		/// <summary>
+		/// Not Unity's: UI events the start or a test hands in (a button's event, a handler a click
+		/// reaches). They run in this component's Update, inside a frame, as Unity's input module
+		/// dispatches them.
+		/// </summary>
+		readonly Queue<System.Action> pendingEvents = new Queue<System.Action>();
+
+		public void Dispatch(System.Action uiEvent)
+		{
+			pendingEvents.Enqueue(uiEvent);
+		}
+
+		public void Update()
+		{
+			while (pendingEvents.Count > 0)
+				pendingEvents.Dequeue()();
+		}
+
 		public void SetSelectedGameObject(GameObject selected)
 		{
 			currentSelectedGameObject = selected;
