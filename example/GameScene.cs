@@ -317,6 +317,16 @@ namespace Example
 					slot.TapColliders = new Collider[] { collider };
 					slots.Add(slot);
 				}
+			// The merchant in front of the board: a tap opens the offers tab. It stands clear of
+			// the front row, so a press on the middle tower reaches the tower.
+			var merchant = Make<EMerchant>("Merchant", stage.transform);
+			merchant.transform.localPosition = new Vector3(0f, 0f, -2.6f);
+			var merchantCollider = merchant.gameObject.AddComponent<BoxCollider>();
+			merchantCollider.size = new Vector3(0.8f, 1f, 0.4f);
+			merchantCollider.center = new Vector3(0f, 0.5f, 0f);
+			merchant.TapColliders = new Collider[] { merchantCollider };
+			merchant.Sound_Tap = Sound("MerchantTap", merchant.transform);
+			slots.Add(merchant);
 			stage.Entities = slots;
 
 			// Crates, and enemies walking a path the towers shoot at.
@@ -463,8 +473,9 @@ namespace Example
 			pm.PhoenixPrefab = BirdPrefab(r, "Phoenix", 5f);
 			pm.ShipPrefab = BirdPrefab(r, "Ship", 20f);
 			pm.PoofParticles = Make<ParticleSystem>("Poof", pm.transform);
-			// The birds' path lies in stage 0, so birds fly only while it is shown.
-			pm.Pathing = new[] { Path("BirdPath", stage0.transform, new Vector3(-12f, 4f, 4f), new Vector3(0f, 5f, 3f), new Vector3(12f, 4f, 4f)) };
+			// The birds' path lies in stage 0, so birds fly only while it is shown; low over the
+			// board's back row, in view of its cameras.
+			pm.Pathing = new[] { Path("BirdPath", stage0.transform, new Vector3(-12f, 1.6f, 1.5f), new Vector3(0f, 1.6f, 1f), new Vector3(12f, 1.6f, 1.5f)) };
 			return pm;
 		}
 
@@ -476,6 +487,8 @@ namespace Example
 			bird.Bag = Art.MeshObject("Bag", go.transform).transform;
 			bird.A_BagScale = Curve(0f, 1f, 0.5f, 0f);
 			bird.BonusFactor = bonus;
+			// Slow enough to be seen and tapped while it crosses the board.
+			bird.Speed = 3f;
 			bird.IncomeDisplay = IncomePrefab(r);
 			bird.Sound_SpawnBird = Sound("Spawn", go.transform);
 			bird.Sound_TapBird = Sound("Tap", go.transform);
@@ -493,7 +506,8 @@ namespace Example
 			var tavern = Make<WTavern>("Tavern", r.GameRoot.transform);
 			var cams = new Camera[3];
 			for (int i = 0; i < cams.Length; i++)
-				cams[i] = StageCamera("Camera" + i, tavern.transform, 6f + 2f * i, 6f + 2f * i, 35f);
+				// Looking at the tavern scene's root (Scenes.BuildTavern puts it at z 500).
+				cams[i] = StageCamera("Camera" + i, tavern.transform, 6f + 2f * i, 6f + 2f * i, 35f, 500f);
 			SetField(tavern, "cameras", cams);
 			tavern.BribeCostOverrides = new[] { new ResourceSet(Currency.Premium, 5f), new ResourceSet(Currency.Premium, 10f) };
 			tavern.BribeCostBase = new ResourceSet(Currency.Premium, 10f);
@@ -600,8 +614,15 @@ namespace Example
 			ld.IAP = new TechItem.IAPData { ProductId = "starter_pack", IsConsumable = false };
 			pack.Default = ld;
 			pack.HideWhenMaxed = true;
-			Tech(items, 'L', "ScrapCrate", "Crate of Scraps", "10000 scraps for 10 gems.",
+			var crate = Tech(items, 'L', "ScrapCrate", "Crate of Scraps", "10000 scraps for 10 gems.",
 				MakeUpgrade(ups, "ScrapCrate", "", "Resource1+=10000"), new ResourceSet(Currency.Premium, 10f), 0, mask: 2, costFactor: 1f);
+			// On sale one day a week (UTC hours from day 0): twice the scraps.
+			var cd = crate.Default;
+			cd.Bonus = new TechItem.LevelData.BonusSchedule { BonusFactor = 2f, BonusActiveDays = 1, BonusIntervalDays = 7 };
+			crate.Default = cd;
+			// Each level reveals one more promo code to share (DLG_Codes, from the promo bar).
+			Tech(items, 'M', "SecretCodes", "Secret Codes", "Reveals a code to share.",
+				MakeUpgrade(ups, "SecretCodes", "UnlockedCodes+=1"), new ResourceSet(Currency.Premium, 10f), 5, mask: 2, costFactor: 1f);
 			return tech;
 		}
 
@@ -624,6 +645,10 @@ namespace Example
 			tech.Game = game;
 			tech.Inherit = game.Technology;
 			tech.DefaultUpgrades = new Upgrade[0];
+			// The tavern opens with one table and two stools (WTavern.GetTotalBarPurchases counts
+			// the purchases beyond them).
+			tech.Tables = 1;
+			tech.Stools = 2;
 			var ups = Obj("Upgrades", tech.transform).transform;
 
 			var tiers = new List<TavernTier>();

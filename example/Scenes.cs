@@ -49,7 +49,8 @@ namespace Example
 		/// stand-in is reset (Engine.Reset: objects, time, scenes, the PlayerPrefs cache, input), and
 		/// so are the game's static flags that outlive its scenes: each additive scene is loaded at
 		/// most once per process (SR_*.attemptedLoad), the splash's flags, the busy ids, the opaque
-		/// tab panels, the store's and ads' once-per-process loading.
+		/// tab panels, the store's and ads' once-per-process loading, the language picked, the
+		/// scheduled notifications.
 		/// </summary>
 		public static void NewProcess()
 		{
@@ -68,6 +69,8 @@ namespace Example
 			Static(typeof(PurchaseManager), "beganLoading").SetValue(null, false);
 			Static(typeof(PurchaseManager), "attemptedInitialise").SetValue(null, false);
 			WEarth.StageChangeHold.HoldCount = 0;
+			MultiLang.RegionId = -1;
+			Notifications.Clear();
 		}
 
 		static FieldInfo Static(System.Type type, string name)
@@ -122,7 +125,7 @@ namespace Example
 			for (int t = 0; t < 3; t++)
 			{
 				var table = Make<ETavTable>("Table" + t, root.transform);
-				table.transform.localPosition = new Vector3(-3f + 3f * t, 0f, 2f);
+				table.transform.localPosition = new Vector3(-1.5f + 1.5f * t, 0f, 2f);
 				table.Props = new Transform[0];
 				table.LevelTransforms = new Transform[0];
 				table.GemPivot = Art.MeshObject("Gem", table.transform).transform;

@@ -17,9 +17,9 @@ namespace Example
 	/// <summary>
 	/// A running game driven by input lines, as a player would drive the device:
 	/// <list type="bullet">
-	/// <item><c>tap X Y</c>, <c>drag X1 Y1 X2 Y2</c>, <c>hold X Y</c>: a touch at screen points (pixels,
+	/// <item><c>tap X Y</c>, <c>drag X1 Y1 X2 Y2 [S]</c>, <c>hold X Y</c>: a touch at screen points (pixels,
 	/// origin bottom left, screen 1080 x 1920), through the Input stand-in into the game's input
-	/// component;</item>
+	/// component; a drag takes S seconds (a third by default; a swipe under 0.3 s is a flick);</item>
 	/// <item><c>click Type.Method [args]</c>: what a button does, the public handler called on the live
 	/// component (<c>Type[Name].Method</c> picks the one whose object, or whose Item, is called Name;
 	/// <c>Type#N.Method</c> the Nth; arguments are words; a UnityEvent member such as
@@ -95,7 +95,7 @@ namespace Example
 				switch (words[0].ToLowerInvariant())
 				{
 					case "tap": Tap(F(words, 1), F(words, 2)); break;
-					case "drag": Drag(F(words, 1), F(words, 2), F(words, 3), F(words, 4)); break;
+					case "drag": Drag(F(words, 1), F(words, 2), F(words, 3), F(words, 4), words.Length > 5 ? F(words, 5) : 1f / 3f); break;
 					case "hold": Hold(F(words, 1), F(words, 2)); break;
 					case "click": result = Click(words.Skip(1).ToArray()); break;
 					case "wait": Wait(F(words, 1)); break;
@@ -118,6 +118,8 @@ namespace Example
 			return float.Parse(words[i], CultureInfo.InvariantCulture);
 		}
 
+		int urlsShown;
+
 		void Flush(string line, string result = null)
 		{
 			output.WriteLine("> " + line);
@@ -125,6 +127,9 @@ namespace Example
 			foreach (var group in logs.GroupBy(l => l))
 				output.WriteLine("  " + group.Key.Replace("\n", "\n  ") + (group.Count() > 1 ? "\n    (x" + group.Count() + ")" : ""));
 			logs.Clear();
+			// The pages the game opened in the browser (Application.OpenURL).
+			for (; urlsShown < Application.OpenedURLs.Count; urlsShown++)
+				output.WriteLine("  opens URL \"" + Application.OpenedURLs[urlsShown] + "\"");
 			if (result != null)
 				output.WriteLine(result);
 			output.WriteLine(Status());
@@ -148,15 +153,15 @@ namespace Example
 		}
 
 		/// <summary>
-		/// A press at the first point, moved to the second over 0.3 s, and released.
+		/// A press at the first point, moved to the second over the given seconds, and released.
 		/// </summary>
-		public void Drag(float x1, float y1, float x2, float y2)
+		public void Drag(float x1, float y1, float x2, float y2, float seconds = 1f / 3f)
 		{
 			Input.SetMousePosition(new Vector3(x1, y1, 0f));
 			Engine.Step();
 			Input.PressMouse(0);
 			Engine.Step();
-			const int steps = 10;
+			int steps = Mathf.Max(1, Mathf.RoundToInt(seconds / Engine.FixedStep));
 			for (int i = 1; i <= steps; i++)
 			{
 				float t = i / (float)steps;
@@ -358,7 +363,8 @@ namespace Example
 			if (c.gameObject.name == name)
 				return true;
 			// List entries carry their item (UIShopItem.Item: a TowerType, UITechItem.Item: a TechItem...).
-			var item = c.GetType().GetField("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c);
+			var item = c.GetType().GetField("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c)
+				?? c.GetType().GetProperty("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c);
 			return (item is Object o && o != null && o.name == name) || (item is string s && s == name);
 		}
 
@@ -476,6 +482,9 @@ namespace Example
 				foreach (var box in stage.Boxes)
 					if (!box.IsOpened)
 						items.Add("crate" + At(cam, box.transform.position));
+				foreach (var bird in stage.GetComponentsInChildren<Phoenix>())
+					if (!bird.IsTapped)
+						items.Add(bird.name.Replace("(Clone)", "") + At(cam, bird.transform.position));
 				int free = 0;
 				if (slotted != null)
 					foreach (var slot in slotted.Slots)

@@ -111,10 +111,14 @@ namespace Example
 			gameUI.TavernUI = BuildTavernUI(r, game, gameUI);
 			gameUI.MessagesUI = BuildMessages(gameUI.transform);
 			gameUI.AchievementBarUI = BuildAchievementBar(gameUI.transform);
+			// Deliveries fly to their counter; the stage's coins from hit enemies too.
+			foreach (var res in game.Resources)
+				res.Zoomer = Zoomer(res.name, gameUI.transform);
+			r.Stage0.ScheduleManager.DamageEffect = game.Resources[0].Zoomer;
 
-			// World input: taps, drags and holds on the board reach GameActions through the
-			// interaction manager while the world screen is up.
-			var actions = world.gameObject.AddComponent<GameActions>();
+			// World input: taps, drags and holds on the board, and taps on the tavern's tables and
+			// shields, reach GameActions through the interaction manager.
+			var actions = input.gameObject.AddComponent<GameActions>();
 			actions.GameUI = world;
 			input.Interactions = new List<Interaction> {
 				new Interaction { Behaviour = actions, RequiredButton = -1, Drag = Interaction.RequiredTypes.Ignore, Hold = Interaction.RequiredTypes.Ignore },
@@ -125,6 +129,11 @@ namespace Example
 			menu.Socials = new Graphic[] { MakeUI<Image>("Social0", menu.transform), MakeUI<Image>("Social1", menu.transform), MakeUI<Image>("Social2", menu.transform) };
 			menu.Sparkles = new Image[0];
 			rootMgr.MenuUI = menu;
+			// The cross-promotion carousel in the menu, shown by its button: the other games, each
+			// with its store page.
+			var promo = MakeUI<VELVANORAd>("CrossPromo", menu.transform, false);
+			promo.VELVANORItems = new Graphic[0];
+			promo.Items = new[] { PromoItem("Shark Jump", "https://store.example/shark-jump", promo.transform), PromoItem("Tower Merge", "https://store.example/tower-merge", promo.transform) };
 
 			BuildDialogs(r, game, uiRoot.transform);
 			BuildStory(r, game, uiRoot.transform);
@@ -167,6 +176,12 @@ namespace Example
 			boxDrop.Curve2 = Curve(0f, 0f, 1f, 1f);
 			world.BoxDrop = boxDrop;
 
+			// A press on the income counter opens the income breakdown.
+			var details = MakeUI<UIResourceDetails>("IncomeDetails", world.transform, false);
+			Texts(details.DynamicText, details.transform, "{{Name}}", "Base {{Base}}", "Rank {{Rank}}", "Alchemy {{Alch}}",
+				"Tavern {{Tav}}", "Other {{Oth}}", "Total {{Total}}");
+			MakeUI<Button>("BTN_Income", world.transform).onClick.AddListener(details.Toggle);
+
 			var bar = UIObj("TabBar", world.transform).transform;
 			var tabs = TabManager("Tabs", world.transform);
 			var shop = BuildShopTab(tabs, bar);
@@ -174,6 +189,10 @@ namespace Example
 			var alchemy = BuildAlchemyTab(tabs, bar);
 			alchemy.GameUI = world;
 			var offers = BuildTechTab("TAB_Offers", tabs, bar, 2);
+			// The promo bar: its flag counts the unlocked codes, and opens DLG_Codes.
+			var promo = MakeUI<UIPromoBar>("PromoBar", offers.transform);
+			promo.RT_Flag = UIObj("Flag", promo.transform).GetComponent<RectTransform>();
+			Texts(promo.DynamicText, promo.RT_Flag, "{{ULCodeCount}} codes");
 			tabs.Tabs = new UITab[] { shop, upgrades, alchemy, offers };
 			world.TAB_Shop = shop;
 			world.TAB_Upgrades = upgrades;
@@ -181,6 +200,8 @@ namespace Example
 			world.TAB_Offers = offers;
 
 			var rankMgr = TabManager("RankPanel", world.transform);
+			// No tab button here, so no marker to move onto one.
+			SetNull(rankMgr, "SelectedMarker");
 			var rank = BuildRankTab(rankMgr, null);
 			rankMgr.Tabs = new UITab[] { rank };
 			world.TAB_Rank = rank;
@@ -208,6 +229,9 @@ namespace Example
 		static UITShop BuildShopTab(GUITabManager tabs, Transform bar)
 		{
 			var shop = Tab<UITShop>("TAB_Shop", tabs, bar);
+			// The button's label, in the device's language (the first text read picks it).
+			var label = MakeUI<Text>("Label", shop.Button.transform).gameObject.AddComponent<UITMultiLanguage>();
+			label.Text = new MultiLang { English = "Shop", Chinese = "商店", French = "Boutique", German = "Laden" };
 			shop.BuyScale = Curve(0f, 1f, 0.2f, 1.2f, 0.5f, 1f);
 			shop.Sound_TowerUnlock = Sound("TowerUnlock", shop.transform);
 			shop.ItemPrefab = ListItem<UIShopItem>("ShopItem", shop.transform);
@@ -268,6 +292,14 @@ namespace Example
 			return rank;
 		}
 
+		static ResourceZoomer Zoomer(string resource, Transform parent)
+		{
+			var zoomer = MakeUI<ResourceZoomer>("Zoomer_" + resource, parent);
+			zoomer.VisualsPrefabs = new[] { MakeUI<Image>(resource + "Coin", zoomer.transform, false).transform };
+			zoomer.ResourcePivots = new[] { DimLayer(resource + "Counter", parent, Color.white) };
+			return zoomer;
+		}
+
 		static UIMessages BuildMessages(Transform parent)
 		{
 			var messages = MakeUI<UIMessages>("Messages", parent);
@@ -315,7 +347,7 @@ namespace Example
 			for (int i = 0; i < barItems.Length; i++)
 			{
 				barItems[i] = MakeUI<UITavernUItem>("BarItem" + i, build.transform);
-				Texts(barItems[i].DynamicText, barItems[i].transform, "{{Name}}", "{{Cost}}", "{{Level}}/{{MaxLevel}}");
+				Texts(barItems[i].DynamicText, barItems[i].transform, new[] { "Bar", "Stool", "Table" }[i], "{{Cost}}", "{{Level}}/{{MaxLevel}}");
 			}
 			tavern.barItems = barItems;
 
@@ -336,6 +368,8 @@ namespace Example
 				new UITQuest.EntityData { Type = UITQuest.EntityData.EntityTypes.Chest, Pivot = UIObj("Chest", quest.transform).GetComponent<RectTransform>(), StopDuration = 1f },
 				new UITQuest.EntityData { Type = UITQuest.EntityData.EntityTypes.Enemy, Pivot = UIObj("Enemy", quest.transform).GetComponent<RectTransform>(), StopDuration = 1f },
 			};
+			quest.BTN_BeginQuest = MakeUI<Button>("BTN_BeginQuest", quest.transform);
+			quest.BTN_BeginQuest.onClick.AddListener(quest.BeginQuest);
 			var results = MakeUI<UITQuestResult>("Results", quest.transform, false);
 			Texts(results.DynamicText, results.transform, "{{Rounds}} rounds", "{{Scraps}} scraps", "{{Gems}} gems");
 			results.QuestUI = quest;
@@ -384,7 +418,12 @@ namespace Example
 
 			var stats = Dialog<DLG_Stats>("DLG_Stats", t);
 			Texts(stats.DynamicText, stats.transform, "Time {{ActiveGameTime}}", "Prestiges {{PrestigeCount}}", "Buys {{TBuys}}", "Merges {{TMerge}}", "{{TR0}} scraps", "{{TR1}} gems");
-			Dialog<DLG_Settings>("DLG_Settings", t);
+			// The pause menu's stats button opens it.
+			var statsButton = MakeUI<Button>("BTN_Stats", parent.GetComponent<GUIManagerCF>().MenuUI.transform);
+			statsButton.onClick.AddListener(stats.Show);
+			var settings = Dialog<DLG_Settings>("DLG_Settings", t);
+			// The code field is hidden until the toggles' tap pattern reveals it.
+			settings.INPUT_Code = MakeUI<InputField>("INPUT_Code", settings.transform, false);
 			var codes = Dialog<DLG_Codes>("DLG_Codes", t);
 			codes.ItemPrefab = MakeUI<UICodeItem>("CodeItem", codes.transform, false);
 			codes.ItemPrefab.COL_Share = Gradient(Color.white, Color.green);
@@ -393,8 +432,9 @@ namespace Example
 			Texts(cloud.DynamicText, cloud.transform, "{{LDevice}} {{LStd}} {{LTime}}", "{{CDevice}} {{CStd}} {{CTime}}");
 			r.Scene.Persistence.DLG_CloudConflict = cloud;
 
-			// The roulette wheel, opened from the Offers tab.
-			var wheel = MakeUI<UIRouletteWheel>("Roulette", t, false);
+			// The roulette wheel, opened from the Offers tab: a page of the tabs' manager, so going
+			// back to the tab closes it.
+			var wheel = MakeUI<UIRouletteWheel>("Roulette", game.WorldUI.TAB_Offers.transform.parent, false);
 			Texts(wheel.DynamicText, wheel.transform, "{{RResult}}", "{{DResult}}", "{{SpinnerTxt}}");
 			wheel.Graphics = new Graphic[0];
 			wheel.WaitingGraphics = new Graphic[0];
@@ -407,6 +447,13 @@ namespace Example
 				slots[i] = MakeUI<UIRouletteItem>("Slot" + i, wheel.transform);
 			wheel.Items = slots;
 			game.WorldUI.TAB_Offers.RouletteUI = wheel;
+		}
+
+		static VELVANORAdItem PromoItem(string name, string url, Transform parent)
+		{
+			var item = MakeUI<VELVANORAdItem>(name, parent);
+			item.StoreURLAndroid = url;
+			return item;
 		}
 
 		static DLG_IdleIncome IdleDialog(string name, Transform parent, Game game, bool claim)

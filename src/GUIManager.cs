@@ -81,7 +81,9 @@ public class GUIManager : MonoBehaviour {
 
 	/// <summary>
 	/// Sends the deepest open page back to the one before it: the managers below this one are asked
-	/// first, the last in the hierarchy (drawn on top) first. False when nothing can go back.
+	/// first, the last in the hierarchy (drawn on top) first. False when nothing can go back. The top
+	/// manager's own pages (the game screen and the pause menu) are left to it: GUIManagerCF toggles
+	/// its menu on a back press, and minimises on a quick second one.
 	/// </summary>
 	public virtual bool SendBack() {
 		GUIManager[] managers = GetComponentsInChildren<GUIManager>();
@@ -90,7 +92,7 @@ public class GUIManager : MonoBehaviour {
 			if (sub != this && sub.ParentManager == this && sub.SendBack())
 				return true;
 		}
-		return Back();
+		return ParentManager != null && Back();
 	}
 
 	/// <summary>

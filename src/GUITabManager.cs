@@ -211,10 +211,10 @@ public class GUITabManager : GUISubManager {
             TabMask.enabled = 0f <= sinceDeactive && sinceDeactive < 0.15f;
 
 		float dimActivation = GetActivation(0.04f, 0.1f, 0.16f, 0f);
-		// The dim instance is made the first time dimming is needed and kept afterwards; only its
-		// tint changes after that.
+		// The dim instance is made the first time dimming is needed and kept afterwards (no fades,
+		// endless, as DialogBoxManager's); only its tint changes after that.
 		if (dimInstance == null && dimActivation > 0f && DimStack != null)
-			dimInstance = DimStack.AddInstance(Color.black);
+			dimInstance = DimStack.AddInstance(Color.black, 0f, float.MaxValue, 0f);
 		if (dimInstance != null)
 			dimInstance.Tint = Color.black * dimActivation;
 

@@ -208,7 +208,7 @@ public class Game : Singleton<Game> {
 				new AndroidJavaClass("com.quararix.toutiaoads.Ads").CallStatic("ShowFullScreenVideo");
 			}
 
-			// Next draw in 5 minutes to 2 hours of unscaled frame time.
+			// Next draw in 5 minutes to 2 hours of scaled frame time.
 			nextWildcardTimer = UnityEngine.Random.Range(5 * 60, 2 * 60 * 60);
 		} else {
 			nextWildcardTimer -= Time.deltaTime;

@@ -212,9 +212,7 @@ public class GameStats
 	public bool GetTowerUnlocked(TowerType type)
 	{
 		int id = Game.Earth.GetTowerTypeId(type);
-		// The &= writes back into State, clearing every bit except bit 0 as a side effect of the
-		// read.
-		return ((Towers[id].State &= 0x1) == 0) == false;
+		return ((Towers[id].State & 0x1) == 0) == false;
 	}
 	
 	public bool LevelCastle()

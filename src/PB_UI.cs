@@ -569,8 +569,8 @@ public class DLG_IdleIncome : DLG_MessageBox
     public override void Deactivate()
     {
         Singleton<Scene>.Instance.CameraManager.EndModification(ref camModification);
-        // scrapModif exists only when Initialise found a positive amount. The payout floats up
-        // from whichever button closed the dialog.
+        // scrapModif exists only when Initialise found a positive amount. The payout, already
+        // credited by Game.UpdateTimePassed, floats up from whichever button closed the dialog.
         if (scrapModif != null)
         {
             // Float up some cash 
@@ -582,7 +582,7 @@ public class DLG_IdleIncome : DLG_MessageBox
                     new ResourceSet(Currency.Standard, scrapModif.Amount), 1f)
                     .SetSource(RT_Target)
                     .SetSourceRadius(1f)
-                    .SetSound(Sound_Collect));
+                    .SetSound(Sound_Collect), false);
             }
 
             // EndModifier must run after the delivery is queued, because it clears scrapModif.
@@ -627,11 +627,6 @@ public class DLG_IdleIncome : DLG_MessageBox
         }
         else
         {
-            // Extra resources from the idle income factor
-            ResourceSet IExtra = I * (Game.Technology.State.IdleIncomeFactor - 1);
-            Game.Deliver(IExtra);
-            I += IExtra;
-
             base.Initialise("闲置收入", "你离开的时候得到了 " + I + "!" +
                 ((_isCapped && idleCap) ? "\n升级碎片收集器以获取更多" : string.Empty));
 
@@ -645,9 +640,9 @@ public class DLG_IdleIncome : DLG_MessageBox
         if (I.Amount > 0)
         {
             ResourceItem RI = Game.GetResource(Currency.Standard);
-            // The float.MaxValue delay holds the amount back until EndModifier restarts it; it is
-            // then revealed over one second.
-            scrapModif = RI.CreateDisplayModifier(I.Amount, 1f, float.MaxValue);
+            // The float.MaxValue delay holds the amount back until EndModifier restarts it; the
+            // hold then ends at once and the delivery floating up from the button shows it.
+            scrapModif = RI.CreateDisplayModifier(I.Amount, 0f, float.MaxValue);
         }
     }
 
@@ -798,10 +793,11 @@ public class DLG_IdleIncome : DLG_MessageBox
         Hide();
         Sound_Double.PlayOrNull();
 
-        // The income is delivered from inside the ad callback whatever result it reports, so the
-        // payout happens when the ad returns rather than when the button is pressed.
+        // The income is paid again from inside the ad callback, only for an ad watched to its end.
         Singleton<Scene>.Instance.AdvertManager.ShowRewardedAd((result) => 
         {
+            if (!result)
+                return;
             ResourceSet standardSet = simTime.DeferredIncomeStd;
             ResourceSet Final = standardSet;
             Game.Deliver(Final);

@@ -8,7 +8,7 @@ public class RankLevel : MonoBehaviour
 	public string[] RankNames;
 	public RankCharacter[] Characters;
 	[System.NonSerialized]
-	public int LevelI = 1;
+	public int LevelI;
 
 	private float levelUpTime = -100;
 	private float pointTime = -100;

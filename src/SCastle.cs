@@ -86,6 +86,14 @@ public class SCastle : Stage
 		}
 	}
 
+	public override void Prestige()
+	{
+		base.Prestige();
+		// The castle starts again from level 0, with its egg unhatched.
+		if (Castle != null)
+			Castle.SetHatched(false);
+	}
+
 	public void QueueAnimation()
 	{
 		animBusy = new Scene.Busy(50);

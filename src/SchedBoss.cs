@@ -19,7 +19,7 @@ public class SchedBoss : ScheduleManager
                 // Give player his income if not JIT sim
                 var type = lane.Tower.Type;
 
-                dt.Deliver(type.IncomePerSecond * (float)dt.DT, game);
+                dt.Deliver(type.IncomePerSecond * (float)dt.DT * game.Technology.State.StandardIncomeFactor, game);
 
                 // Reset
                 lane.NextShootTime = -1;

@@ -182,7 +182,7 @@ public class SchedDamageBased : ScheduleManager
         {
             Clear();
 
-            dtot += new ResourceSet(Currency.Standard, EstimateIncomePerSecond() * (float)(double)dt);
+            dtot += new ResourceSet(Currency.Standard, EstimateIncomePerSecond() * Stage.Game.Technology.State.StandardIncomeFactor * (float)(double)dt);
         }
         else
         {

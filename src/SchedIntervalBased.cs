@@ -128,8 +128,7 @@ public class SchedIntervalBased : ScheduleManager
                     var game = Game.Instance;
                     var inc = tower.Type.IncomePerShot * game.Technology.State.StandardIncomeFactor;
 
-                    // Income for one shot is paid even when several shots fall in the step.
-                    dt.Deliver(inc, Game.Instance);
+                    dt.Deliver(inc * num, Game.Instance);
 
                     // Effects
                     if (jit && IsVisible)

@@ -68,7 +68,7 @@ public class TechItem : MonoBehaviour, ISerializedItemChar, ISerializedItemNotab
 			public string SaleTxtOverride;	// Override the sale text {{Value}}% Sale!
 
 			public State GetBonusData() {
-				return GetBonusData(DateTime.Now);
+				return GetBonusData(DateTime.UtcNow);
 			}
 			public State GetBonusData(DateTime time) {
 				if (BonusFactor > 1) {

@@ -104,7 +104,7 @@ public class TechnologyTavern : Technology
         TavernTier[] tiers = Tiers;
 
         // Finds the highest tier with at least two purchases; every tier up to the one after it is
-        // open, so tier 0 and 1 are always open.
+        // open, so tier 0 is always open.
         for (int i = tiers.Length - 1; i >= 0; i--)
         {
             if (tiers[i].GetPurchaseCount() >= 2)

@@ -179,8 +179,8 @@ public class UIRank : UITab
         wispy.Clear();
 
         DynamicText.SetDynamic("Rank", rs.GetRankName());
-        // Adds one back once 0.6 s have passed since the pick.
-        DynamicText.SetDynamic("Unspent", rs.GetUnspentBonusCount() + (atime < 0.6f ? 0 : 1));
+        // The spent point still counts for the first 0.6 s after the pick, while the cards dim.
+        DynamicText.SetDynamic("Unspent", rs.GetUnspentBonusCount() + (atime < 0.6f ? 1 : 0));
         DynamicText.SetDynamic("Level", rs.CurrentLevel);
         for (int i = 0; i < rs.Characters.Length; i++)
         {

@@ -35,12 +35,14 @@ public class UIRankLine : MonoBehaviour, IUIItem<UIRankLine, int>
         if (Selection != null)
         {
             RankLevel rs = Game.Instance.Rank;
-            int bid = rs.GetBonusId(Level);
-            if (bid >= 0)
+            // The marker goes to the card offering the picked bonus, as UIRank's glow finds it.
+            int bid = rs.GetBonusId(Level), i = -1;
+            for (int b = 0; b < Bonuses.Length; b++)
+                if (Bonuses[b].BonusId == bid)
+                    i = b;
+            if (i >= 0)
             {
-                // Bonus ids are used as indexes into Bonuses, so the card order has to match the
-                // bonus id order.
-                Selection.transform.position = Bonuses[bid].transform.position;
+                Selection.transform.position = Bonuses[i].transform.position;
                 Selection.gameObject.SetActive(true);
             }
             else

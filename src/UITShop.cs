@@ -99,8 +99,6 @@ public class UITShop : UITab
         if (id < items.Count)
             return items[id];
 
-        // The logged id is how far past the end of the list the request was.
-        id -= items.Count;
         Debug.LogError("Failed to find item " + id + " in " + items.Count);
 
         return null;

@@ -115,6 +115,12 @@ public class UITechItem : MonoBehaviour, IUIItem<UITechItem, TechItem>, IUpgrade
 		if ( Item == null || Item.IsComplete ) {
 			return;
 		}
+		// As a shop item does: a cost the player can't meet opens the insufficient-funds dialog.
+		ResourceSet cost = Item.GetLevelData().Cost;
+		if ( !Game.CanAfford(cost) ) {
+			Game.ShowMessage_InsufficientCost(cost, "研究需要更多资源.");
+			return;
+		}
 		TechUI.Purchase(this);
 		this.Game.Coordinator.NotifyButtonPressed(this);
 	}
@@ -154,7 +160,7 @@ public class UITechItem : MonoBehaviour, IUIItem<UITechItem, TechItem>, IUpgrade
 			case "StandardIncomeFactor":
 			case "PremiumIncomeFactor":
 			case "PremiumCostFactor":
-			case "IdleCollectFactor":
+			case "IdleIncomeFactor":
 			case "BannerAdvertFactor":
 			case "PrestigeDiamondFactor":
 			case "AlchemyPower":

@@ -247,7 +247,7 @@ public class Upgrade : MonoBehaviour
                 case "BoxInterval": return GetMeta(ref state.BoxInterval, cmd, op, value);
                 case "BoxTowerLevel": return GetMeta(ref state.BoxTowerLevel, cmd, op, value);
                 case "IdleCollectDuration": return GetMeta(ref state.IdleCollectDuration, cmd, op, value);
-                case "IdleCollectFactor": return GetMeta(ref state.IdleCollectFactor, cmd, op, value);
+                case "IdleIncomeFactor": return GetMeta(ref state.IdleIncomeFactor, cmd, op, value);
                 case "DailyBonusModifier": return GetMeta(ref state.DailyBonusModifier, cmd, op, value);
                 case "WheelDurationModifier": return GetMeta(ref state.WheelDurationModifier, cmd, op, value);
                 case "BannerAdvertFactor": return GetMeta(ref state.BannerAdvertFactor, cmd, op, value);
@@ -326,7 +326,7 @@ public class Upgrade : MonoBehaviour
                 case "BoxInterval": ApplyModifier(ref state.BoxInterval, op, value, multiplier); break;
                 case "BoxTowerLevel": ApplyModifier(ref state.BoxTowerLevel, op, value, multiplier); break;
                 case "IdleCollectDuration": ApplyModifier(ref state.IdleCollectDuration, op, value, multiplier); break;
-                case "IdleCollectFactor": ApplyModifier(ref state.IdleCollectFactor, op, value, multiplier); break;
+                case "IdleIncomeFactor": ApplyModifier(ref state.IdleIncomeFactor, op, value, multiplier); break;
                 case "DailyBonusModifier": ApplyModifier(ref state.DailyBonusModifier, op, value, multiplier); break;
                 case "WheelDurationModifier": ApplyModifier(ref state.WheelDurationModifier, op, value, multiplier); break;
                 case "BannerAdvertFactor": ApplyModifier(ref state.BannerAdvertFactor, op, value, multiplier); break;
@@ -370,7 +370,6 @@ public class Upgrade : MonoBehaviour
         public int BoxTowerLevel;
         public float IdleIncomeFactor;
         public float IdleCollectDuration;
-        public float IdleCollectFactor;
         public float DailyBonusModifier;
         public float WheelDurationModifier;
         public float BannerAdvertFactor;
@@ -398,7 +397,6 @@ public class Upgrade : MonoBehaviour
             BoxTowerLevel = 0,
             IdleIncomeFactor = 1,
             IdleCollectDuration = 0,
-            IdleCollectFactor = 0.5f,
             DailyBonusModifier = 0.05f,
             WheelDurationModifier = 0,
             BannerAdvertFactor = 1.2f,

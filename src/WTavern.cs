@@ -65,8 +65,21 @@ public class WTavern : World
 
 	public void Initialise()
 	{
-		
+		CameraOverrides = new List<Camera>();
+		Reviews = new string[]
+		{
+			"“酒很好喝!” ★★★★★",
+			"“座位不够。” ★★★",
+			"“我会再来的!” ★★★★",
+		};
 
+		// Costs are in gems; the Get*Cost methods scale them with PremiumCostFactor.
+		BarCostBase = new ResourceSet(Currency.Premium, 10f);
+		BarCostUp = 5f;
+		StoolCostBase = new ResourceSet(Currency.Premium, 2f);
+		StoolCostUp = 1f;
+		TableCostBase = new ResourceSet(Currency.Premium, 5f);
+		TableCostUp = 5f;
 	}
 
 	public void Require()
@@ -287,10 +300,10 @@ public class WTavern : World
 		if (consumed)
 		{
 			Sound_Bribe.PlayOrNull();
-			// Incremented before GetBribeIncome, so the payout uses the new count.
+			// Paid before the count grows, so the payout is the income the page and the confirm showed.
+			Game.Deliver(new Game.ResourceDelivery(this.GetBribeIncome(), 0.5f, 1f).SetSource(source), true);
 			BribeCount++;
 			SendTavEvent("tav_bribe");
-			Game.Deliver(new Game.ResourceDelivery(this.GetBribeIncome(), 0.5f, 1f).SetSource(source), true);
 		}
 	}
 	#endregion
