@@ -485,6 +485,8 @@ namespace Example
 				foreach (var bird in stage.GetComponentsInChildren<Phoenix>())
 					if (!bird.IsTapped)
 						items.Add(bird.name.Replace("(Clone)", "") + At(cam, bird.transform.position));
+				if (stage is SCastle castle && castle.Castle != null)
+					items.Add("castle level " + castle.Castle.TXT_Level.text + (castle.Dragon.gameObject.activeSelf ? " with its dragon" : " with its egg"));
 				int free = 0;
 				if (slotted != null)
 					foreach (var slot in slotted.Slots)
