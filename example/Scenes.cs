@@ -49,8 +49,8 @@ namespace Example
 		/// stand-in is reset (Engine.Reset: objects, time, scenes, the PlayerPrefs cache, input), and
 		/// so are the game's static flags that outlive its scenes: each additive scene is loaded at
 		/// most once per process (SR_*.attemptedLoad), the splash's flags, the busy ids, the opaque
-		/// tab panels, the store's and ads' once-per-process loading, the language picked, the
-		/// scheduled notifications.
+		/// tab panels, the store's and ads' once-per-process loading, the cloud backend's pending
+		/// replies, the language picked, the scheduled notifications.
 		/// </summary>
 		public static void NewProcess()
 		{
@@ -68,6 +68,7 @@ namespace Example
 			Static(typeof(AdvertManager), "isPreinitialised").SetValue(null, false);
 			Static(typeof(PurchaseManager), "beganLoading").SetValue(null, false);
 			Static(typeof(PurchaseManager), "attemptedInitialise").SetValue(null, false);
+			((IList)Static(typeof(CloudQuery_PP), "queries").GetValue(null)).Clear();
 			WEarth.StageChangeHold.HoldCount = 0;
 			MultiLang.RegionId = -1;
 			Notifications.Clear();

@@ -325,7 +325,6 @@ namespace GameTests
 			RankLevel Launch()
 			{
 				Scenes.NewProcess();
-				((IList)typeof(CloudQuery_PP).GetField("queries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 				PlayerPrefs.FilePath = prefs;
 				new Session(TextWriter.Null).Launch();
 				return Game.Instance.Rank;

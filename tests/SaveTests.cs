@@ -22,14 +22,7 @@ namespace GameTests
 		public void Dispose()
 		{
 			session?.Dispose();
-			ClearCloudReplies();
 			first.Dispose();
-		}
-
-		// CloudQuery_PP keeps its pending replies in a static list that outlives the engine's objects.
-		static void ClearCloudReplies()
-		{
-			((IList)typeof(CloudQuery_PP).GetField("queries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		}
 
 		// A second run of the start on the same PlayerPrefs file.
@@ -37,7 +30,6 @@ namespace GameTests
 		{
 			session?.Dispose();
 			Scenes.NewProcess();
-			ClearCloudReplies();
 			session = new Session(TextWriter.Null);
 			session.Launch();
 			return Game.Instance;
