@@ -116,6 +116,8 @@ namespace GameTests
 		[Fact]
 		public void Tutorial_FromAFreshGameToItsEnd_WithItsHandAndBubbles()
 		{
+			// One fixed draw of the crates' slots and towers, so the drags below meet the same board.
+			UnityEngine.Random.InitState(7);
 			using var t = TestGame.Start();
 			var world = t.Game.WorldUI;
 			var coord = t.Game.Coordinator;
