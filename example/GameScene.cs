@@ -405,14 +405,23 @@ namespace Example
 			return path;
 		}
 
-		static Stage BuildStage1(GameSceneRefs r, WEarth earth)
+		/// <summary>
+		/// A stage with free placement: its camera, tower types and ground, 100 units along per index.
+		/// </summary>
+		static Stage PlainStage(GameSceneRefs r, WEarth earth, int index)
 		{
-			var stage = Make<Stage>(stageNames[1], earth.transform);
-			stage.transform.localPosition = new Vector3(100f, 0f, 0f);
+			var stage = Make<Stage>(stageNames[index], earth.transform);
+			stage.transform.localPosition = new Vector3(100f * index, 0f, 0f);
 			stage.Camera = StageCamera("Camera", stage.transform, 9f, 9f, 45f);
-			stage.TowerTypes = BuildTowerTypes(r, stage.transform, 1);
+			stage.TowerTypes = BuildTowerTypes(r, stage.transform, index);
 			stage.Entities = new List<Entity>();
 			stage.PlaneCollider = Obj("Ground", stage.transform).transform;
+			return stage;
+		}
+
+		static Stage BuildStage1(GameSceneRefs r, WEarth earth)
+		{
+			var stage = PlainStage(r, earth, 1);
 
 			// Elephants carrying riders walk past on a timer.
 			var sched = Make<SchedIntervalBased>("Schedule", stage.transform);
@@ -432,12 +441,7 @@ namespace Example
 
 		static Stage BuildStage2(GameSceneRefs r, WEarth earth)
 		{
-			var stage = Make<Stage>(stageNames[2], earth.transform);
-			stage.transform.localPosition = new Vector3(200f, 0f, 0f);
-			stage.Camera = StageCamera("Camera", stage.transform, 9f, 9f, 45f);
-			stage.TowerTypes = BuildTowerTypes(r, stage.transform, 2);
-			stage.Entities = new List<Entity>();
-			stage.PlaneCollider = Obj("Ground", stage.transform).transform;
+			var stage = PlainStage(r, earth, 2);
 
 			// Towers here fire at a boss on their own timers (their Animator plays "Shoot").
 			var sched = Make<SchedBoss>("Schedule", stage.transform);
