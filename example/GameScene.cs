@@ -647,7 +647,8 @@ namespace Example
 			// Under Game (not under the tavern world) so it wakes with the game.
 			var tech = Make<TechnologyTavern>("TavernTechnology", r.GameRoot.transform);
 			tech.Game = game;
-			tech.Inherit = game.Technology;
+			// The game's technology builds on the tavern's, so tavern upgrades reach income and prices.
+			game.Technology.Inherit = tech;
 			tech.DefaultUpgrades = new Upgrade[0];
 			// The tavern opens with one table and two stools (WTavern.GetTotalBarPurchases counts
 			// the purchases beyond them).

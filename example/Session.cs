@@ -362,10 +362,16 @@ namespace Example
 		{
 			if (c.gameObject.name == name)
 				return true;
-			// List entries carry their item (UIShopItem.Item: a TowerType, UITechItem.Item: a TechItem...).
-			var item = c.GetType().GetField("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c)
-				?? c.GetType().GetProperty("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(c);
-			return (item is Object o && o != null && o.name == name) || (item is string s && s == name);
+			// List entries carry their item (UIShopItem.Item: a TowerType, UITechItem.Item: a TechItem...);
+			// a widget on an entry's object (its button) goes by the entry's item.
+			foreach (var e in c.GetComponents<Component>())
+			{
+				var item = e.GetType().GetField("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(e)
+					?? e.GetType().GetProperty("Item", BindingFlags.Instance | BindingFlags.Public)?.GetValue(e);
+				if ((item is Object o && o != null && o.name == name) || (item is string s && s == name))
+					return true;
+			}
+			return false;
 		}
 
 		static Type FindType(string name)
@@ -478,10 +484,10 @@ namespace Example
 				var items = new List<string>();
 				var slotted = stage as SSlotted;
 				foreach (var tower in stage.Towers)
-					items.Add(tower.Type.name + At(cam, tower.transform.position));
+					items.Add(tower.Type.name + At(cam, stage, tower));
 				foreach (var box in stage.Boxes)
 					if (!box.IsOpened)
-						items.Add("crate" + At(cam, box.transform.position));
+						items.Add("crate" + At(cam, stage, box));
 				foreach (var bird in stage.GetComponentsInChildren<Phoenix>())
 					if (!bird.IsTapped)
 						items.Add(bird.name.Replace("(Clone)", "") + At(cam, bird.transform.position));
@@ -497,6 +503,22 @@ namespace Example
 			foreach (var line in VisibleTexts())
 				sb.AppendLine(line);
 			return sb.ToString().TrimEnd();
+		}
+
+		/// <summary>
+		/// A point a tap at which reaches the entity: its base point, or the nearest one above it
+		/// where no entity in front takes the tap (the stage's hit test, as the game's input runs it).
+		/// </summary>
+		static string At(Camera cam, Stage stage, Entity entity)
+		{
+			if (cam == null)
+				return "";
+			var p = cam.WorldToScreenPoint(entity.transform.position);
+			int x = Mathf.RoundToInt(p.x), y = Mathf.RoundToInt(p.y);
+			for (int up = 0; up <= 200; up += 5)
+				if (stage.HitTest(cam.ScreenPointToRay(new Vector3(x, y + up, 0f))) == entity)
+					return " @" + x + "," + (y + up);
+			return At(cam, entity.transform.position);
 		}
 
 		static string At(Camera cam, Vector3 world)

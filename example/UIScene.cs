@@ -209,7 +209,7 @@ namespace Example
 			var achMgr = TabManager("AchievementsPanel", world.transform);
 			var ach = Tab<UIAchievements>("TAB_Achievements", achMgr, bar);
 			ach.ItemPrefab = ListItem<UIAchievementItem>("AchievementItem", ach.transform);
-			Texts(ach.ItemPrefab.DynamicText, ach.ItemPrefab.transform, "{{Name}}", "{{Description}}", "{{Percent}}%");
+			Texts(ach.ItemPrefab.DynamicText, ach.ItemPrefab.transform, "{{Name}}", "{{Description}}", "{{Percent}}");
 			achMgr.Tabs = new UITab[] { ach };
 			gameUI.AchievementsUI = ach;
 
@@ -246,6 +246,8 @@ namespace Example
 			var tab = Tab<UITTech>(name, tabs, bar);
 			tab.AutoRefreshListMask = mask;
 			tab.ItemPrefab = ListItem<UITechItem>("TechItem", tab.transform);
+			// As a prefab would carry it: items cloned under a closed tab wake only when it opens.
+			tab.ItemPrefab.TechUI = tab;
 			Texts(tab.ItemPrefab.DynamicText, tab.ItemPrefab.transform, "{{Name}}", "{{Description}}", "{{Cost}}", "Level {{Level}}/{{MaxLevel}}");
 			Texts(tab.DynamicText, tab.transform, "{{ItemName}}", "{{ItemDescription}}", "{{ItemCost}}");
 			return tab;
@@ -354,6 +356,11 @@ namespace Example
 			var tier = ListItem<UITavernUTier>("Tier", upgrades.transform);
 			Texts(tier.DynamicText, tier.transform, "{{Name}}");
 			var item = MakeUI<UITavernUItem>("Item", tier.transform, false);
+			// The row is its buy button, wired to Purchase as in a prefab, so a locked tier refuses it.
+			item.BuyButton = item.gameObject.AddComponent<UIButton>();
+			item.BuyButton.Button = item.gameObject.AddComponent<Button>();
+			item.BuyButton.Items = new UIButton.ItemStates[0];
+			item.BuyButton.Button.onClick.AddPersistentListener(item.Purchase);
 			Texts(item.DynamicText, item.transform, "{{Name}}", "{{Cost}}", "{{Level}}/{{MaxLevel}}");
 			tier.ItemPrefab = item;
 			tavern.TierPrefab = tier;

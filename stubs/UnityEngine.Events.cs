@@ -16,6 +16,20 @@ namespace UnityEngine.Events
 
 		List<UnityAction> Calls { get { return calls ?? (calls = new List<UnityAction>()); } }
 
+		// The calls wired in a scene or prefab: serialized, so a clone calls its own copy of the target.
+		[Serializable]
+		class PersistentCall { public Object Target; public string MethodName; }
+		List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
+		/// <summary>
+		/// Wires a call to a public method of a scene object, as the editor does in a scene or prefab
+		/// (not Unity API: the editor's UnityEventTools.AddPersistentListener).
+		/// </summary>
+		public void AddPersistentListener(UnityAction call)
+		{
+			persistentCalls.Add(new PersistentCall { Target = (Object)call.Target, MethodName = call.Method.Name });
+		}
+
 		public void AddListener(UnityAction call) { Calls.Add(call); }
 		public void RemoveListener(UnityAction call) { Calls.Remove(call); }
 		public void RemoveAllListeners() { Calls.Clear(); }
@@ -26,6 +40,9 @@ namespace UnityEngine.Events
 		/// </summary>
 		public void Invoke()
 		{
+			foreach (PersistentCall call in persistentCalls.ToArray())
+				if (call.Target != null)
+					call.Target.GetType().GetMethod(call.MethodName, Type.EmptyTypes).Invoke(call.Target, null);
 			foreach (UnityAction call in Calls.ToArray())
 				call();
 		}

@@ -87,6 +87,32 @@ namespace GameTests
 			Assert.Equal(1, t.Game.Stats.CrateOpenCount.Total);
 		}
 
+		// Issue 16: on the back rows a tap at a base point hits the entity in front, so `show` gives a
+		// point each crate and tower takes.
+		[Fact]
+		public void ShowsAPointATapReaches_ForEachCrateAndTowerOnEveryRow()
+		{
+			using var t = Start();
+			var stage = Keep(t);
+			foreach (var slot in t.Game.Coordinator.Tutorial.Slots0.Concat(t.Game.Coordinator.Tutorial.Slots1))
+				slot.gameObject.SetActive(true);
+			while (stage.BoxSpawner.CreateBox() != null) { }
+			Run(t, "wait 2");
+			Func<string, string[]> points = what => System.Text.RegularExpressions.Regex.Matches(t.Session.Show(), what + " @(\\d+),(\\d+)")
+				.Select(m => m.Groups[1].Value + " " + m.Groups[2].Value).ToArray();
+
+			// Front row first: each tap at the nearest crate's point, as `show` gives it then (towers
+			// stand in front of the crates behind).
+			Func<string[], string[]> frontFirst = ps => ps.OrderBy(p => int.Parse(p.Split(' ')[1])).ToArray();
+			for (int i = 0; i < 9 && points("crate").Length > 0; i++)
+				Run(t, "tap " + frontFirst(points("crate"))[0], "wait 1");
+			Assert.Equal(9, t.Game.Stats.CrateOpenCount.Total);
+			// Equal towers in the middle column's two back rows (`show` lists the stage's towers in turn).
+			Func<int, string> tower = slot => points("Peasant")[stage.Towers.IndexOf((ETower)stage.Slots[slot].BoundItem)];
+			Run(t, "drag " + tower(7) + " " + tower(4), "wait 1");
+			Assert.Equal(1, t.Game.Stats.MergeCount.Total);
+		}
+
 		[Fact]
 		public void CrateTimer_DropsCratesIntoFreeSlots_OncePerInterval()
 		{

@@ -403,6 +403,7 @@ namespace GameTests
 			// 10, 100, 1000: 55 merges is half way into the second tier.
 			Merged(55);
 			Assert.Equal(1.5f, merges.Progress, 4);
+			Assert.Contains("[TAB_Achievements] 150%\n", Texts() + "\n");
 			Run(t, "click UIAchievementItem[Merges].Claim");
 			Assert.Equal(1f, Res(1));
 			Merged(45);

@@ -181,6 +181,19 @@ namespace GameTests
 			Assert.DoesNotContain(t.Session.AllLogs, l => l.StartsWith("[exception]"));
 		}
 
+		// Issue 16: tech items listed under the closed upgrades tab (a save at step 15) know their tab.
+		[Fact]
+		public void Tutorial_LoadedAtTheUpgradesStep_RunsWithTheTabClosed()
+		{
+			using var t = TestGame.Start();
+			typeof(Coordinator).GetField("tutorialId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t.Game.Coordinator, (short)15);
+			Relaunch(t);
+			Says(t, "Open the upgrades.", true);
+			Run(t, "wait 2");
+			Assert.False(t.Game.WorldUI.TAB_Upgrades.IsActive);
+			Assert.DoesNotContain(t.Session.AllLogs, l => l.StartsWith("[exception]"));
+		}
+
 		[Fact]
 		public void SaveAndLoad_SavePointsAndPause_ASecondRunContinues_RestartFromTheSettingsStartsAfresh()
 		{

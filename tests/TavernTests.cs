@@ -89,20 +89,28 @@ namespace GameTests
 		public void Tiers_OpenInTurn_AndTheCompletedTavernTalksAndSetsTheRecord()
 		{
 			using var t = InTavern();
-			Run(t, "click UITTech.Input_CheckCode XMASSPIRIT", "click DLG_MessageBox.Hide", "click Button[BTN_Upgrades].onClick", "click UITavernUItem[Ale].Purchase", "wait 0.1");
-			Assert.False(Item("Mead").BuyButton.interactable);
-			Run(t, "click UITavernUItem[Stew].Purchase", "wait 0.1");
+			Run(t, "click UITTech.Input_CheckCode XMASSPIRIT", "click DLG_MessageBox.Hide", "click Button[BTN_Upgrades].onClick", "click Button[Ale].onClick", "wait 0.1");
+			// A locked tier's row refuses the press.
+			Run(t, "click Button[Mead].onClick");
+			Assert.Equal(0, Item("Mead").Item.PurchaseCount);
+			Run(t, "click Button[Stew].onClick", "wait 0.1");
 			Assert.True(Item("Mead").BuyButton.interactable);
 			Assert.Equal(4001f - 20f - 20f, Souls(t));
 
 			foreach (var name in new[] { "Ale", "Stew", "Bard", "Mead", "Feast", "Minstrel" })
 				while (!Item(name).Item.IsComplete)
-					Run(t, "click UITavernUItem[" + name + "].Purchase");
+					Run(t, "click Button[" + name + "].onClick");
 			Run(t, "wait 1");
 			Assert.Contains("The tavern is complete!", t.Session.Status());
 			Assert.True(t.Game.Stats.FastestGameComplete < TimeSpan.FromMinutes(1));
 			Run(t, "click DialogManager.OnPointerDown", "wait 1", "away 10", "wait 1");
 			Assert.Contains("Welcome back to your finished tavern.", t.Session.Status());
+
+			// The game's technology builds on the tavern's: income, gem prices and the breakdown.
+			Assert.Equal(0.5f * Mathf.Pow(1.2f * 1.3f, 3), t.Game.EstimateIncomePerSecond(t.Game.Earth.Stages[0].TowerTypes.Towers[0]), 4);
+			Assert.Equal(Mathf.Pow(0.9f, 3) * 10f, t.Game.Tavern.GetBarUpCost().Amount, 4);
+			Run(t, "click DialogManager.OnPointerDown", "click UITavern.NavigateToEarth", "wait 2", "click Button[BTN_Income].onClick", "wait 0.5");
+			Assert.Contains("Tavern +280%", Texts());
 		}
 
 		[Fact]
