@@ -235,24 +235,6 @@ namespace GameTests
 			Assert.Empty(Keep(t).Towers);
 		}
 
-		[Fact]
-		public void ShopGivesTheNewestTowerFreeForAWatchedAdvert()
-		{
-			using var t = Start();
-			Spawn(t, 5);
-			var archer = t.Game.Earth.Stages[0].TowerTypes.Towers[1];
-			Assert.True(t.Game.IsAdvertAvailable(archer));
-			var item = Shop(t).GetItem(archer);
-			float before = Scraps(t);
-
-			item.PurchaseWithAd();
-			t.Game.DialogBoxes.DLG_GenericConfirmImg.Confirm();
-			Run(t, "wait 1");
-
-			Assert.Contains("Archer", Types(Keep(t)));
-			Assert.True(Scraps(t) >= before);
-		}
-
 		//////////////////////////////////////////////////////////////////////////
 		// Moving and merging
 

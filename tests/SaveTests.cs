@@ -145,7 +145,8 @@ namespace GameTests
 			first.Scene.SaveGame();
 			Assert.NotEqual("", Saved());
 
-			first.Scene.RestartGame();
+			// The settings' reset button.
+			first.Session.Execute("click DLG_Settings.Reset");
 			Assert.Equal("", Saved());
 			Engine.Run(3f);
 			Assert.NotSame(g, Game.Instance);

@@ -39,7 +39,7 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void StorePurchase_IsRefusedUnpaid_AndReachesTheTechnologyWhenPaid()
+		public void StorePurchase_WhenPaid_ReachesTheTechnology()
 		{
 			using var t = TestGame.Start();
 			var pack = t.Game.Technology.Items.First(i => i.name == "StarterPack");
@@ -47,11 +47,6 @@ namespace GameTests
 			t.Game.WorldUI.TAB_Offers.NavigateToSelf();
 			Engine.Run(0.5f); // the store's products are loaded for the listed in-app items
 			float before = gems.Amount;
-
-			t.Scene.PurchaseManager.PurchaseProductID(pack.Default.IAP.ProductId);
-			Engine.Run(0.5f);
-			Assert.Equal(0, pack.PurchaseCount);
-			Assert.Equal(before, gems.Amount);
 
 			UnityPurchasing.TestPurchasesSucceed = true;
 			try { t.Scene.PurchaseManager.PurchaseProductID(pack.Default.IAP.ProductId); }

@@ -195,7 +195,7 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void SaveAndLoad_SavePointsAndPause_ASecondRunContinues_RestartFromTheSettingsStartsAfresh()
+		public void SavePoints_ATowerBoughtAndLeavingTheAppSaveTheGame()
 		{
 			using var t = TestGame.Start();
 			Says(t, "A crate has arrived!");
@@ -207,21 +207,12 @@ namespace GameTests
 			// A tower bought is a save point.
 			Assert.True(PlayerPrefs.HasKey(Persistence.PPKey_Save));
 			Run(t, "wait 5");
-			float scraps = Res(t, 0);
 
-			// Leaving the app saves again; the next run loads the board and the resources.
-			Relaunch(t);
-			Assert.True(t.Game.IsLoaded());
-			Assert.Equal(new[] { "Peasant", "Peasant" }, Stage0(t).Towers.Select(x => x.Type.name));
-			Assert.InRange(Res(t, 0), scraps, scraps + 10f);
-			Assert.Equal(1, t.Game.Stats.CrateOpenCount.Total);
-
-			// Restart (the settings' reset button) clears the save and starts a new game.
-			Run(t, "click DLG_Settings.Show", "wait 1", "click DLG_Settings.Reset", "wait 4");
-			Assert.Empty(Stage0(t).Towers);
-			Assert.Equal(1000f, Res(t, 0));
-			Assert.Equal(0, t.Game.Stats.CrateOpenCount.Total);
-			Assert.Contains("says: \"A crate has arrived!", t.Session.Status());
+			// Leaving the app saves again (a second run's load: SaveTests).
+			PlayerPrefs.DeleteKey(Persistence.PPKey_Save);
+			Engine.SendApplicationPause(true);
+			Assert.True(PlayerPrefs.HasKey(Persistence.PPKey_Save));
+			Engine.SendApplicationPause(false);
 		}
 
 		[Fact]
@@ -268,21 +259,14 @@ namespace GameTests
 			settings.MasterMixer.GetFloat("musicVol", out float music);
 			settings.MasterMixer.GetFloat("soundVol", out float sound);
 			Assert.Equal((-10f, -80f), (music, sound));
-			// No shake, a banner, and no reminders scheduled when the app goes to the background.
+			// No shake and a banner (the notifications toggle: TimeMoneyTests).
 			int shakes = shake.Shakes.Count;
 			t.Scene.CameraManager.Shake(0.1f, 1f);
 			Assert.Equal(shakes, shake.Shakes.Count);
 			Assert.True(t.Scene.AdvertManager.BannerVisible);
-			Engine.SendApplicationPause(true);
-			Assert.Empty(Notifications.Scheduled);
-			Engine.SendApplicationPause(false);
-			Run(t, "click DLG_Settings.ScreenShake_Changed true", "click DLG_Settings.Notifications_Changed true");
+			Run(t, "click DLG_Settings.ScreenShake_Changed true");
 			t.Scene.CameraManager.Shake(0.1f, 1f);
 			Assert.Equal(shakes + 1, shake.Shakes.Count);
-			Engine.SendApplicationPause(true);
-			Assert.NotEmpty(Notifications.Scheduled);
-			Engine.SendApplicationPause(false);
-			Assert.Empty(Notifications.Scheduled);
 
 			// The next run starts with them, and the dialog shows them.
 			Run(t, "click DLG_Settings.ScreenShake_Changed false");
@@ -292,7 +276,7 @@ namespace GameTests
 			t.Scene.Settings.MasterMixer.GetFloat("musicVol", out music);
 			Assert.Equal(-10f, music);
 			Assert.Equal((0.5f, 0f), (dlg.SLD_MusicVolume.value, dlg.SLD_SoundVolume.value));
-			Assert.Equal((false, true, true, false), (dlg.TGL_ScreenShake.isOn, dlg.TGL_BannerAds.isOn, dlg.TGL_BannerNotif.isOn, dlg.TGL_Power.isOn));
+			Assert.Equal((false, true, false, false), (dlg.TGL_ScreenShake.isOn, dlg.TGL_BannerAds.isOn, dlg.TGL_BannerNotif.isOn, dlg.TGL_Power.isOn));
 			Assert.True(t.Scene.AdvertManager.BannerVisible);
 		}
 

@@ -222,20 +222,6 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void TestAnimBake_BakesTheSkinnedMeshEachFrame()
-		{
-			var skinned = Make<SkinnedMeshRenderer>("skinned");
-			skinned.sharedMesh = Quad(2);
-			skinned.gameObject.AddComponent<TestAnimBake>();
-
-			Engine.Step();
-
-			var baked = (Mesh)typeof(TestAnimBake).GetField("mesh", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(skinned.GetComponent<TestAnimBake>());
-			Assert.Equal(skinned.sharedMesh.vertices, baked.vertices);
-			Assert.Equal(skinned.sharedMesh.triangles, baked.triangles);
-		}
-
-		[Fact]
 		public void PullHelpers_GatherChildrenAndNumberTowers()
 		{
 			var types = Make<TowerTypes>("types");

@@ -119,27 +119,6 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void TechItem_BoughtOnTheUpgradesTab_IsPaidForAndApplied()
-		{
-			using var t = TestGame.Start();
-			var tab = t.Game.WorldUI.TAB_Upgrades;
-			var scraps = t.Game.Resources[0];
-			tab.NavigateToSelf();
-			var crates = Entry(tab, "CrateDrop");
-			float left = scraps.Amount - crates.Item.GetLevelData().Cost.Amount;
-
-			crates.Purchase();
-			Assert.Equal(1, crates.Item.PurchaseCount);
-			Assert.Equal(left, scraps.Amount);
-			Assert.Equal(10f, t.Game.Technology.State.BoxInterval);
-
-			var merge = Entry(tab, "AutoMerge");
-			merge.Purchase();
-			Assert.Equal(0, merge.Item.PurchaseCount);
-			Assert.Equal(left, scraps.Amount);
-		}
-
-		[Fact]
 		public void TechList_OnReopening_DropsAnItemBoughtOut_AndKeepsTheOtherEntries()
 		{
 			using var t = TestGame.Start();

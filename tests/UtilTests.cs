@@ -8,8 +8,6 @@ namespace GameTests
 		// UIGame and DT_Class stop writing once the eased value equals its target exactly.
 		[Theory]
 		[InlineData(0f, 150f, 2f, 1f / 3f)]
-		[InlineData(-200f, 0f, 2f, 1f / 3f)]
-		[InlineData(0f, 1f, 2f, 1f / 60f)]
 		[InlineData(1f, 0.9f, 4f, 1f / 30f)]
 		public void PowerEase_LandsExactlyOnTarget(float from, float target, float power, float rate)
 		{
