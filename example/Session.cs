@@ -21,7 +21,8 @@ namespace Example
 	/// origin bottom left, screen 1080 x 1920), through the Input stand-in into the game's input
 	/// component; a drag takes S seconds (a third by default; a swipe under 0.3 s is a flick);</item>
 	/// <item><c>click Type.Method [args]</c>: what a button does, the public handler called on the live
-	/// component (<c>Type[Name].Method</c> picks the one whose object, or whose Item, is called Name;
+	/// component (<c>Type[Name].Method</c> picks the one whose object, or whose Item or that of a
+	/// component beside it, is called Name;
 	/// <c>Type#N.Method</c> the Nth; arguments are words; a UnityEvent member such as
 	/// <c>Button[BTN_StagePrev].onClick</c> is invoked);</item>
 	/// <item><c>wait S</c>: S seconds of frames; <c>away S</c>: the app paused, S seconds pass,

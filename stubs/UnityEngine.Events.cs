@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityEvent and UnityAction, whose Invoke calls the listeners added in code.
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction, whose Invoke calls the calls wired as in a scene or prefab, then the listeners added in code.
 using System;
 using System.Collections.Generic;
 
