@@ -519,7 +519,7 @@ namespace Example
 			for (int up = 0; up <= 200; up += 5)
 				if (stage.HitTest(cam.ScreenPointToRay(new Vector3(x, y + up, 0f))) == entity)
 					return " @" + x + "," + (y + up);
-			return At(cam, entity.transform.position);
+			return " @" + x + "," + y;
 		}
 
 		static string At(Camera cam, Vector3 world)

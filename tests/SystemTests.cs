@@ -66,11 +66,17 @@ namespace GameTests
 			t.Session.Launch();
 		}
 
+		// A game saved at a tutorial step in an earlier run, loaded by the next.
+		static void LoadAtStep(TestGame t, int step)
+		{
+			typeof(Coordinator).GetField("tutorialId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t.Game.Coordinator, (short)step);
+			Relaunch(t);
+		}
+
 		// A game whose tutorial was finished in an earlier run (its saved step is the end).
 		static void FinishTutorial(TestGame t)
 		{
-			typeof(Coordinator).GetField("tutorialId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t.Game.Coordinator, (short)Coordinator.TutorialFinishId);
-			Relaunch(t);
+			LoadAtStep(t, Coordinator.TutorialFinishId);
 			Run(t, "wait 4");
 		}
 
@@ -186,8 +192,7 @@ namespace GameTests
 		public void Tutorial_LoadedAtTheUpgradesStep_RunsWithTheTabClosed()
 		{
 			using var t = TestGame.Start();
-			typeof(Coordinator).GetField("tutorialId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t.Game.Coordinator, (short)15);
-			Relaunch(t);
+			LoadAtStep(t, 15);
 			Says(t, "Open the upgrades.", true);
 			Run(t, "wait 2");
 			Assert.False(t.Game.WorldUI.TAB_Upgrades.IsActive);
