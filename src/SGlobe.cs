@@ -145,7 +145,8 @@ public class SGlobe : Stage
 			// sideways motion comes from the facing below.
 			tower.transform.position += force + Vector3.Scale(velocity, new Vector3(0, 1, 1)) * div;
 
-			Vector3 normal = tower.transform.position - SphereCollider.transform.position;
+			// Without a sphere the ground is flat, so the normal is straight up.
+			Vector3 normal = SphereCollider != null ? tower.transform.position - SphereCollider.transform.position : Vector3.up;
 			Quaternion test = Quaternion.LookRotation(Vector3.Cross(Vector3.right, normal), normal);
 			// Rotate in a frame aligned with the sphere normal, easing toward a yaw of 70 degrees
 			// per unit of x velocity.

@@ -19,7 +19,8 @@ public class SchedBoss : ScheduleManager
                 // Give player his income if not JIT sim
                 var type = lane.Tower.Type;
 
-                dt.Deliver(type.IncomePerSecond * (float)dt.DT * game.Technology.State.StandardIncomeFactor, game);
+                if (lane.Tower.IsAttacking)
+                    dt.Deliver(type.IncomePerSecond * (float)dt.DT * game.Technology.State.StandardIncomeFactor, game);
 
                 // Reset
                 lane.NextShootTime = -1;

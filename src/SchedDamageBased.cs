@@ -214,6 +214,7 @@ public class SchedDamageBased : ScheduleManager
             if (targetId < spawns.Count)
             {
                 // ApplyDamage may remove the enemy from spawns, shifting later indices.
+                var alive = spawns.Count;
                 var inc = ApplyDamage(targetId, towerId, dmgOutputs[dmgApply].Time);
 
                 // Track performance
@@ -222,8 +223,8 @@ public class SchedDamageBased : ScheduleManager
                     if (pslot != null)
                     {
                         pslot.Stats.Damage += tower.Damage;
-                        // Income above zero is counted as a kill.
-                        if (inc.Amount > 0)
+                        // A shot that removed its enemy is counted as a kill.
+                        if (spawns.Count < alive)
                             pslot.Stats.Kills++;
                     }
                 }

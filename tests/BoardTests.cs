@@ -433,6 +433,52 @@ namespace GameTests
 			Assert.InRange((Scraps(t) - before) / 300f, rate * 0.99f, rate * 1.01f);
 		}
 
+		// A tower held from attacking (as the ad tower's showcase holds it) earns nothing at the
+		// boss, in a long step as in short ones.
+		[Fact]
+		public void ATowerNotAttacking_EarnsNothingAtTheBoss_EvenInALongStep()
+		{
+			using var t = Start();
+			Spawn(t, 12).SetAttacking(false);
+			Run(t, "wait 8");
+			float before = Scraps(t);
+			Run(t, "wait 10");
+			t.Game.UpdateTime -= TimeSpan.FromSeconds(300);
+			Engine.Step();
+			Assert.Equal(before, Scraps(t));
+		}
+
+		// A slot counts the damage its tower deals and the enemies it kills: a goblin takes three
+		// of the Peasant's shots, so kills are at most a third of the damage.
+		[Fact]
+		public void SlotStats_CountKillsOnlyForShotsThatKill()
+		{
+			using var t = Start();
+			var tower = Spawn(t, 0);
+			Run(t, "wait 40");
+			var stats = Keep(t).TryGetSlotForEntity(tower).Stats;
+			Assert.True(stats.Kills > 0, stats.Damage + " damage, " + stats.Kills + " kills");
+			Assert.True(stats.Kills * 3 <= stats.Damage, stats.Damage + " damage, " + stats.Kills + " kills");
+		}
+
+		// A globe stage without a sphere collider stands its towers on flat ground (y = 0).
+		[Fact]
+		public void GlobeStageWithoutASphere_StandsItsTowersOnFlatGround()
+		{
+			using var t = Start();
+			var go = new GameObject("Globe");
+			go.SetActive(false);
+			go.transform.SetParent(t.Game.Earth.transform, false);
+			var globe = go.AddComponent<SGlobe>();
+			globe.ExplosionPrefab = new GameObject("Explosion").transform;
+			globe.Camera = go.AddComponent<Camera>();
+			go.SetActive(true);
+			var tower = globe.CreateTower(t.Game.Earth.Stages[0].TowerTypes.Towers[0], Currency.Free);
+			tower.transform.localPosition = new Vector3(0f, 1f, 0f);
+			Run(t, "wait 1");
+			Assert.Equal(0f, tower.transform.localPosition.y, 2);
+		}
+
 		[Fact]
 		public void TowerIncomeFliesToTheCounter_AndItsPressShowsTheBreakdown()
 		{
