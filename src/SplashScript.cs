@@ -51,27 +51,22 @@ public class SplashScript : MonoBehaviour {
             if (id == 0) {
                 BeginLoad();
             }
-            else {
-                id -= 2;
-            }
+            id -= 2;
             
             if (id >= 0 && id < 1) {
                 AdvertManager.PreloadStep(id);
-            } else {
-                id--;
             }
+            id--;
 
             if (id >= 0 && id < 1) {
                 PurchaseManager.BeginPreload();
-            } else {
-                id--;
             }
+            id--;
 
             if (id >= 0 && id < 1) {
                 GPGames.BeginPreload();
-            } else {
-                id--;
             }
+            id--;
         }
 
         if (RT_LoadBar != null) {
