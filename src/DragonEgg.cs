@@ -31,7 +31,7 @@ public class DragonEgg : MonoBehaviour
 	public void LateUpdate()
 	{
 		// Does nothing until the castle container is an SCastle.
-		var castle = (SCastle)Castle.Container;
+		var castle = Castle.Container as SCastle;
 		if (castle == null)
 			return;
 
