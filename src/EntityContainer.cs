@@ -61,7 +61,7 @@ public class Entity : MonoBehaviour
 
 	public void Deregister()
 	{
-		if (enabled)
+		if (enabled && Container != null)
 			Container.DeregisterEntity(this);
 	}
 	

@@ -185,11 +185,13 @@ public class GameStats
 		switch(currency)
 		{
 			case Currency.Standard:
-				Towers[id].BuyCount_Standard += 1;
+				if (Towers[id].BuyCount_Standard < byte.MaxValue)
+					Towers[id].BuyCount_Standard += 1;
 				Towers[id].BuyCount_StandardTotal += 1;
 				break;
 			case Currency.Premium:
-				Towers[id].BuyCount_Premium += 1;
+				if (Towers[id].BuyCount_Premium < byte.MaxValue)
+					Towers[id].BuyCount_Premium += 1;
 				Towers[id].BuyCount_PremiumTotal += 1;
 				break;
 		}
