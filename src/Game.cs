@@ -6,7 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Analytics;
 
 public class Game : Singleton<Game> {
-	public const int SerialVersion	= 5;
+	public const int SerialVersion	= 6;
 
 	public const float	LevelXP_TowerMerged = 6.25f / 1000.0f;
 	public const float	LevelXP_CrateOpened = 0.0016666667f;

@@ -400,7 +400,9 @@ public class TechItem : MonoBehaviour, ISerializedItemChar, ISerializedItemNotab
 	}
 
 	public static bool Serialize(Serializer serializer, TechItem item) {
-		byte v = serializer.SerializeInline ((byte)((item != null) ? item.PurchaseCount : 0));
+		int pcount = (item != null) ? item.PurchaseCount : 0;
+		// The count is stored as an int from format version 6 onward; older saves hold one byte.
+		int v = serializer.Version >= 6 ? serializer.SerializeInline (pcount) : serializer.SerializeInline ((byte)pcount);
 		if (item != null && item.PurchaseCount != v)
 		{
 			int pc = v;

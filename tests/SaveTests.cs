@@ -154,6 +154,19 @@ namespace GameTests
 			Assert.Equal(2, PlayerPrefs.GetInt(TechItem.PPKey_PCount + item.FileId));
 		}
 
+		[Fact]
+		public void TechBoughtMoreThan255Times_KeepsItsCountThroughASave()
+		{
+			var g = first.Game;
+			var item = Tech(g.Technology, "ScrapCrate");
+			g.Resources[1].Amount = 3000f;
+			for (int i = 0; i < 300; i++)
+				g.Technology.Purchase(item);
+			first.Scene.SaveGame();
+			Assert.Equal(300, item.PurchaseCount);
+			Assert.Equal(300, Tech(Relaunch().Technology, "ScrapCrate").PurchaseCount);
+		}
+
 		// With cloud saving on, another device puts a played game's save in the cloud while the local
 		// game goes on (other gems); turning the cloud on again opens the conflict dialog.
 		[Theory]
