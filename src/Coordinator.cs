@@ -650,7 +650,10 @@ public class Coordinator : MonoBehaviour
 	private void BeginMainThreadConversation(Conversation conversation, bool cancelable = true)
 	{
 		if (this.triggeredConv != null)
+		{
 			this.triggeredConv.Dispose();
+			this.triggeredConv = null;
+		}
 
 		if (conversation != null)
 		{

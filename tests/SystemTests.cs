@@ -326,6 +326,31 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void StoryConversation_EndsWhenTutorialSpeechBegins()
+		{
+			using var t = TestGame.Start();
+			FinishTutorial(t);
+			var coord = t.Game.Coordinator;
+			var guide = ((ConversationInstance)coord.Tutorial.Speech.OpenBox).Conversation.Instances[0].Character;
+			var story = new GameObject("Story").AddComponent<ConversationInstance>();
+			story.Conversation = new ConversationData { Instances = Enumerable.Range(1, 12).Select(i => new ConversationData.Instance
+				{ Character = guide, Text = "Story line " + i + "." }).ToArray() };
+			coord.Tutorial.Speech.TavernFinished = story;
+			coord.NotifyTavernComplete();
+			Says(t, "Story line 1.");
+
+			// The tutorial speaks over it; the rest of the story is dropped, not shown after.
+			using (var tutorial = coord.Begin(coord.Tutorial.Speech.TechCongrats))
+			{
+				tutorial.IsWaiting();
+				Run(t, "wait 1");
+				Assert.Contains("says: \"Crates will now drop by themselves.\"", t.Session.Status());
+			}
+			Run(t, "wait 1");
+			Assert.DoesNotContain("Story line", t.Session.Status());
+		}
+
+		[Fact]
 		public void ConversationCommands_InternalLinesPointTheHandAndWait()
 		{
 			using var t = TestGame.Start();
