@@ -21,6 +21,6 @@ public class CONV_Trigger : MonoBehaviour {
 		while (prfixL > 0 && (char.IsNumber(name[prfixL-1]) || name[prfixL-1] == '.')) {
 			prfixL --;
 		}
-		RequiredTower = float.Parse(name.Substring(prfixL));
+		RequiredTower = float.Parse(name.Substring(prfixL), System.Globalization.CultureInfo.InvariantCulture);
 	}
 }

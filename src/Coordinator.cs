@@ -381,8 +381,8 @@ public class Coordinator : MonoBehaviour
 				if (instance.Text.StartsWith("delay ") && Time.frameCount > 0)
 				{
 					string str = instance.Text.Substring("delay ".Length);
-					// float.Parse uses the current culture, so decimals in the text must match it.
-					if (Time.time - itemBeginTime < float.Parse(str))
+					// Decimals in the text take a dot, whatever the device's culture.
+					if (Time.time - itemBeginTime < float.Parse(str, System.Globalization.CultureInfo.InvariantCulture))
 						return true;
 				}
 
@@ -1396,7 +1396,7 @@ public class Coordinator : MonoBehaviour
 	private float TakeFloat(ref string str, float def)
 	{
 		string word = TakeWord(ref str, true);
-		return !string.IsNullOrEmpty(word) ? float.Parse(word) : def;
+		return !string.IsNullOrEmpty(word) ? float.Parse(word, System.Globalization.CultureInfo.InvariantCulture) : def;
 	}
 
 	/// <summary>

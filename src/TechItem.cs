@@ -304,7 +304,7 @@ public class TechItem : MonoBehaviour, ISerializedItemChar, ISerializedItemNotab
 
 				float v1;
 				try {
-					v1 = float.Parse(str.Substring(start, opend - start));
+					v1 = float.Parse(str.Substring(start, opend - start), System.Globalization.CultureInfo.InvariantCulture);
 					start = opend;
 					return v1;
 				} catch {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -82,20 +83,20 @@ public class Upgrade : MonoBehaviour
 
     /// <summary>
     /// Operator "&gt;=" keeps the larger of the current and parsed value and ignores the
-    /// multiplier. Parsing uses the current culture.
+    /// multiplier. Values are read with a dot as the decimal mark, on any device.
     /// </summary>
     private static void ApplyModifier(ref float variable, string op, string value, float multiplier = 1)
     {
         switch (op)
         {                  
-            case "=": variable = float.Parse(value); break;
-            case "+=": variable += float.Parse(value) * multiplier; break;
-            case "-=": variable -= float.Parse(value) * multiplier; break;
+            case "=": variable = float.Parse(value, CultureInfo.InvariantCulture); break;
+            case "+=": variable += float.Parse(value, CultureInfo.InvariantCulture) * multiplier; break;
+            case "-=": variable -= float.Parse(value, CultureInfo.InvariantCulture) * multiplier; break;
             // Multiplicative operators scale the distance from 1, not the value itself, so a
             // half-strength "*=1.5" multiplies by 1.25 rather than 0.75.
-            case "*=": variable *= MulM(float.Parse(value), multiplier); break;
-            case "/=": variable /= MulM(float.Parse(value), multiplier); break;
-            case ">=": variable = Mathf.Max(variable, float.Parse(value)); break;
+            case "*=": variable *= MulM(float.Parse(value, CultureInfo.InvariantCulture), multiplier); break;
+            case "/=": variable /= MulM(float.Parse(value, CultureInfo.InvariantCulture), multiplier); break;
+            case ">=": variable = Mathf.Max(variable, float.Parse(value, CultureInfo.InvariantCulture)); break;
             default: throw new NotSupportedException(op);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -249,6 +250,22 @@ namespace GameTests
 			Assert.Equal((2f, 0.5f, 1050f), (state.StandardIncomeFactor, state.PremiumCostFactor, state.StartingScrap));
 			Assert.Equal((2, 12), (state.AutoMergeCount, state.CrateOpenDragCount));
 			Assert.Equal(0.5f, state.PhoenixChance);
+		}
+
+		[Fact]
+		public void Upgrade_ReadsDecimalsWithADot_OnADeviceWhoseDecimalMarkIsAComma()
+		{
+			UnityEngine.Engine.Reset();
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var upgrade = MakeUpgrade("StandardIncomeFactor*=1.5\nPhoenixChance=0.25");
+				var state = upgrade.Apply(Upgrade.StateData.Identity);
+				Assert.Equal((1.5f, 0.25f), (state.StandardIncomeFactor, state.PhoenixChance));
+				Assert.Equal(1.5f, upgrade.GetMeta(Upgrade.StateData.Identity).NewValue);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Example;
@@ -388,6 +389,18 @@ namespace GameTests
 			Assert.True(exec.IsWaiting());
 			Run(t, "wait 1.1");
 			Assert.False(exec.IsWaiting());
+			// Decimals take a dot where the device's decimal mark is a comma too.
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				exec = Converse("delay 0.5");
+				Run(t, "wait 0.6");
+				Assert.False(exec.IsWaiting());
+				Converse("screenshake 0.5 2.5");
+				Assert.Equal(2.5f, t.Scene.CameraManager.CameraShake.Shakes.Last().Duration);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 			Assert.True(Converse("tavern").IsWaiting());
 		}
 

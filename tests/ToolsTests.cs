@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -262,6 +263,11 @@ namespace GameTests
 			loop.Pull();
 			trigger.Pull();
 			Assert.Equal(new[] { trigger }, loop.Triggers);
+			Assert.Equal(12.5f, trigger.RequiredTower);
+			// On an editor whose decimal mark is a comma, the name reads the same.
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try { trigger.Pull(); } finally { CultureInfo.CurrentCulture = culture; }
 			Assert.Equal(12.5f, trigger.RequiredTower);
 			Assert.Empty(errors);
 		}
