@@ -103,7 +103,7 @@ public class ForwardingList<T, S>: ObservableList<T>, IDisposable
             if (itemO != null)
             {
                 // Dictionary.Add throws if the same source item is already mapped.
-                mappings.Add(item, itemO);
+                if (item != null) mappings.Add(item, itemO);
                 Add(itemO);
             }
         }
@@ -119,7 +119,7 @@ public class ForwardingList<T, S>: ObservableList<T>, IDisposable
         if (FilterNulls)
         {
             T mapping;
-            if (mappings.TryGetValue(item, out mapping))
+            if (item != null && mappings.TryGetValue(item, out mapping))
             {
                 mappings.Remove(item);
                 // Removes the first element equal to the mapping.

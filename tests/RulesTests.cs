@@ -116,6 +116,14 @@ namespace GameTests
 			Assert.Equal(new[] { "n3", "n5" }, forward);
 			source.Clear();
 			Assert.Empty(forward);
+
+			// A null source item has no entry: removing or replacing it leaves the rest as they are.
+			var names = new ObservableList<string> { "a", null };
+			var upper = new ForwardingList<string, string>(n => n?.ToUpper(), names, filterNulls: true);
+			names.RemoveAt(1);
+			names.Add(null);
+			names[1] = "b";
+			Assert.Equal(new[] { "A", "B" }, upper);
 		}
 
 		[Fact]
