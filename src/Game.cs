@@ -184,7 +184,7 @@ public class Game : Singleton<Game> {
 	public void ShowConfirm(string title, string msg, Action<bool> onResult, Sprite sprite = null, DLG_Confirm dlgBox = null) {
 		if (dlgBox == null)
 			dlgBox = sprite != null ? DialogBoxes.DLG_GenericConfirmImg : DialogBoxes.DLG_GenericConfirm;
-		dlgBox.Initialise(title, msg);
+		dlgBox.Initialise(title, msg, sprite);
 		dlgBox.Show(onResult);
 	}
 

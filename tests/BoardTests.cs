@@ -205,9 +205,13 @@ namespace GameTests
 			var item = Shop(t).GetItem(0);
 			t.Game.Resources[1].Amount = 10;
 			var confirm = t.Game.DialogBoxes.DLG_GenericConfirmImg;
+			confirm.ICO_Icon = new GameObject("ICO_Icon").AddComponent<UnityEngine.UI.Image>();
 
 			item.PurchasePremium();
 			Assert.True(confirm.IsActive);
+			// The dialog shows the gem icon.
+			Assert.Same(t.Game.GetResourceIcon(Currency.Premium), confirm.ICO_Icon.sprite);
+			Assert.True(confirm.ICO_Icon.enabled);
 			Assert.Equal(10f, Gems(t));
 			confirm.Confirm();
 			Assert.Equal(9f, Gems(t));
