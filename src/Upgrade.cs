@@ -155,7 +155,7 @@ public class Upgrade : MonoBehaviour
     /// Names GuessAmount looks for as the command part of a line; matching is exact and
     /// case-sensitive.
     /// </summary>
-    private static string[] currencies = { "Coins", "Food", "Energy", "PrestigeA" };
+    private static string[] currencies = { "Resource1", "Resource2", "Coins", "Food", "Energy", "PrestigeA" };
 
     private static bool IsOp(char c)
     {
@@ -241,6 +241,7 @@ public class Upgrade : MonoBehaviour
                 case "StandardIncomeFactor": return GetMeta(ref state.StandardIncomeFactor, cmd, op, value);
                 case "PremiumIncomeFactor": return GetMeta(ref state.PremiumIncomeFactor, cmd, op, value);
                 case "PremiumCostFactor": return GetMeta(ref state.PremiumCostFactor, cmd, op, value);
+                case "TowerCostFactor": return GetMeta(ref state.TowerCostFactor, cmd, op, value);
                 case "PremiumPerDay": return GetMeta(ref state.PremiumPerDay, cmd, op, value);
                 case "StartingScrap": return GetMeta(ref state.StartingScrap, cmd, op, value);
                 case "AutoMergeCount": return GetMeta(ref state.AutoMergeCount, cmd, op, value);
@@ -257,6 +258,7 @@ public class Upgrade : MonoBehaviour
                 case "PhoenixChance": return GetMeta(ref state.PhoenixChance, cmd, op, value);
                 case "AlchemyPower": return GetMeta(ref state.AlchemyPower, cmd, op, value);
                 case "DoubleCrateChance": return GetMeta(ref state.DoubleCrateChance, cmd, op, value);
+                case "UnlockedCodes": return GetMeta(ref state.UnlockedCodes, cmd, op, value);
             }
         }
         return new UpgradeMeta();

@@ -294,8 +294,11 @@ namespace GameTests
 			Upgrade.UpgradeMeta meta = upgrade.GetMeta(state);
 			Assert.Equal(("AutoMergeCount", 2f, 3.5f), (meta.Field, meta.CurrentValue, meta.NewValue));
 
+			// The resource commands Activate delivers count as currency lines.
 			upgrade.GuessAmount(out string currency, out string value);
-			Assert.Equal(("Coins", "50"), (currency, value));
+			Assert.Equal(("Resource1", "1"), (currency, value));
+			MakeUpgrade("", "Resource2+=5").GuessAmount(out currency, out value);
+			Assert.Equal(("Resource2", "5"), (currency, value));
 			MakeUpgrade("BoxInterval=9").GuessAmount(out currency, out value);
 			Assert.Null(currency);
 			Assert.Null(value);
