@@ -55,7 +55,7 @@ public class Observable<T>: INotifyPropertyChanged, IBoxed<T>
         }
         else if (other is IBoxed<T>)
         {
-            _value.Equals(((IBoxed<T>)other).Value);
+            return _value.Equals(((IBoxed<T>)other).Value);
         }
         else if (other != null)
         {

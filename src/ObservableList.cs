@@ -190,7 +190,7 @@ public class ObservableList<T>: IList<T>, IObservableList, INotifyPropertyChange
 
     public override string ToString() {
         if (list.Count == 0) return "[]";
-        return "[" + (list.Select(i => i.ToString()).Aggregate((i1, i2) => i1+", "+i2)) + "]";
+        return "[" + (list.Select(i => i == null ? "null" : i.ToString()).Aggregate((i1, i2) => i1+", "+i2)) + "]";
     }
 
 

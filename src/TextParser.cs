@@ -86,7 +86,7 @@ public static class TextParser
                     break;
             }
         }
-        return s;
+        return System.Math.Min(s, path.Length);
     }
 
     /// <summary>
