@@ -6,7 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Analytics;
 
 public class Game : Singleton<Game> {
-	public const int SerialVersion	= 5;
+	public const int SerialVersion	= 6;
 
 	public const float	LevelXP_TowerMerged = 6.25f / 1000.0f;
 	public const float	LevelXP_CrateOpened = 0.0016666667f;
@@ -184,7 +184,7 @@ public class Game : Singleton<Game> {
 	public void ShowConfirm(string title, string msg, Action<bool> onResult, Sprite sprite = null, DLG_Confirm dlgBox = null) {
 		if (dlgBox == null)
 			dlgBox = sprite != null ? DialogBoxes.DLG_GenericConfirmImg : DialogBoxes.DLG_GenericConfirm;
-		dlgBox.Initialise(title, msg);
+		dlgBox.Initialise(title, msg, sprite);
 		dlgBox.Show(onResult);
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -82,20 +83,20 @@ public class Upgrade : MonoBehaviour
 
     /// <summary>
     /// Operator "&gt;=" keeps the larger of the current and parsed value and ignores the
-    /// multiplier. Parsing uses the current culture.
+    /// multiplier. Values are read with a dot as the decimal mark, on any device.
     /// </summary>
     private static void ApplyModifier(ref float variable, string op, string value, float multiplier = 1)
     {
         switch (op)
         {                  
-            case "=": variable = float.Parse(value); break;
-            case "+=": variable += float.Parse(value) * multiplier; break;
-            case "-=": variable -= float.Parse(value) * multiplier; break;
+            case "=": variable = float.Parse(value, CultureInfo.InvariantCulture); break;
+            case "+=": variable += float.Parse(value, CultureInfo.InvariantCulture) * multiplier; break;
+            case "-=": variable -= float.Parse(value, CultureInfo.InvariantCulture) * multiplier; break;
             // Multiplicative operators scale the distance from 1, not the value itself, so a
             // half-strength "*=1.5" multiplies by 1.25 rather than 0.75.
-            case "*=": variable *= MulM(float.Parse(value), multiplier); break;
-            case "/=": variable /= MulM(float.Parse(value), multiplier); break;
-            case ">=": variable = Mathf.Max(variable, float.Parse(value)); break;
+            case "*=": variable *= MulM(float.Parse(value, CultureInfo.InvariantCulture), multiplier); break;
+            case "/=": variable /= MulM(float.Parse(value, CultureInfo.InvariantCulture), multiplier); break;
+            case ">=": variable = Mathf.Max(variable, float.Parse(value, CultureInfo.InvariantCulture)); break;
             default: throw new NotSupportedException(op);
         }
     }
@@ -154,7 +155,7 @@ public class Upgrade : MonoBehaviour
     /// Names GuessAmount looks for as the command part of a line; matching is exact and
     /// case-sensitive.
     /// </summary>
-    private static string[] currencies = { "Coins", "Food", "Energy", "PrestigeA" };
+    private static string[] currencies = { "Resource1", "Resource2", "Coins", "Food", "Energy", "PrestigeA" };
 
     private static bool IsOp(char c)
     {
@@ -240,6 +241,7 @@ public class Upgrade : MonoBehaviour
                 case "StandardIncomeFactor": return GetMeta(ref state.StandardIncomeFactor, cmd, op, value);
                 case "PremiumIncomeFactor": return GetMeta(ref state.PremiumIncomeFactor, cmd, op, value);
                 case "PremiumCostFactor": return GetMeta(ref state.PremiumCostFactor, cmd, op, value);
+                case "TowerCostFactor": return GetMeta(ref state.TowerCostFactor, cmd, op, value);
                 case "PremiumPerDay": return GetMeta(ref state.PremiumPerDay, cmd, op, value);
                 case "StartingScrap": return GetMeta(ref state.StartingScrap, cmd, op, value);
                 case "AutoMergeCount": return GetMeta(ref state.AutoMergeCount, cmd, op, value);
@@ -256,6 +258,7 @@ public class Upgrade : MonoBehaviour
                 case "PhoenixChance": return GetMeta(ref state.PhoenixChance, cmd, op, value);
                 case "AlchemyPower": return GetMeta(ref state.AlchemyPower, cmd, op, value);
                 case "DoubleCrateChance": return GetMeta(ref state.DoubleCrateChance, cmd, op, value);
+                case "UnlockedCodes": return GetMeta(ref state.UnlockedCodes, cmd, op, value);
             }
         }
         return new UpgradeMeta();

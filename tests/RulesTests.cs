@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -115,6 +116,14 @@ namespace GameTests
 			Assert.Equal(new[] { "n3", "n5" }, forward);
 			source.Clear();
 			Assert.Empty(forward);
+
+			// A null source item has no entry: removing or replacing it leaves the rest as they are.
+			var names = new ObservableList<string> { "a", null };
+			var upper = new ForwardingList<string, string>(n => n?.ToUpper(), names, filterNulls: true);
+			names.RemoveAt(1);
+			names.Add(null);
+			names[1] = "b";
+			Assert.Equal(new[] { "A", "B" }, upper);
 		}
 
 		[Fact]
@@ -252,6 +261,22 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void Upgrade_ReadsDecimalsWithADot_OnADeviceWhoseDecimalMarkIsAComma()
+		{
+			UnityEngine.Engine.Reset();
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var upgrade = MakeUpgrade("StandardIncomeFactor*=1.5\nPhoenixChance=0.25");
+				var state = upgrade.Apply(Upgrade.StateData.Identity);
+				Assert.Equal((1.5f, 0.25f), (state.StandardIncomeFactor, state.PhoenixChance));
+				Assert.Equal(1.5f, upgrade.GetMeta(Upgrade.StateData.Identity).NewValue);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+		}
+
+		[Fact]
 		public void Upgrade_MalformedCommandsThrow()
 		{
 			UnityEngine.Engine.Reset();
@@ -269,8 +294,11 @@ namespace GameTests
 			Upgrade.UpgradeMeta meta = upgrade.GetMeta(state);
 			Assert.Equal(("AutoMergeCount", 2f, 3.5f), (meta.Field, meta.CurrentValue, meta.NewValue));
 
+			// The resource commands Activate delivers count as currency lines.
 			upgrade.GuessAmount(out string currency, out string value);
-			Assert.Equal(("Coins", "50"), (currency, value));
+			Assert.Equal(("Resource1", "1"), (currency, value));
+			MakeUpgrade("", "Resource2+=5").GuessAmount(out currency, out value);
+			Assert.Equal(("Resource2", "5"), (currency, value));
 			MakeUpgrade("BoxInterval=9").GuessAmount(out currency, out value);
 			Assert.Null(currency);
 			Assert.Null(value);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Example;
@@ -326,6 +327,31 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void StoryConversation_EndsWhenTutorialSpeechBegins()
+		{
+			using var t = TestGame.Start();
+			FinishTutorial(t);
+			var coord = t.Game.Coordinator;
+			var guide = ((ConversationInstance)coord.Tutorial.Speech.OpenBox).Conversation.Instances[0].Character;
+			var story = new GameObject("Story").AddComponent<ConversationInstance>();
+			story.Conversation = new ConversationData { Instances = Enumerable.Range(1, 12).Select(i => new ConversationData.Instance
+				{ Character = guide, Text = "Story line " + i + "." }).ToArray() };
+			coord.Tutorial.Speech.TavernFinished = story;
+			coord.NotifyTavernComplete();
+			Says(t, "Story line 1.");
+
+			// The tutorial speaks over it; the rest of the story is dropped, not shown after.
+			using (var tutorial = coord.Begin(coord.Tutorial.Speech.TechCongrats))
+			{
+				tutorial.IsWaiting();
+				Run(t, "wait 1");
+				Assert.Contains("says: \"Crates will now drop by themselves.\"", t.Session.Status());
+			}
+			Run(t, "wait 1");
+			Assert.DoesNotContain("Story line", t.Session.Status());
+		}
+
+		[Fact]
 		public void ConversationCommands_InternalLinesPointTheHandAndWait()
 		{
 			using var t = TestGame.Start();
@@ -363,6 +389,18 @@ namespace GameTests
 			Assert.True(exec.IsWaiting());
 			Run(t, "wait 1.1");
 			Assert.False(exec.IsWaiting());
+			// Decimals take a dot where the device's decimal mark is a comma too.
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				exec = Converse("delay 0.5");
+				Run(t, "wait 0.6");
+				Assert.False(exec.IsWaiting());
+				Converse("screenshake 0.5 2.5");
+				Assert.Equal(2.5f, t.Scene.CameraManager.CameraShake.Shakes.Last().Duration);
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
 			Assert.True(Converse("tavern").IsWaiting());
 		}
 
