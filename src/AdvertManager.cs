@@ -183,8 +183,11 @@ public class AdvertManager : MonoBehaviour
         // Only find a few update actions per frame, so we don't skip
         int max = 10;
         while(updateActions.Count > 0 && max-- > 0) {
-            Action act = updateActions[0];
-            updateActions.RemoveAt(0);
+            Action act;
+            lock(updateActions) {
+                act = updateActions[0];
+                updateActions.RemoveAt(0);
+            }
             act();
         }
 
@@ -340,7 +343,8 @@ public class AdvertManager : MonoBehaviour
     // Performs action on ad complete
     private static List<Action> updateActions = new List<Action>();
     /// <summary>
-    /// Queues the result for Update instead of calling it from the SDK event.
+    /// Queues the result for Update instead of calling it from the SDK event, which may come on
+    /// the SDK's own thread; the queue is locked for that.
     /// </summary>
     public static void NotifyAdComplete(Action<bool> onResult, bool rewarded)
     {
@@ -348,9 +352,11 @@ public class AdvertManager : MonoBehaviour
             return;
         }
 
-        updateActions.Add(delegate {
-            onResult(rewarded);
-        });
+        lock(updateActions) {
+            updateActions.Add(delegate {
+                onResult(rewarded);
+            });
+        }
     }
 
 
