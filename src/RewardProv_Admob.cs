@@ -82,13 +82,13 @@ public class RewardProv_Admob : RewardProvider_OnResult
             return;
         }
 
+        // Stored first so the result below, or the rewarded or closed event, can find it.
+        this.onResult = onResult;
+
         if(!IsReady) {
             NotifySuccess(false);
             return;
         }
-
-        // Stored before Show so the rewarded or closed event can find it.
-        this.onResult = onResult;
 
         rewardBasedVideo.Show();
         // Cleared after showing so the next Request can load a fresh ad.

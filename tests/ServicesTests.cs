@@ -21,14 +21,16 @@ namespace GameTests
 		}
 
 		[Fact]
-		public void RewardedAd_Watched_PaysOnceWithSuccess_ClosedEarly_ReportsFailure()
+		public void RewardedAd_Watched_PaysOnceWithSuccess_ClosedEarlyOrNotLoaded_ReportsFailure()
 		{
 			using var t = TestGame.Start();
 			var ads = t.Scene.AdvertManager;
 			var results = new List<bool>();
 			ShowWhenReady(ads, results);
+			// Asked again before the next ad has loaded, the provider answers at once with a failure.
+			AdvertManager.Admob.Show(results.Add);
 			Engine.Run(1f);
-			Assert.Equal(new[] { true }, results);
+			Assert.Equal(new[] { true, false }, results);
 
 			results.Clear();
 			RewardBasedVideoAd.CloseNextShowEarly = true;
