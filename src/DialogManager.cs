@@ -300,6 +300,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler {
 	}
 
 	private void PlayAudioBeep(int instanceId) {
+		if (!instances[instanceId].Sound) return;
 		var character = instances[instanceId].Character;
 		character.Character.SpeechAudio.PlayOrNull(Vector3.zero, character.Character.Pitch);
 	}

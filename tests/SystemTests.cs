@@ -326,6 +326,26 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void Speech_BeepsOnlyWithItsSoundOn()
+		{
+			using var t = TestGame.Start();
+			FinishTutorial(t);
+			var dialogs = t.Game.Coordinator.DialogManager;
+			var speaker = new GameObject("Speaker").AddComponent<DCharacter>();
+			var voice = new GameObject("Voice");
+			voice.AddComponent<AudioSource>();
+			speaker.SpeechAudio = voice.AddComponent<AudioSourceRandomizer>();
+			foreach (bool sound in new[] { false, true })
+			{
+				dialogs.BeginSpeech(new DCharacterVariant(speaker), dialogs.Templates[0], "Hello there.", -1, sound);
+				Run(t, "wait 1");
+				Assert.Equal(sound, speaker.SpeechAudio.Sources[0].isPlaying);
+				dialogs.CancelSpeech();
+				Run(t, "wait 1");
+			}
+		}
+
+		[Fact]
 		public void ConversationCommands_InternalLinesPointTheHandAndWait()
 		{
 			using var t = TestGame.Start();
