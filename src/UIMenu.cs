@@ -196,8 +196,8 @@ public class UIMenu : UIPage
 			Graphic graph = this.Socials[i];
 			float transition = Mathf.InverseLerp(0.7f, 1.2f, socialTransition);
 
-			// Disabling the button.
-			graph.gameObject.SetActive(false);
+			// The button is hidden until its slide begins.
+			graph.gameObject.SetActive(transition > 0f);
 
 			// Transitioning the container.
 			var tr = Socials[i].transform;

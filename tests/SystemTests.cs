@@ -294,6 +294,9 @@ namespace GameTests
 			Back(1f);
 			Assert.True(menu.IsActive);
 			Assert.Contains("[UIMenu] Login", Texts());
+			// The social buttons behind the first slide out to either side and stay shown.
+			Run(t, "wait 0.5");
+			Assert.Equal(new[] { -300f, 300f }, ((UIMenu)menu).Socials.Skip(1).Select(s => s.gameObject.activeSelf ? s.transform.localPosition.x : 0f));
 			Run(t, "click UIMenu.OpenLogin", "click UIMenu.OpenAchievements", "click UIMenu.OpenLeaderboard", "click UIMenu.ToggleBannerAds", "wait 1");
 			// No one can sign in here: nothing opens over the menu, which still offers a login.
 			Assert.Same(menu, t.Game.GameUI.Manager.Active);
