@@ -343,8 +343,8 @@ public class GUITabManager : GUISubManager {
 		if (newButton != null)
 			newButton.SetState(true, false);
 
-        if (SelectedMarker != null && newPage is UITab)
-            SelectedMarker.position = ((UITab) newPage).Button.transform.position;
+        if (SelectedMarker != null && newButton != null)
+            SelectedMarker.position = newButton.transform.position;
 
         if (TabMask != null)
             TabMask.enabled = true;

@@ -104,6 +104,19 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void Tab_WithoutAButton_OpensWithItsSound_WhileItsManagerHasAMarker()
+		{
+			using var t = TestGame.Start();
+			Engine.Run(4f); // the welcome sequence has ended
+			var rank = t.Game.WorldUI.TAB_Rank;
+			var tabs = (GUITabManager)rank.Manager;
+			tabs.SelectedMarker = new GameObject("Marker").AddComponent<RectTransform>();
+			t.Session.Execute("click UIWorld.OpenLevel");
+			Assert.True(rank.IsActive);
+			Assert.True(tabs.TabOpen.Sources[0].isPlaying);
+		}
+
+		[Fact]
 		public void StringifyTime_ShowsTheUnitsOfEachFormat()
 		{
 			Func<double, UIGame.TimeFormat, string> s = (seconds, format) => UIGame.StringifyTime(TimeSpan.FromSeconds(seconds), format);
