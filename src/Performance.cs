@@ -248,6 +248,6 @@ public class Performance
 
 	public void SendHover(MonoBehaviour behaviour)
 	{
-		if(Behaviour is IInteractionHover) ((IInteractionHover)Behaviour).HoverInteraction(this);
+		if(behaviour is IInteractionHover) ((IInteractionHover)behaviour).HoverInteraction(this);
 	}
 }

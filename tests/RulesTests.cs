@@ -288,6 +288,20 @@ namespace GameTests
 			Assert.Equal(new[] { "Unable to find command Nope" }, errors);
 		}
 
+		class HoverProbe : MonoBehaviour, IInteractionHover
+		{
+			public int Hovers;
+			public void HoverInteraction(Performance performance) { Hovers++; }
+		}
+
+		[Fact]
+		public void Performance_SendHover_ReachesTheBehaviourGiven()
+		{
+			var probe = new GameObject("hovered").AddComponent<HoverProbe>();
+			new Performance().SendHover(probe);
+			Assert.Equal(1, probe.Hovers);
+		}
+
 		[Fact]
 		public void SimTime_SliceTakesFromTheFrontAndMovesTheRestOn()
 		{
