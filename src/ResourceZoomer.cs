@@ -96,9 +96,10 @@ public class ResourceZoomer : MonoBehaviour
         {
             float mu = modifier.Amount;
             // The count grows linearly up to 5, then by log base 1.5, so large amounts do not
-            // spawn huge bursts. For example, 5.5 gives 1.5 rounded up to 2, and 15 gives
-            // log1.5(10) = 5.68, so 5 + 5 = 10. An amount of exactly 5 gives 5.
-            int count = mu <= 5 ? Mathf.CeilToInt(mu) : (int)(Mathf.Log(mu - 5) / Mathf.Log(1.5f)) + 5;
+            // spawn huge bursts. For example, 5.2 gives log1.5(1.2) = 0.45, so 5 + 0 = 5, 6 gives
+            // log1.5(2) = 1.71, so 5 + 1 = 6, and 15 gives log1.5(11) = 5.91, so 5 + 5 = 10. An
+            // amount of exactly 5 gives 5.
+            int count = mu <= 5 ? Mathf.CeilToInt(mu) : (int)(Mathf.Log(mu - 4) / Mathf.Log(1.5f)) + 5;
 
             // This replaces the hit and end times but keeps StartTime.
             HitTime = modifier.StartTime;

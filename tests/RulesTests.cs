@@ -303,6 +303,14 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void ResourceZoomer_ModifierCount_GrowsPastFiveWithoutDropping()
+		{
+			Func<float, int> count = amount => new ResourceZoomer.ZoomInitData(null, Vector3.zero)
+				.SetModifier(new ResourceItem.Modifier { Amount = amount }).Count;
+			Assert.Equal(new[] { 3, 5, 5, 6, 10 }, new[] { 2.5f, 5f, 5.2f, 6f, 15f }.Select(count));
+		}
+
+		[Fact]
 		public void SimTime_SliceTakesFromTheFrontAndMovesTheRestOn()
 		{
 			var st = new SimTime(null, SimTime.IncomeTypes.Delivered) { OldTime = 100, NewTime = 110 };
