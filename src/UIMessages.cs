@@ -54,6 +54,12 @@ public class UIMessages : MonoBehaviour
                     item.IsActive = true;
                     item.ActivateTime = Time.time;
                 }
+                // An icon still hiding when its slot frees again comes back.
+                else if (!item.IsActive)
+                {
+                    item.IsActive = true;
+                    item.ActivateTime = Time.time;
+                }
             }
             else
             {

@@ -117,6 +117,24 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void Messages_AnIconPushedOutReturnsWhenASlotFrees()
+		{
+			using var t = TestGame.Start();
+			var tray = t.Game.GameUI.MessagesUI;
+			for (int i = 0; i < 3; i++)
+				tray.ShowMessage(new MessageItem());
+			Engine.Run(1f);
+			var oldest = tray.Instances[2];
+			tray.RemoveMessage(tray.Instances[1]);
+			Engine.Run(0.3f);
+			// A fourth pushes the oldest out while the removed one still hides; then its slot frees.
+			tray.ShowMessage(new MessageItem());
+			Engine.Run(1f);
+			Assert.True(oldest.IsActive);
+			Assert.Equal(Vector3.one, oldest.ItemUI.transform.localScale);
+		}
+
+		[Fact]
 		public void StringifyTime_ShowsTheUnitsOfEachFormat()
 		{
 			Func<double, UIGame.TimeFormat, string> s = (seconds, format) => UIGame.StringifyTime(TimeSpan.FromSeconds(seconds), format);
