@@ -332,7 +332,7 @@ public class HandPointer : MonoBehaviour
 			// Sprite position.
 			float easeIn = Easing.StatefulPowerInOut(t, Time.deltaTime / 0.3f, 1f, 2f);
 			spriteTr.localScale = Vector3.Lerp(spriteTr.localScale, Vector3.one, easeIn);
-			spriteTr.localPosition = Vector3.Lerp(spriteTr.localPosition, Vector3.one, easeIn);
+			spriteTr.localPosition = Vector3.Lerp(spriteTr.localPosition, spriteOffset.Z(spriteTr.localPosition.z), easeIn);
 
 		}
 
