@@ -152,9 +152,9 @@ public partial class UIGame : UIPage
     static double MinifyMagnitude(double amnt, double magnitude, string magnitudeSuffix, int maxDecimals = 1)
     {
         amnt = amnt / magnitude;
-        // Applies the same rounding as StringifyMagnitude without building text, so a change is
-        // only detected when the displayed value would differ.
-        return (maxDecimals < 2 || amnt >= 10d) ? (maxDecimals < 1 || amnt >= 100d) ? Math.Round(amnt) : Math.Round(amnt * 10d) / 10d : Math.Round(amnt * 100d) / 100d;
+        // Applies the same rounding as StringifyMagnitude without building text, then scales back
+        // by the magnitude, so a change is only detected when the displayed value would differ.
+        return ((maxDecimals < 2 || amnt >= 10d) ? (maxDecimals < 1 || amnt >= 100d) ? Math.Round(amnt) : Math.Round(amnt * 10d) / 10d : Math.Round(amnt * 100d) / 100d) * magnitude;
     }
 
     public static string StringifyValue(double amnt, bool fraction = false)
@@ -189,8 +189,8 @@ public partial class UIGame : UIPage
     {
         builder.Append(value.ToString("0"));
         // Inserts a comma every three digits from the right, e.g. 1234567 becomes "1,234,567". A
-        // leading minus sign is counted as a digit.
-        for (int i = builder.Length - 3; i > 0; i -= 3)
+        // leading minus sign is not counted as a digit.
+        for (int i = builder.Length - 3; i > (value < 0 ? 1 : 0); i -= 3)
         {
             builder.Insert(i, ',');
         }
