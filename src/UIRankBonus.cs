@@ -37,8 +37,8 @@ public class UIRankBonus : MonoBehaviour
     public void Select()
     {
         Line.Select(this);
-		AndroidJavaClass jc=new AndroidJavaClass("com.quararix.toutiaoads.Ads");
-		jc.CallStatic("ShowFullScreenVideo");
+		using (AndroidJavaClass jc=new AndroidJavaClass("com.quararix.toutiaoads.Ads"))
+			jc.CallStatic("ShowFullScreenVideo");
     }
 
     public void SetDim(float dim)

@@ -334,7 +334,8 @@ public class UITAlchemy : UITab
         NotifyModeChanged();
 
         // Ads {
-        new AndroidJavaClass("com.quararix.toutiaoads.Ads").CallStatic("ShowFullScreenVideo");
+        using (AndroidJavaClass jcAds = new AndroidJavaClass("com.quararix.toutiaoads.Ads"))
+            jcAds.CallStatic("ShowFullScreenVideo");
         // } Ads
     }
 

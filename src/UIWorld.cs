@@ -420,8 +420,8 @@ public class UIWorld : UIPage
             return;
 
         TAB_Rank.ToggleSelf();
-		AndroidJavaClass jcAds = new AndroidJavaClass("com.quararix.toutiaoads.Ads");
-		jcAds.CallStatic("ShowInteractionAd");
+		using (AndroidJavaClass jcAds = new AndroidJavaClass("com.quararix.toutiaoads.Ads"))
+			jcAds.CallStatic("ShowInteractionAd");
     }
 
     public void Prestige()
@@ -454,8 +454,8 @@ public class UIWorld : UIPage
         // Shop and rank tabs are sent back after every stage change.
         TAB_Shop.Manager.SendBack();
         TAB_Rank.Manager.SendBack();
-		AndroidJavaClass jcAds = new AndroidJavaClass("com.quararix.toutiaoads.Ads");
-		jcAds.CallStatic("ShowInteractionAd");
+		using (AndroidJavaClass jcAds = new AndroidJavaClass("com.quararix.toutiaoads.Ads"))
+			jcAds.CallStatic("ShowInteractionAd");
     }
 
     public void SetStage(int stageId)

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Java bridge (AndroidJavaClass, AndroidJavaObject): there is no Android here, so calls do nothing and return defaults.
 namespace UnityEngine
 {
-	public class AndroidJavaObject
+	public class AndroidJavaObject : System.IDisposable
 	{
 		public AndroidJavaObject(string className, params object[] args)
 		{
@@ -33,6 +33,10 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName)
 		{
 			return default(T);
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 
