@@ -302,6 +302,7 @@ public struct DynamicText
 	/// </summary>
 	public void BobblePivot(Vector2 pivot, float amount=0.1f, float rate=40f, float duration=0.4f)
 	{
+		if( !IsValid ) return;
 		float elap = TimeSinceChange;
 		if( elap < duration + 0.1f )
 		{
