@@ -54,7 +54,7 @@ public class UIDVLMD : MonoBehaviour
 		frameTimes.Add(Time.realtimeSinceStartup);
 
 		// Calculating the FPS.
-		float fps = frameTimes.Count / (frameTimes[frameTimes.Count - 1] - frameTimes[0]);
+		float fps = (frameTimes.Count - 1) / (frameTimes[frameTimes.Count - 1] - frameTimes[0]);
 
 		// Reporting the FPS.
 		this.TXT_FPSCounter.text = fps.ToString("0.0") + " fps";
