@@ -316,6 +316,28 @@ namespace GameTests
 			Assert.Equal(new[] { "Unable to find command Nope" }, errors);
 		}
 
+		class HoverProbe : MonoBehaviour, IInteractionHover
+		{
+			public int Hovers;
+			public void HoverInteraction(Performance performance) { Hovers++; }
+		}
+
+		[Fact]
+		public void Performance_SendHover_ReachesTheBehaviourGiven()
+		{
+			var probe = new GameObject("hovered").AddComponent<HoverProbe>();
+			new Performance().SendHover(probe);
+			Assert.Equal(1, probe.Hovers);
+		}
+
+		[Fact]
+		public void ResourceZoomer_ModifierCount_GrowsPastFiveWithoutDropping()
+		{
+			Func<float, int> count = amount => new ResourceZoomer.ZoomInitData(null, Vector3.zero)
+				.SetModifier(new ResourceItem.Modifier { Amount = amount }).Count;
+			Assert.Equal(new[] { 3, 5, 5, 6, 10 }, new[] { 2.5f, 5f, 5.2f, 6f, 15f }.Select(count));
+		}
+
 		[Fact]
 		public void SimTime_SliceTakesFromTheFrontAndMovesTheRestOn()
 		{

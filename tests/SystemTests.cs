@@ -295,6 +295,9 @@ namespace GameTests
 			Back(1f);
 			Assert.True(menu.IsActive);
 			Assert.Contains("[UIMenu] Login", Texts());
+			// The social buttons behind the first slide out to either side and stay shown.
+			Run(t, "wait 0.5");
+			Assert.Equal(new[] { -300f, 300f }, ((UIMenu)menu).Socials.Skip(1).Select(s => s.gameObject.activeSelf ? s.transform.localPosition.x : 0f));
 			Run(t, "click UIMenu.OpenLogin", "click UIMenu.OpenAchievements", "click UIMenu.OpenLeaderboard", "click UIMenu.ToggleBannerAds", "wait 1");
 			// No one can sign in here: nothing opens over the menu, which still offers a login.
 			Assert.Same(menu, t.Game.GameUI.Manager.Active);
@@ -349,6 +352,26 @@ namespace GameTests
 			}
 			Run(t, "wait 1");
 			Assert.DoesNotContain("Story line", t.Session.Status());
+		}
+
+		[Fact]
+		public void Speech_BeepsOnlyWithItsSoundOn()
+		{
+			using var t = TestGame.Start();
+			FinishTutorial(t);
+			var dialogs = t.Game.Coordinator.DialogManager;
+			var speaker = new GameObject("Speaker").AddComponent<DCharacter>();
+			var voice = new GameObject("Voice");
+			voice.AddComponent<AudioSource>();
+			speaker.SpeechAudio = voice.AddComponent<AudioSourceRandomizer>();
+			foreach (bool sound in new[] { false, true })
+			{
+				dialogs.BeginSpeech(new DCharacterVariant(speaker), dialogs.Templates[0], "Hello there.", -1, sound);
+				Run(t, "wait 1");
+				Assert.Equal(sound, speaker.SpeechAudio.Sources[0].isPlaying);
+				dialogs.CancelSpeech();
+				Run(t, "wait 1");
+			}
 		}
 
 		[Fact]

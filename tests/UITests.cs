@@ -104,6 +104,37 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void Tab_WithoutAButton_OpensWithItsSound_WhileItsManagerHasAMarker()
+		{
+			using var t = TestGame.Start();
+			Engine.Run(4f); // the welcome sequence has ended
+			var rank = t.Game.WorldUI.TAB_Rank;
+			var tabs = (GUITabManager)rank.Manager;
+			tabs.SelectedMarker = new GameObject("Marker").AddComponent<RectTransform>();
+			t.Session.Execute("click UIWorld.OpenLevel");
+			Assert.True(rank.IsActive);
+			Assert.True(tabs.TabOpen.Sources[0].isPlaying);
+		}
+
+		[Fact]
+		public void Messages_AnIconPushedOutReturnsWhenASlotFrees()
+		{
+			using var t = TestGame.Start();
+			var tray = t.Game.GameUI.MessagesUI;
+			for (int i = 0; i < 3; i++)
+				tray.ShowMessage(new MessageItem());
+			Engine.Run(1f);
+			var oldest = tray.Instances[2];
+			tray.RemoveMessage(tray.Instances[1]);
+			Engine.Run(0.3f);
+			// A fourth pushes the oldest out while the removed one still hides; then its slot frees.
+			tray.ShowMessage(new MessageItem());
+			Engine.Run(1f);
+			Assert.True(oldest.IsActive);
+			Assert.Equal(Vector3.one, oldest.ItemUI.transform.localScale);
+		}
+
+		[Fact]
 		public void StringifyTime_ShowsTheUnitsOfEachFormat()
 		{
 			Func<double, UIGame.TimeFormat, string> s = (seconds, format) => UIGame.StringifyTime(TimeSpan.FromSeconds(seconds), format);
