@@ -132,7 +132,7 @@ public class Anim_Merge : MonoBehaviour
         {
             for (int i = 0; i < tracks.Length; i++)
             {
-                ReturnFragment(tracks[i].Fragment);
+                if (tracks[i].Fragment != null) ReturnFragment(tracks[i].Fragment);
             }
         }
         if (NewTower != null && NewTower.Pivot != null && NewTower.enabled)
@@ -231,10 +231,10 @@ public class Anim_Merge : MonoBehaviour
                     itFragment = NewTower.GetFragmentLocation(track.NewFragment);
                 }
 
-                // A fragment with a null name is never shown; all fragments hide once the hold has
-                // passed.
+                // A fragment with a null name has no instance and is never shown; all fragments
+                // hide once the hold has passed.
                 bool fragActive = TimeSinceMerge < hold && isVisible && itFragment.Name != null;
-                goFragment.gameObject.SetActive(fragActive);
+                if (goFragment != null) goFragment.gameObject.SetActive(fragActive);
                 if (!fragActive) continue;
                 Vector3 position = itFragment.Position;
                 Quaternion rotation = itFragment.Rotation;
@@ -494,7 +494,7 @@ public class Anim_Merge : MonoBehaviour
                         itDiff = (itFragmentOld.Position - itFragmentNew.Position).sqrMagnitude;
                         if (itFragmentOld.Name != itFragmentNew.Name)
                         {
-                            int itCmpMin = Math.Min(itFragmentOld.Name.Length, itFragmentNew.Name.Length);
+                            int itCmpMin = Math.Min((itFragmentOld.Name ?? "").Length, (itFragmentNew.Name ?? "").Length);
                             int itCmp = 0;
                             for (; itCmp < itCmpMin; itCmp++)
                             {

@@ -29,12 +29,12 @@ public class TowerFragmentData : MonoBehaviour
 				Position = parent.TransformPoint(item.Position);
 				Rotation = parent.rotation * item.Rotation;
 			
-				// The world scale on each rotated axis is the length of the parent-transformed
-				// axis, multiplied by the item's own scale.
+				// The world scale on each of the item's axes is the length of that axis transformed
+				// by the parent, multiplied by the item's own scale.
 				Scale = Vector3.Scale
-                    (	new Vector3(parent.TransformVector(Rotation * Vector3.right).magnitude,
-									parent.TransformVector(Rotation * Vector3.up).magnitude,
-									parent.TransformVector(Rotation * Vector3.forward).magnitude),
+                    (	new Vector3(parent.TransformVector(item.Rotation * Vector3.right).magnitude,
+									parent.TransformVector(item.Rotation * Vector3.up).magnitude,
+									parent.TransformVector(item.Rotation * Vector3.forward).magnitude),
 						item.Scale);
             }	
 			else

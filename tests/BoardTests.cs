@@ -308,6 +308,34 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void MergeOfFragmentedTowers_FliesTheNamedPieces_AndSkipsUnnamedOnes()
+		{
+			using var t = Start();
+			var stage = Keep(t);
+			TowerType peasant = stage.TowerTypes.Towers[0], archer = stage.TowerTypes.Towers[1];
+			// Baked fragment data: each tower has a named and an unnamed piece, in opposite order.
+			BakedFragmentDataShared.Item Piece(string name) { return new BakedFragmentDataShared.Item { Name = name, Scale = Vector3.one, Rotation = Quaternion.identity }; }
+			peasant.BakedFragmentShared.Items = new[] { Piece("Roof"), Piece(null) };
+			archer.BakedFragmentShared.Items = new[] { Piece(null), Piece("Roof") };
+			archer.Prefab.BakedFragmentData.Parents = new[] { archer.Prefab.transform, archer.Prefab.transform };
+			var roof = new GameObject("Roof").AddComponent<TowerFragment>();
+			roof.MeshFilter = roof.gameObject.AddComponent<MeshFilter>();
+			roof.MeshRenderer = roof.gameObject.AddComponent<MeshRenderer>();
+			t.Game.Action.Anim_Merge.Fragments.Add(roof);
+			var a = Spawn(t, 0);
+			var b = Spawn(t, 0);
+			a.BakedFragmentData.Parents = new[] { a.transform, a.transform };
+			b.BakedFragmentData.Parents = new[] { b.transform, b.transform };
+
+			Run(t, "drag " + At(a) + " " + At(b), "wait 0.2");
+			Assert.Contains(t.Game.Action.Anim_Merge.transform.parent.GetComponentsInChildren<TowerFragment>(), f => f.name.StartsWith("Roof") && f.gameObject.activeSelf);
+			Run(t, "wait 2");
+
+			Assert.Equal(new[] { "Archer" }, Types(stage));
+			Assert.DoesNotContain(t.Session.AllLogs, l => l.StartsWith("[exception]"));
+		}
+
+		[Fact]
 		public void AutoMerge_ChainsTheResultIntoAnEqualTower_OnceUpgraded()
 		{
 			using var t = Start();

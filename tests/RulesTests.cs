@@ -188,6 +188,25 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void FragmentLocation_ScalesEachOfTheItemsAxesByItsParent()
+		{
+			var holder = new GameObject("holder");
+			holder.SetActive(false);
+			var tower = holder.AddComponent<ETower>();
+			tower.Type = holder.AddComponent<TowerType>();
+			tower.Type.BakedFragmentShared.Items = new[] { new BakedFragmentDataShared.Item { Name = "Roof", Rotation = Quaternion.identity, Scale = new Vector3(1f, 1f, 3f) } };
+			var parent = new GameObject("parent").transform;
+			parent.rotation = Quaternion.AngleAxis(90f, Vector3.forward);
+			parent.localScale = new Vector3(2f, 1f, 1f);
+			tower.BakedFragmentData.Parents = new[] { parent };
+
+			var location = new TowerFragmentData.FragmentLocation(0, tower);
+
+			Assert.Equal(parent.rotation, location.Rotation);
+			Assert.True((location.Scale - new Vector3(2f, 1f, 3f)).magnitude < 1e-4f, location.Scale.ToString());
+		}
+
+		[Fact]
 		public void ResourceSet_ArithmeticKeepsTheLeftCurrency()
 		{
 			var scraps = new ResourceSet(Currency.Standard, 2.5f);
