@@ -24,6 +24,8 @@ public class CameraManager : Singleton<CameraManager>
 
     private int clearRequiredCount;
 
+    private Color clearColour;
+
     private List<Modification> modifications = new List<Modification>();
     public float BoundsCorrectionFactor = 1f;
     public float BoundsCorrectionRate = 10f;
@@ -71,7 +73,7 @@ public class CameraManager : Singleton<CameraManager>
             return;
         }
         // With DurationIn 0 the modification is treated as fully faded in.
-        float single = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime - modification.DurationIn) / modification.DurationIn));
+        float single = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn));
         modification.DurationOut = duration;
         // StartTime is moved back so that the fade-out starts partway through, at the matching
         // weight.
@@ -244,9 +246,9 @@ public class CameraManager : Singleton<CameraManager>
         if (val && !old)
         {
             MainCamera.clearFlags = CameraClearFlags.SolidColor;
-            // The clear camera's colour is kept on the main camera while the required colour is
-            // shown, and is copied back when the count returns to zero.
-            MainCamera.backgroundColor = ClearCamera.backgroundColor;
+            // The clear camera's colour is kept aside while the required colour is shown, and is
+            // copied back when the count returns to zero.
+            clearColour = ClearCamera.backgroundColor;
             ClearCamera.backgroundColor = RequiredClearColour;
         }
 
@@ -254,7 +256,7 @@ public class CameraManager : Singleton<CameraManager>
         {
             if(old)
             {
-                ClearCamera.backgroundColor = MainCamera.backgroundColor;
+                ClearCamera.backgroundColor = clearColour;
                 MainCamera.clearFlags = CameraClearFlags.Nothing;
             }
         }
@@ -363,7 +365,8 @@ public class CameraManager : Singleton<CameraManager>
         }
 
         UpdateCameraEnableds();
-        UpdateBounds();
+        if (summation.ViewportRect.width > 0f)
+            UpdateBounds();
 
         if (summation.ViewportRect.width > 0f && this.MainCamera.isActiveAndEnabled)
         {
@@ -388,7 +391,7 @@ public class CameraManager : Singleton<CameraManager>
                 camera.cullingMask = firstCamera.cullingMask;
         }
 
-        this.OverlayCamera.gameObject.SetActive(this.HasOverlays);
+        this.OverlayCamera.gameObject.SetActive(this.HasOverlays || this.HasOpaqueOverlays);
     }
 
     public void Shake(float intensity, float duration)

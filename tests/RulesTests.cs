@@ -188,6 +188,48 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void CameraManager_EndsAFadeInFromItsWeight_RestoresTheClearColour_AndShowsAnOpaqueOverlay()
+		{
+			UnityEngine.Engine.Reset();
+			var holder = new GameObject("cameras");
+			holder.SetActive(false);
+			var cm = holder.AddComponent<CameraManager>();
+			Camera Cam(string name) { return new GameObject(name).AddComponent<Camera>(); }
+			cm.MainCamera = Cam("Main");
+			cm.UICamera = Cam("UI");
+			cm.OverlayCamera = Cam("Overlay");
+			cm.ClearCamera = Cam("Clear");
+			cm.ClearCamera.backgroundColor = Color.blue;
+			cm.CameraBounds = new UICameraBounds[0];
+			var stage = Cam("Stage");
+			stage.transform.position = new Vector3(0f, 10f, 0f);
+			stage.backgroundColor = Color.red;
+			cm.PushCamera(stage, -10f);
+			UnityEngine.Engine.Step();
+
+			// Ended halfway through a one-second fade-in, it fades out from half its offset.
+			var modification = cm.BeginModification(Vector3.up, Quaternion.identity, 1f, float.MaxValue);
+			UnityEngine.Engine.Run(0.5f);
+			cm.EndModification(ref modification, 1f);
+			cm.UpdateCamera();
+			Assert.Equal(10.5f, cm.MainCamera.transform.position.y, 3);
+
+			cm.NotifyClearRequired(true);
+			Assert.Equal(Color.black, cm.ClearCamera.backgroundColor);
+			cm.UpdateCamera();
+			cm.NotifyClearRequired(false);
+			Assert.Equal(Color.blue, cm.ClearCamera.backgroundColor);
+
+			// An opaque overlay alone hides the main and UI cameras and keeps the overlay camera on.
+			cm.NotifyOpaqueOverlay(cm, true);
+			cm.UpdateCamera();
+			Assert.Equal((false, false, true), (cm.MainCamera.enabled, cm.UICamera.enabled, cm.OverlayCamera.gameObject.activeSelf));
+			cm.NotifyOpaqueOverlay(cm, false);
+			cm.UpdateCamera();
+			Assert.False(cm.OverlayCamera.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void FragmentLocation_ScalesEachOfTheItemsAxesByItsParent()
 		{
 			var holder = new GameObject("holder");
