@@ -6,6 +6,7 @@ public class BakeVColor : MonoBehaviour
     public class Bake
     {
         public Color Color;
+        public Mesh Source;
         public Mesh Mesh;
     }
 
@@ -13,7 +14,7 @@ public class BakeVColor : MonoBehaviour
 
     /// <summary>
     /// Editor tool that replaces each non-white material colour with a vertex-coloured mesh copy,
-    /// shared by every renderer of the same colour.
+    /// shared by every renderer of the same mesh and colour.
     /// </summary>
     [ContextMenu("Bake VColor")]
     public void BakeColor()
@@ -31,9 +32,8 @@ public class BakeVColor : MonoBehaviour
             Mesh targetMesh = null;
             for (int j = 0; j < bakedMeshes.Count; j++)
             {
-                // Reuses are keyed only by colour, so two different meshes with the same colour
-                // get the first mesh's geometry.
-                if (bakedMeshes[j].Color == col)
+                // Reuses are keyed by source mesh and colour.
+                if (bakedMeshes[j].Color == col && bakedMeshes[j].Source == mesh)
                 {
                     targetMesh = bakedMeshes[j].Mesh;
                 }
@@ -44,6 +44,7 @@ public class BakeVColor : MonoBehaviour
 
                 // Copy vertices from old to avoid normal mismatch.
                 targetMesh.vertices = mesh.vertices;
+                targetMesh.normals = mesh.normals;
                 targetMesh.uv = mesh.uv;
                 Color[] colArray = new Color[targetMesh.vertices.Length];
                 for (int vi = 0; vi < colArray.Length; vi++)
@@ -59,7 +60,7 @@ public class BakeVColor : MonoBehaviour
                     targetMesh.SetTriangles(mesh.GetTriangles(vi), vi);
                 }
 
-                bakedMeshes.Add(new Bake() { Color = col, Mesh = targetMesh });
+                bakedMeshes.Add(new Bake() { Color = col, Source = mesh, Mesh = targetMesh });
             }
             // This changes the shared mesh asset reference on the filter, not a per-instance copy.
             filter.sharedMesh = targetMesh;

@@ -11,7 +11,7 @@ public static class CameraExt
     public static void Transform(this Camera from, Transform fitem, Camera to, Transform titem)
     {
         var p0 = from.WorldToScreenPoint(fitem.position);
-        var p1 = from.WorldToScreenPoint(fitem.position + fitem.transform.right);
+        var p1 = from.WorldToScreenPoint(fitem.position + from.transform.right);
         // ScreenToWorldPoint takes p0.z, the depth in front of 'from', as the depth in front of
         // 'to'.
         var cpos = to.ScreenToWorldPoint(p0);
@@ -29,7 +29,7 @@ public static class CameraExt
         
         titem.position = cpos;
         titem.localScale = fitem.localScale * (p/c) * (fs/cs);
-        titem.rotation = Quaternion.Inverse (from.transform.rotation) * to.transform.rotation * fitem.rotation;
+        titem.rotation = to.transform.rotation * Quaternion.Inverse (from.transform.rotation) * fitem.rotation;
     }
     
     /// <summary>
@@ -47,6 +47,6 @@ public static class CameraExt
         float cs = (s0-s1).magnitude;
         
         item.localScale *= fs/cs;
-        item.localRotation *= Quaternion.Inverse(from.transform.rotation) * to.transform.rotation;
+        item.rotation = to.transform.rotation * Quaternion.Inverse(from.transform.rotation) * item.rotation;
     }
 }

@@ -38,7 +38,10 @@ public static class UnityExt
 				instance.transform.SetSiblingIndex(component.transform.GetSiblingIndex());
 			}
 
-			SetLayer(instance.gameObject, parent.gameObject.layer, true);
+			if (inheritLayer)
+			{
+				SetLayer(instance.gameObject, parent.gameObject.layer, true);
+			}
 		}
 
 		if (enable)

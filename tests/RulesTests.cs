@@ -188,6 +188,48 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void InstantiateUnderAParent_TakesItsLayerOnlyWhenAskedTo()
+		{
+			var parent = new GameObject("parent");
+			parent.layer = 5;
+			var template = new GameObject("template");
+			template.layer = 3;
+			var child = new GameObject("child") { layer = 3 };
+			child.transform.SetParent(template.transform, false);
+
+			Transform kept = template.transform.Instantiate(parent.transform, true, false);
+			Transform taken = template.transform.Instantiate(parent.transform, true, true);
+
+			Assert.Equal((3, 3), (kept.gameObject.layer, kept.GetChild(0).gameObject.layer));
+			Assert.Equal((5, 5), (taken.gameObject.layer, taken.GetChild(0).gameObject.layer));
+		}
+
+		[Fact]
+		public void CameraTransform_KeepsTheItemsScreenSizeAndItsTurnRelativeToTheCamera()
+		{
+			UnityEngine.Engine.Reset();
+			Camera from = new GameObject("from").AddComponent<Camera>(), to = new GameObject("to").AddComponent<Camera>();
+			from.transform.rotation = Quaternion.AngleAxis(90f, Vector3.right);
+			to.transform.position = new Vector3(0f, 0f, 50f);
+			to.transform.rotation = Quaternion.AngleAxis(90f, Vector3.up);
+			// The item lies below the looking-down camera, its right axis tipped 60 degrees toward it.
+			Transform item = new GameObject("item").transform, copy = new GameObject("copy").transform;
+			item.position = new Vector3(0f, -10f, 0f);
+			item.rotation = Quaternion.AngleAxis(60f, Vector3.forward);
+
+			from.Transform(item, to, copy);
+
+			AssertNearly(new Vector3(10f, 0f, 50f), copy.position);
+			AssertNearly(Vector3.one, copy.localScale);
+			Assert.True(Quaternion.Angle(Quaternion.Inverse(from.transform.rotation) * item.rotation, Quaternion.Inverse(to.transform.rotation) * copy.rotation) < 0.1f);
+		}
+
+		static void AssertNearly(Vector3 expected, Vector3 actual)
+		{
+			Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
+		}
+
+		[Fact]
 		public void CameraManager_EndsAFadeInFromItsWeight_RestoresTheClearColour_AndShowsAnOpaqueOverlay()
 		{
 			UnityEngine.Engine.Reset();

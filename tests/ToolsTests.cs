@@ -128,20 +128,24 @@ namespace GameTests
 		public void BakeVColor_BakesNonWhiteMaterialColoursIntoSharedVertexColouredCopies()
 		{
 			var tool = Make<BakeVColor>("tool");
-			Mesh quad = Quad();
+			Mesh quad = Quad(), raised = Quad(1);
 			var red1 = Renderer("r1", quad, Mat(Color.red));
-			var red2 = Renderer("r2", Quad(1), Mat(Color.red));
+			var red2 = Renderer("r2", quad, Mat(Color.red));
+			var red3 = Renderer("r3", raised, Mat(Color.red));
 			var white = Renderer("w", quad, Mat(Color.white));
-			tool.MeshRenderers = new[] { red1, red2, white };
+			tool.MeshRenderers = new[] { red1, red2, red3, white };
 
 			tool.BakeColor();
 
 			Mesh baked = red1.GetComponent<MeshFilter>().sharedMesh;
 			Assert.NotSame(quad, baked);
 			Assert.Equal(quad.vertices, baked.vertices);
+			Assert.Equal(quad.normals, baked.normals);
 			Assert.Equal(quad.triangles, baked.triangles);
 			Assert.Equal(Enumerable.Repeat(Color.red, 4), baked.colors);
 			Assert.Same(baked, red2.GetComponent<MeshFilter>().sharedMesh);
+			// Another mesh of the same colour gets a copy of its own geometry.
+			Assert.Equal(raised.vertices, red3.GetComponent<MeshFilter>().sharedMesh.vertices);
 			Assert.Same(quad, white.GetComponent<MeshFilter>().sharedMesh);
 		}
 
