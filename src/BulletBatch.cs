@@ -132,7 +132,7 @@ public class BulletBatch : MonoBehaviour {
 				if (drawHits) {
 					for (int j = 0; j < Splats.Length; j++) {
 						var obj = Splats[j];
-						obj.transform.position = impactPos.XZ().Y(.1f);
+						obj.transform.position = transform.TransformPoint(impactPos).XZ().Y(.1f);
 						obj.Emit(5);
 					}
 				}

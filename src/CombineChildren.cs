@@ -69,8 +69,8 @@ public class CombineChildren : MonoBehaviour
 				// Meshes without normals get up-facing ones so the normals list keeps its length.
 				normals.AddRange(tmesh.vertices.Select(v => Vector3.up).ToArray());
 			}
-			// Expects one UV per vertex; otherwise the lists fall out of step.
-			texCoords.AddRange(tmesh.uv);
+			// Meshes without UVs get zero ones so the UV list keeps its length.
+			texCoords.AddRange(tmesh.uv.Length > 0 ? tmesh.uv : new Vector2[tmesh.vertexCount]);
 
 			Vector3 wx = ttransform.MultiplyVector(Vector3.right);
 			Vector3 wy = ttransform.MultiplyVector(Vector3.up);

@@ -37,6 +37,7 @@ public class NormalProcessor : MonoBehaviour
                 dictionary[vector5] = b;
             }
         }
+        Vector3[] flat = (Vector3[])array.Clone();
         for (int k = 0; k < triangles.Length; k += 3)
         {
             for (int l = 0; l < 3; l++)
@@ -47,7 +48,7 @@ public class NormalProcessor : MonoBehaviour
                 dictionary.TryGetValue(vector6, out vector7);
                 // Blend: the last written face normal plus the averaged position sum, normalized,
                 // lands halfway between flat and smooth.
-                array[num4] = (array[num4] + vector7.normalized).normalized;
+                array[num4] = (flat[num4] + vector7.normalized).normalized;
             }
         }
         mesh.normals = array;

@@ -60,11 +60,12 @@ public class Patron : MonoBehaviour
         }
 
         AnimatorStateInfo info = Animator.GetNextAnimatorStateInfo(0);
+        AnimatorStateInfo current = Animator.GetCurrentAnimatorStateInfo(0);
         if (departure < arrDuration)
         {
             // Fades in during the first arrDuration of the cycle, with alpha rising from 0 to 1.
             float time = Mathf.Clamp01(departure / arrDuration);
-            if (!info.IsName("Start"))
+            if (!info.IsName("Start") && !current.IsName("Start"))
             {
                 Animator.Play("Start", 0, time);
             }
@@ -77,7 +78,7 @@ public class Patron : MonoBehaviour
             // Fades out during the last lvDuration before the next income, reaching 0 when it
             // arrives.
             float time = Mathf.Clamp01(1f - arrival / lvDuration);
-            if (!info.IsName("Leave"))
+            if (!info.IsName("Leave") && !current.IsName("Leave"))
             {
                 Animator.CrossFade("Leave", 0.1f, 0, time);
             }
@@ -86,6 +87,17 @@ public class Patron : MonoBehaviour
         }
 
         SetAlpha(alpha);
+    }
+
+    public void OnDestroy()
+    {
+        if (fadeMaterial != null)
+        {
+            for (int i = 0; i < fadeMaterial.Length; i++)
+            {
+                Destroy(fadeMaterial[i]);
+            }
+        }
     }
 
     private void SetAlpha(float alpha)

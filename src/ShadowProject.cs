@@ -57,7 +57,7 @@ public class ShadowProject : MonoBehaviour
                     targetHeight /= _directions.Length;
                 }
                 else
-                    targetHeight = Raycast.SampleHeight(transform.position);
+                    targetHeight = Raycast.SampleHeight(pos);
                 // Clamped at zero, so the shadow never sinks below the ground plane.
                 targetHeight	= Mathf.Max(0, targetHeight);
                 
