@@ -197,6 +197,109 @@ namespace GameTests
 		}
 
 		[Fact]
+		public void InstantiateUnderAParent_TakesItsLayerOnlyWhenAskedTo()
+		{
+			var parent = new GameObject("parent");
+			parent.layer = 5;
+			var template = new GameObject("template");
+			template.layer = 3;
+			var child = new GameObject("child") { layer = 3 };
+			child.transform.SetParent(template.transform, false);
+
+			Transform kept = template.transform.Instantiate(parent.transform, true, false);
+			Transform taken = template.transform.Instantiate(parent.transform, true, true);
+
+			Assert.Equal((3, 3), (kept.gameObject.layer, kept.GetChild(0).gameObject.layer));
+			Assert.Equal((5, 5), (taken.gameObject.layer, taken.GetChild(0).gameObject.layer));
+		}
+
+		[Fact]
+		public void CameraTransform_KeepsTheItemsScreenSizeAndItsTurnRelativeToTheCamera()
+		{
+			UnityEngine.Engine.Reset();
+			Camera from = new GameObject("from").AddComponent<Camera>(), to = new GameObject("to").AddComponent<Camera>();
+			from.transform.rotation = Quaternion.AngleAxis(90f, Vector3.right);
+			to.transform.position = new Vector3(0f, 0f, 50f);
+			to.transform.rotation = Quaternion.AngleAxis(90f, Vector3.up);
+			// The item lies below the looking-down camera, its right axis tipped 60 degrees toward it.
+			Transform item = new GameObject("item").transform, copy = new GameObject("copy").transform;
+			item.position = new Vector3(0f, -10f, 0f);
+			item.rotation = Quaternion.AngleAxis(60f, Vector3.forward);
+
+			from.Transform(item, to, copy);
+
+			AssertNearly(new Vector3(10f, 0f, 50f), copy.position);
+			AssertNearly(Vector3.one, copy.localScale);
+			Assert.True(Quaternion.Angle(Quaternion.Inverse(from.transform.rotation) * item.rotation, Quaternion.Inverse(to.transform.rotation) * copy.rotation) < 0.1f);
+		}
+
+		static void AssertNearly(Vector3 expected, Vector3 actual)
+		{
+			Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual);
+		}
+
+		[Fact]
+		public void CameraManager_EndsAFadeInFromItsWeight_RestoresTheClearColour_AndShowsAnOpaqueOverlay()
+		{
+			UnityEngine.Engine.Reset();
+			var holder = new GameObject("cameras");
+			holder.SetActive(false);
+			var cm = holder.AddComponent<CameraManager>();
+			Camera Cam(string name) { return new GameObject(name).AddComponent<Camera>(); }
+			cm.MainCamera = Cam("Main");
+			cm.UICamera = Cam("UI");
+			cm.OverlayCamera = Cam("Overlay");
+			cm.ClearCamera = Cam("Clear");
+			cm.ClearCamera.backgroundColor = Color.blue;
+			cm.CameraBounds = new UICameraBounds[0];
+			var stage = Cam("Stage");
+			stage.transform.position = new Vector3(0f, 10f, 0f);
+			stage.backgroundColor = Color.red;
+			cm.PushCamera(stage, -10f);
+			UnityEngine.Engine.Step();
+
+			// Ended halfway through a one-second fade-in, it fades out from half its offset.
+			var modification = cm.BeginModification(Vector3.up, Quaternion.identity, 1f, float.MaxValue);
+			UnityEngine.Engine.Run(0.5f);
+			cm.EndModification(ref modification, 1f);
+			cm.UpdateCamera();
+			Assert.Equal(10.5f, cm.MainCamera.transform.position.y, 3);
+
+			cm.NotifyClearRequired(true);
+			Assert.Equal(Color.black, cm.ClearCamera.backgroundColor);
+			cm.UpdateCamera();
+			cm.NotifyClearRequired(false);
+			Assert.Equal(Color.blue, cm.ClearCamera.backgroundColor);
+
+			// An opaque overlay alone hides the main and UI cameras and keeps the overlay camera on.
+			cm.NotifyOpaqueOverlay(cm, true);
+			cm.UpdateCamera();
+			Assert.Equal((false, false, true), (cm.MainCamera.enabled, cm.UICamera.enabled, cm.OverlayCamera.gameObject.activeSelf));
+			cm.NotifyOpaqueOverlay(cm, false);
+			cm.UpdateCamera();
+			Assert.False(cm.OverlayCamera.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void FragmentLocation_ScalesEachOfTheItemsAxesByItsParent()
+		{
+			var holder = new GameObject("holder");
+			holder.SetActive(false);
+			var tower = holder.AddComponent<ETower>();
+			tower.Type = holder.AddComponent<TowerType>();
+			tower.Type.BakedFragmentShared.Items = new[] { new BakedFragmentDataShared.Item { Name = "Roof", Rotation = Quaternion.identity, Scale = new Vector3(1f, 1f, 3f) } };
+			var parent = new GameObject("parent").transform;
+			parent.rotation = Quaternion.AngleAxis(90f, Vector3.forward);
+			parent.localScale = new Vector3(2f, 1f, 1f);
+			tower.BakedFragmentData.Parents = new[] { parent };
+
+			var location = new TowerFragmentData.FragmentLocation(0, tower);
+
+			Assert.Equal(parent.rotation, location.Rotation);
+			Assert.True((location.Scale - new Vector3(2f, 1f, 3f)).magnitude < 1e-4f, location.Scale.ToString());
+		}
+
+		[Fact]
 		public void ResourceSet_ArithmeticKeepsTheLeftCurrency()
 		{
 			var scraps = new ResourceSet(Currency.Standard, 2.5f);
