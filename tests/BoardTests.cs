@@ -94,6 +94,8 @@ namespace GameTests
 		{
 			using var t = Start();
 			var stage = Keep(t);
+			// No bird flies over the board to take a tap meant for what lies below.
+			t.Game.Earth.PhoenixManager.enabled = false;
 			foreach (var slot in t.Game.Coordinator.Tutorial.Slots0.Concat(t.Game.Coordinator.Tutorial.Slots1))
 				slot.gameObject.SetActive(true);
 			while (stage.BoxSpawner.CreateBox() != null) { }
