@@ -336,13 +336,14 @@ public static class TextExt
 	}
 
 	/// <summary>
-	/// Rounds exactly as StringifyMagnitude does, so equal text means equal numbers.
+	/// Rounds exactly as StringifyMagnitude does, then scales back by the magnitude, so equal text
+	/// means equal numbers.
 	/// </summary>
 	static double MinifyMagnitude(double amnt, double magnitude, string magnitudeSuffix, int maxDecimals=1)
 	{
 		amnt /= magnitude;
 		int atMagnitude = maxDecimals;
-		return atMagnitude >= 2 && amnt < 10? System.Math.Round(amnt * 100) / 100 : (atMagnitude >= 1 && amnt < 100? System.Math.Round(amnt * 10) / 10 : System.Math.Round(amnt));
+		return (atMagnitude >= 2 && amnt < 10? System.Math.Round(amnt * 100) / 100 : (atMagnitude >= 1 && amnt < 100? System.Math.Round(amnt * 10) / 10 : System.Math.Round(amnt))) * magnitude;
 	}
 
 	public static string StringifyValue(double amnt, bool fraction=false)
