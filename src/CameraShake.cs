@@ -15,7 +15,7 @@ public class CameraShake : MonoBehaviour
     /// </summary>
     public Vector3 GetShake(float time)
     {
-        Vector3 vector3 = Vector3.zero;
+        Vector3 shake = Vector3.zero;
         for (int i = 0; i < this.Shakes.Count; i++)
         {
             ShakeInstance item = this.Shakes[i];
@@ -28,35 +28,35 @@ public class CameraShake : MonoBehaviour
             }
             else
             {
-                float single = Time.time - item.StartTime;
-                if (single > 0f)
+                float elapsed = Time.time - item.StartTime;
+                if (elapsed > 0f)
                 {
-                    float single1 = Mathf.Clamp01(single / item.Duration);
+                    float progress = Mathf.Clamp01(elapsed / item.Duration);
                     // Each axis uses a different frequency, so the motion does not follow a
                     // straight line.
-                    Vector3 vector31 = new Vector3(Mathf.Sin(single * 60f), Mathf.Sin(single * 65f), Mathf.Sin(single * 70f));
+                    Vector3 noise = new Vector3(Mathf.Sin(elapsed * 60f), Mathf.Sin(elapsed * 65f), Mathf.Sin(elapsed * 70f));
                     // Rnd runs from 0 to 15, and its low three bits flip the sign of each axis, so
                     // shakes started together do not line up.
                     if ((item.Rnd & 1) != 0)
                     {
-                        vector31.x = vector31.x * -1f;
+                        noise.x = noise.x * -1f;
                     }
                     if ((item.Rnd & 2) != 0)
                     {
-                        vector31.y = vector31.y * -1f;
+                        noise.y = noise.y * -1f;
                     }
                     if ((item.Rnd & 4) != 0)
                     {
-                        vector31.z = vector31.z * -1f;
+                        noise.z = noise.z * -1f;
                     }
                     // The swing term is t(1-t)² / 0.4. It peaks at t = 1/3, where it is about 0.37
                     // times the swing, and is zero at both ends. The noise falls off from
                     // Intensity to 0 over the duration.
-                    vector3 += ((((item.Swing * single1) * (1f - single1)) * (1f - single1)) / 0.4f) + (vector31 * Easing.PowerIn(item.Intensity, 0f, 2f, single1));
+                    shake += ((((item.Swing * progress) * (1f - progress)) * (1f - progress)) / 0.4f) + (noise * Easing.PowerIn(item.Intensity, 0f, 2f, progress));
                 }
             }
         }
-        return vector3;
+        return shake;
     }
 
     /// <summary>
