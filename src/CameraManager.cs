@@ -73,11 +73,11 @@ public class CameraManager : Singleton<CameraManager>
             return;
         }
         // With DurationIn 0 the modification is treated as fully faded in.
-        float single = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn));
+        float weight = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn));
         modification.DurationOut = duration;
         // StartTime is moved back so that the fade-out starts partway through, at the matching
         // weight.
-        modification.StartTime = Time.time - modification.DurationIn - ((1f - single) * modification.DurationOut);
+        modification.StartTime = Time.time - modification.DurationIn - ((1f - weight) * modification.DurationOut);
         modification = null;
     }
 
