@@ -487,10 +487,6 @@ public class CameraManager : Singleton<CameraManager>
 
     public class CameraSummationStack : SummationStack<Camera, CameraManager.CameraSummation>
     {
-        private static CameraSummationStack.AppendDelegate appendFunction;
-
-        private static CameraSummationStack.EaseFunctionDelegate easeFunction;
-
         public CameraSummationStack() : base(CameraSummation.Aggregate, EaseInOut)
         {
         }
