@@ -226,7 +226,7 @@ public class CameraManager : Singleton<CameraManager>
                 fullRect = theBounds.FullRect;
             }
 
-            // Make sure our szory isn t zero pixels high
+            // Make sure our rect isn't zero pixels high
             currentRect.height = Mathf.Max(currentRect.height, 8f / Screen.height);
 
             this.MainCamera.rect = currentRect;
