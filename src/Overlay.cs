@@ -46,7 +46,7 @@ public class Overlay : UIPage
             // The dim is added once, from the activation time onward, and held with a
             // near-infinite duration until RemoveDim.
             this.dimInstance = this.DimStack.AddInstance(this.DimColour, 0.5f, 0.5f, 0.3f);
-            this.dimInstance.Duration = 3.40282347E+38f;
+            this.dimInstance.Duration = float.MaxValue;
         }
     }
 
