@@ -56,7 +56,7 @@ public class CombineChildren : MonoBehaviour
 		public void Append(Matrix4x4 space, Mesh tmesh, Material[] tmaterials, Vector3 critAxis, float critPreservation = 2)
 		{
 			// Offset that rebases this mesh's indices past the vertices already added.
-			int ordigin = vertices.Count;
+			int vertexOffset = vertices.Count;
 			Matrix4x4 ttransform = space;
 
 			vertices.AddRange(tmesh.vertices.Select(v => ttransform.MultiplyPoint3x4(v)).ToArray());
@@ -92,9 +92,9 @@ public class CombineChildren : MonoBehaviour
 				int[] indices = tmesh.GetIndices(group);
 				for (int i = 0; i < indices.Length; i += 3)
 				{
-					int a = indices[i + 0] + ordigin;
-					int b = indices[i + 1] + ordigin;
-					int c = indices[i + 2] + ordigin;
+					int a = indices[i + 0] + vertexOffset;
+					int b = indices[i + 1] + vertexOffset;
+					int c = indices[i + 2] + vertexOffset;
 
 					if (critPreservation < 1f)
 					{
@@ -127,18 +127,18 @@ public class CombineChildren : MonoBehaviour
 
 			// Drops the new vertices that culling left unreferenced and shifts higher indices
 			// down. The v-- re-checks the slot that moved in.
-			for (int v = ordigin; v < vertices.Count; v++)
+			for (int v = vertexOffset; v < vertices.Count; v++)
 			{
-				bool emtpy = false;
+				bool used = false;
 				for (int group = 0; group < batches.Count; group++)
 				{
 					Batch batch = batches[group];
 					if (batch.Indices.Contains(v))
 					{
-						emtpy = true;
+						used = true;
 					}
 				}
-				if (!emtpy)
+				if (!used)
 				{
 					vertices.RemoveAt(v);
 					normals.RemoveAt(v);
