@@ -45,9 +45,7 @@ public class CombineInplace : MonoBehaviour
 
 			CombineChildren.Combiner combiner = new CombineChildren.Combiner();
 			combiner.RequireMaterials(renderer.sharedMaterials);
-			Vector3 critAxis;
-			Vector3 kb = (filter.transform.position - critpos);
-			critAxis = kb.normalized;
+			Vector3 critAxis = (filter.transform.position - critpos).normalized;
 			// Identity keeps the mesh in the node's own space, so the axis is moved into that
 			// space instead.
 			combiner.Append(Matrix4x4.identity, filter.sharedMesh, renderer.sharedMaterials, filter.transform.InverseTransformDirection(critAxis), CriticalPreservation);
