@@ -50,9 +50,8 @@ public class StageTransition : MonoBehaviour
 	public Matrix4x4 GetInterfaceMatrix(Interface iface)
 	{
 		var sceneToIface = transform.worldToLocalMatrix * iface.Pivot.localToWorldMatrix;
-		var newtoStage = sceneToIface;
 
-		return newtoStage;
+		return sceneToIface;
 	}
 
 	/// <summary>
