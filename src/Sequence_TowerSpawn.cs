@@ -108,12 +108,12 @@ public class Sequence_TowerSpawn : UIPage
 
         // It spins one full turn from 0.3 s to 2.0 s, and its 40 degree tilt levels out from 1.5 s
         // to 2.5 s.
-        float t20 = Easing.PowerInOut(1.0f, 0.0f, 3.0f,
+        float spin = Easing.PowerInOut(1.0f, 0.0f, 3.0f,
             Mathf.InverseLerp(0.3f, 2.0f, TimeSinceActivation));
-        float t10 = Easing.PowerInOut(1.0f, 0.0f, 3.0f,
+        float tilt = Easing.PowerInOut(1.0f, 0.0f, 3.0f,
             Mathf.InverseLerp(1.5f, 2.5f, TimeSinceActivation));
-        Tower.transform.localRotation = Quaternion.AngleAxis(40.0f * t10, camera.transform.right) *
- Quaternion.AngleAxis(360.0f * t20, Vector3.up);
+        Tower.transform.localRotation = Quaternion.AngleAxis(40.0f * tilt, camera.transform.right) *
+ Quaternion.AngleAxis(360.0f * spin, Vector3.up);
 
         // The glow fades in over 0 to 0.2 s and out over 0.2 to 0.4 s.
         Glow.color = Glow.color.SetA(
