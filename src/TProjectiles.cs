@@ -11,7 +11,7 @@ public class TAttack : MonoBehaviour
     {
     }
 
-    public virtual void SetTime(double timeSinceHit, float shootDur, float shootInterval, Enemy enemy, Vector3 pivotPos)
+    public virtual void SetTime(double timeTillHit, float shootDur, float shootInterval, Enemy enemy, Vector3 pivotPos)
     {
     }
 }
