@@ -44,8 +44,8 @@ public class SGStripGen : MonoBehaviour
 		for (; min < max; min += 30 * Mathf.Deg2Rad)
 		{
 			// A new strip's Exit is matched to the previous strip's Entry so the joins line up.
-			var prev = GetRandomStrip(strips.Count <= 0 ? null : strips[strips.Count - 1].Entry);
-			var inst = UnityExt.Instantiate(prev, prev.transform.parent, true, true);
+			var stripType = GetRandomStrip(strips.Count <= 0 ? null : strips[strips.Count - 1].Entry);
+			var inst = UnityExt.Instantiate(stripType, stripType.transform.parent, true, true);
 			inst.Initialise(UnityEngine.Random.Range(0, int.MaxValue));
 			inst.transform.localRotation = Quaternion.AngleAxis(min * Mathf.Rad2Deg, Vector3.right);
 			strips.Add(inst);
