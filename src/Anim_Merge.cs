@@ -436,10 +436,10 @@ public class Anim_Merge : MonoBehaviour
     {
         int totalOld = GetOldFragmentCount();
         int totalNew = GetNewFragmentCount();
-        Track[] self = new Track[Mathf.Max(totalNew, totalOld)];
-        for (int i = 0; i < self.Length; i++)
+        Track[] result = new Track[Mathf.Max(totalNew, totalOld)];
+        for (int i = 0; i < result.Length; i++)
         {
-            self[i] = new Track()
+            result[i] = new Track()
             {
                 OldFragment = -1,
                 NewFragment = (i >= totalNew ? -1 : i),
@@ -463,7 +463,7 @@ public class Anim_Merge : MonoBehaviour
         {
             indexMatch[i] = -1;
         }
-        for (int i = 0; i < self.Length; i++)
+        for (int i = 0; i < result.Length; i++)
         {
             indexMatchFree.Add(i);
         }
@@ -472,19 +472,19 @@ public class Anim_Merge : MonoBehaviour
         for (int j = 0; j < totalOld; j++)
         {
             float diffMin = 0;
-            int fmt1 = -1;
-            int fmt2 = -1;
+            int bestOldId = -1;
+            int bestTrackId = -1;
 
             for (int i = 0; i < totalOld; i++)
             {
                 TowerFragmentData.FragmentLocation itFragmentOld = itFragmentsOld[i];
                 if (indexMatch[i] != -1) continue;
                 float itDiffMin = float.MaxValue;
-                int itFmt2 = -1;
-                for (int ix = indexMatchFree.Count > 0 ? indexMatchFree.Count : self.Length, k = 0; k < ix; k++)
+                int itBestTrackId = -1;
+                for (int ix = indexMatchFree.Count > 0 ? indexMatchFree.Count : result.Length, k = 0; k < ix; k++)
                 {
-                    int ixFmt = indexMatchFree.Count > 0 ? indexMatchFree[k] : k;
-                    Track track = self[ixFmt];
+                    int itTrackId = indexMatchFree.Count > 0 ? indexMatchFree[k] : k;
+                    Track track = result[itTrackId];
                     // Tracks with no new fragment cost 10000 plus random jitter, so they are only
                     // chosen when nothing else is left, and the jitter spreads ties.
                     float itDiff = 10000f;
@@ -512,40 +512,40 @@ public class Anim_Merge : MonoBehaviour
                     if (itDiff < itDiffMin)
                     {
                         itDiffMin = itDiff;
-                        itFmt2 = ixFmt;
+                        itBestTrackId = itTrackId;
                     }
                 }
-                if (fmt2 == -1 || itDiffMin < diffMin)
+                if (bestTrackId == -1 || itDiffMin < diffMin)
                 {
                     diffMin = itDiffMin;
-                    fmt1 = i;
-                    fmt2 = itFmt2;
+                    bestOldId = i;
+                    bestTrackId = itBestTrackId;
                 }
             }
 
             // Stops once no unmatched old fragment remains.
-            if (fmt2 == -1)
+            if (bestTrackId == -1)
             {
                 break;
             }
 
-            indexMatch[fmt1] = fmt2;
-            self[fmt2].OldFragment = fmt1;
-            indexMatchFree.Remove(fmt2);
+            indexMatch[bestOldId] = bestTrackId;
+            result[bestTrackId].OldFragment = bestOldId;
+            indexMatchFree.Remove(bestTrackId);
         }
 
         // Assemble the data, clone fragments.
-        for (int i = 0; i < self.Length; i++)
+        for (int i = 0; i < result.Length; i++)
         {
             string fragmentName;
-            if (self[i].OldFragment >= 0)
+            if (result[i].OldFragment >= 0)
             {
-                var itFragment = GetOldFragmentById(self[i].OldFragment);
+                var itFragment = GetOldFragmentById(result[i].OldFragment);
                 fragmentName = itFragment.Name;
             }
             else
             {
-                var itFragment = GetNewFragmentById(self[i].NewFragment);
+                var itFragment = GetNewFragmentById(result[i].NewFragment);
                 fragmentName = itFragment.Name;
             }
             if (fragmentName == null) continue;
@@ -554,9 +554,9 @@ public class Anim_Merge : MonoBehaviour
             // A name with no matching prefab falls back to a random prefab from the list.
             if (goFragment == null) goFragment = Fragments[UnityEngine.Random.Range(0, Fragments.Count)];
             var goFragmentInstance = RequireFragment(goFragment);
-            self[i].Fragment = goFragmentInstance;
+            result[i].Fragment = goFragmentInstance;
         }
-        return self;
+        return result;
     }
 
     private void ReturnFragment(TowerFragment fragment)
