@@ -72,10 +72,9 @@ public class Sequence_StageTransition : UnityEngine.MonoBehaviour
 		Game game = Scene.Instance.Game;
 		WEarth world = game.World as WEarth;
 		CameraManager cameraMgr = Scene.Instance.CameraManager;
-		UnityEngine.Color c = UnityEngine.Color.clear;
 		// The white overlay is strongest, at 0.8, at StageIdF 2.5, and fades to zero at 2.0 and
 		// 3.0.
-		c = UnityEngine.Color.white.SetA(UnityEngine.Mathf.Lerp(0.8f, 0.0f, UnityEngine.Mathf.Abs((world.StageIdF - 2.5f) / 0.5f)));
+		UnityEngine.Color c = UnityEngine.Color.white.SetA(UnityEngine.Mathf.Lerp(0.8f, 0.0f, UnityEngine.Mathf.Abs((world.StageIdF - 2.5f) / 0.5f)));
 		if (c.a > 0)
 		{
 			if (colourOverlay == null)
