@@ -144,7 +144,7 @@ public class Sequence_StageTransition : UnityEngine.MonoBehaviour
 			}
 			// This is the progress from the entry stage to the exit stage. For example, StageIdF
 			// 1.25 between stages 1 and 2 gives 0.25.
-			float lt = (world.StageIdF - i0) / (float)(i1 - i0);
+			float lt = (world.StageIdF - i0) / (i1 - i0);
 			bool isMax = lt > currentTransition.CriticalLerp;
 			// Past CriticalLerp the camera and transition switch over to the exit stage.
 			int sId = isMax ? i1 : i0;
