@@ -254,59 +254,59 @@ public class ResourceZoomer : MonoBehaviour
             // reaches P1 itself.
             float t = 1.0f - Mathf.Pow(1.0f - (float)i / (float)count, 1.0f);
 
-            Instance temporary = default(Instance);
-            temporary.StartTime = data.StartTime;
+            Instance instance = default(Instance);
+            instance.StartTime = data.StartTime;
             // Arrivals are staggered evenly from HitTime to EndTime. For example, 3 visuals over
             // HitTime 0.5 and EndTime 1.0 end at 0.5, 0.75 and 1.0.
-            temporary.EndTime = count <= 1 ? data.EndTime :
+            instance.EndTime = count <= 1 ? data.EndTime :
                 data.HitTime + dEnd * i / Mathf.Max(1, count - 1);
 
             int id = Random.Range(0, VisualsPrefabs.Length);
             var pool = GetPool(id);
             if (pool != null && pool.Count > 0)
             {
-                temporary.Visuals = pool[pool.Count - 1];
+                instance.Visuals = pool[pool.Count - 1];
                 pool.RemoveAt(pool.Count - 1);
 
                 // A pooled transform may still hold the scale and rotation of an earlier flight,
                 // so both are reset to the prefab's.
-                temporary.Visuals.localScale = VisualsPrefabs[id].localScale;
-                temporary.Visuals.localRotation = VisualsPrefabs[id].localRotation;
+                instance.Visuals.localScale = VisualsPrefabs[id].localScale;
+                instance.Visuals.localRotation = VisualsPrefabs[id].localRotation;
             }
             else
             {
-                temporary.Visuals =
+                instance.Visuals =
                     UnityExt.Instantiate(VisualsPrefabs[id], transform, true);
             }
 
             if (!DoRotation)
             {
-                temporary.Visuals.rotation = data.ReferenceCamera.transform.rotation * VisualsPrefabs[id].localRotation;
+                instance.Visuals.rotation = data.ReferenceCamera.transform.rotation * VisualsPrefabs[id].localRotation;
             }
 
-            temporary.VisualsPrefabId = id;
-            temporary.Visuals.gameObject.SetLayer(data.ReferenceCamera.gameObject.layer, false);
+            instance.VisualsPrefabId = id;
+            instance.Visuals.gameObject.SetLayer(data.ReferenceCamera.gameObject.layer, false);
             // The visual stays hidden until its StartTime; LateUpdate shows it.
-            temporary.Visuals.gameObject.SetActive(false);
+            instance.Visuals.gameObject.SetActive(false);
 
-            temporary.StartPosition = Vector3.Lerp(data.P0, data.P1, t) + Random.insideUnitSphere * data.PRadius;
-            temporary.Visuals.transform.position = temporary.StartPosition;
-            temporary.Swing =
+            instance.StartPosition = Vector3.Lerp(data.P0, data.P1, t) + Random.insideUnitSphere * data.PRadius;
+            instance.Visuals.transform.position = instance.StartPosition;
+            instance.Swing =
                 Vector3.Scale(Random.insideUnitSphere, spread) + data.Swing;
 
             // The default BounceSpread is not zero, so bounce is on unless both vectors are set to
             // zero. With BounceDuration left at 0, LateUpdate skips the bounce.
             if (data.BounceOffset != Vector3.zero || data.BounceSpread != Vector3.zero)
             {
-                temporary.BounceOffset = data.BounceOffset + Vector3.Scale(data.BounceSpread, Random.insideUnitSphere);
-                temporary.BounceRotation =
+                instance.BounceOffset = data.BounceOffset + Vector3.Scale(data.BounceSpread, Random.insideUnitSphere);
+                instance.BounceRotation =
                     Quaternion.AngleAxis(Random.Range(-500, 500), Vector3.up) * 
                     Quaternion.AngleAxis(Random.Range(+90, +360), Vector3.right);
                 // The bounce takes 40 to 60 percent of the swing time before the hit.
-                temporary.BounceDuration = dHit * Random.Range(0.4f, 0.6f);
+                instance.BounceDuration = dHit * Random.Range(0.4f, 0.6f);
             }
 
-            group.Instances.Add(temporary);
+            group.Instances.Add(instance);
         }
 
         groups.Add(group);
