@@ -252,7 +252,7 @@ public class ResourceZoomer : MonoBehaviour
         {
             // The exponent is 1, so t = i / count. It spreads starts along P0 to P1 and never
             // reaches P1 itself.
-            float t = 1.0f - Mathf.Pow(1.0f - (float)i / (float)count, 1.0f);
+            float t = 1.0f - Mathf.Pow(1.0f - (float)i / count, 1.0f);
 
             Instance instance = default(Instance);
             instance.StartTime = data.StartTime;
