@@ -41,13 +41,13 @@ public class BoneRenderer : MonoBehaviour {
 
 	public void NotifyDeath(Enemy enemy, Vector3 force) {
 		if (GetIsVisible()) {
-			var obj = enemy.Bones;
-			if (gameObject.activeInHierarchy && obj != null) {
-				obj.Emit(enemy.transform.position);
-				obj.Sound_Create.PlayOrNull();
-				for (int i = 0; i < obj.Bones.Length; i++) {
-					var prefab = obj.Bones[i];
-					var source = obj.Transforms[i];
+			var deathBones = enemy.Bones;
+			if (gameObject.activeInHierarchy && deathBones != null) {
+				deathBones.Emit(enemy.transform.position);
+				deathBones.Sound_Create.PlayOrNull();
+				for (int i = 0; i < deathBones.Bones.Length; i++) {
+					var prefab = deathBones.Bones[i];
+					var source = deathBones.Transforms[i];
 
 					var prefabTransform = prefab.transform;
 					var instance = RequireInstance(prefab);
