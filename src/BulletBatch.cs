@@ -131,9 +131,9 @@ public class BulletBatch : MonoBehaviour {
 			} else {
 				if (drawHits) {
 					for (int j = 0; j < Splats.Length; j++) {
-						var obj = Splats[j];
-						obj.transform.position = transform.TransformPoint(impactPos).XZ().Y(.1f);
-						obj.Emit(5);
+						var splat = Splats[j];
+						splat.transform.position = transform.TransformPoint(impactPos).XZ().Y(.1f);
+						splat.Emit(5);
 					}
 				}
 				if (Decal != null) {
