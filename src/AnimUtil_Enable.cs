@@ -35,8 +35,8 @@ public class AnimUtil_Enable : MonoBehaviour
             if (state.IsName(itEn.State))
             {
                 // The modulo wraps looping states, so 2.3 becomes 0.3.
-                float itNRmlzd = state.normalizedTime % 1.0f;
-                itEnabled = (itNRmlzd > itEn.BeginTime && itNRmlzd < itEn.EndTime);
+                float itNormalized = state.normalizedTime % 1.0f;
+                itEnabled = (itNormalized > itEn.BeginTime && itNormalized < itEn.EndTime);
             }
             itEn.Item.SetActive(itEnabled);
         }
