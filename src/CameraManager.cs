@@ -73,11 +73,11 @@ public class CameraManager : Singleton<CameraManager>
             return;
         }
         // With DurationIn 0 the modification is treated as fully faded in.
-        float single = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn));
+        float weight = (modification.DurationIn <= 0f ? 1f : Mathf.Clamp01((Time.time - modification.StartTime) / modification.DurationIn));
         modification.DurationOut = duration;
         // StartTime is moved back so that the fade-out starts partway through, at the matching
         // weight.
-        modification.StartTime = Time.time - modification.DurationIn - ((1f - single) * modification.DurationOut);
+        modification.StartTime = Time.time - modification.DurationIn - ((1f - weight) * modification.DurationOut);
         modification = null;
     }
 
@@ -226,7 +226,7 @@ public class CameraManager : Singleton<CameraManager>
                 fullRect = theBounds.FullRect;
             }
 
-            // Make sure our szory isn t zero pixels high
+            // Make sure our rect isn't zero pixels high
             currentRect.height = Mathf.Max(currentRect.height, 8f / Screen.height);
 
             this.MainCamera.rect = currentRect;
@@ -487,10 +487,6 @@ public class CameraManager : Singleton<CameraManager>
 
     public class CameraSummationStack : SummationStack<Camera, CameraManager.CameraSummation>
     {
-        private static CameraSummationStack.AppendDelegate appendFunction;
-
-        private static CameraSummationStack.EaseFunctionDelegate easeFunction;
-
         public CameraSummationStack() : base(CameraSummation.Aggregate, EaseInOut)
         {
         }

@@ -72,10 +72,9 @@ public class Sequence_StageTransition : UnityEngine.MonoBehaviour
 		Game game = Scene.Instance.Game;
 		WEarth world = game.World as WEarth;
 		CameraManager cameraMgr = Scene.Instance.CameraManager;
-		UnityEngine.Color c = UnityEngine.Color.clear;
 		// The white overlay is strongest, at 0.8, at StageIdF 2.5, and fades to zero at 2.0 and
 		// 3.0.
-		c = UnityEngine.Color.white.SetA(UnityEngine.Mathf.Lerp(0.8f, 0.0f, UnityEngine.Mathf.Abs((world.StageIdF - 2.5f) / 0.5f)));
+		UnityEngine.Color c = UnityEngine.Color.white.SetA(UnityEngine.Mathf.Lerp(0.8f, 0.0f, UnityEngine.Mathf.Abs((world.StageIdF - 2.5f) / 0.5f)));
 		if (c.a > 0)
 		{
 			if (colourOverlay == null)
@@ -145,7 +144,7 @@ public class Sequence_StageTransition : UnityEngine.MonoBehaviour
 			}
 			// This is the progress from the entry stage to the exit stage. For example, StageIdF
 			// 1.25 between stages 1 and 2 gives 0.25.
-			float lt = (world.StageIdF - i0) / (float)(i1 - i0);
+			float lt = (world.StageIdF - i0) / (i1 - i0);
 			bool isMax = lt > currentTransition.CriticalLerp;
 			// Past CriticalLerp the camera and transition switch over to the exit stage.
 			int sId = isMax ? i1 : i0;
