@@ -37,18 +37,14 @@ public class IncomeDisplay : MonoBehaviour, IPrefabPooled<IncomeDisplay>
     {
         get
         {
-            float num = TimeSinceCreated;
+            float time = TimeSinceCreated;
             // augmentTime stays -1 until a later-frame addition, so a fresh label fades from its
             // creation time only.
             if (augmentTime >= 0f)
             {
-                num = Mathf.Min(new float[]
-                {
-                    num,
-                    TimeSinceAugment
-                });
+                time = Mathf.Min(time, TimeSinceAugment);
             }
-            return num;
+            return time;
         }
     }
     public string Text
@@ -68,14 +64,12 @@ public class IncomeDisplay : MonoBehaviour, IPrefabPooled<IncomeDisplay>
     public void NotifyCreate()
     {
         createTime = Time.time;
-        Camera mainCamera = Singleton<Scene>.Instance.CameraManager.MainCamera;
-        Transform transform = mainCamera.transform;
-        TextMesh.transform.rotation = transform.rotation;
+        TextMesh.transform.rotation = Singleton<Scene>.Instance.CameraManager.MainCamera.transform.rotation;
         Amount = 0.0;
     }
     public void AddAmount(ResourceSet amount)
     {
-        Amount += (double)amount.Amount;
+        Amount += amount.Amount;
         // An addition in the same frame as creation is not an augment, so the label does not pulse
         // on arrival.
         if (createTime != Time.time)
@@ -108,7 +102,7 @@ public class IncomeDisplay : MonoBehaviour, IPrefabPooled<IncomeDisplay>
         // of its size.
         transform.localScale = Vector3.one * Easing.PowerOut(0f, 1f, 5f, t) * (1f + 0.3f * Mathf.Sin(timeSinceAugment * 60f) * Mathf.Pow(0.001f, timeSinceAugment));
         float a = Easing.PowerIn(1f, 0f, 4f, t2);
-        ((UnityEngine.UI.Graphic)TextMesh).color = ((UnityEngine.UI.Graphic)TextMesh).color.SetA(a);
+        TextMesh.color = TextMesh.color.SetA(a);
         if (Icon != null)
         {
             Icon.color = Icon.color.SetA(a);
@@ -116,7 +110,7 @@ public class IncomeDisplay : MonoBehaviour, IPrefabPooled<IncomeDisplay>
         // After 0.6 s with no new addition, the label goes back to the pool.
         if (t2 >= 1f)
         {
-            this.Return<IncomeDisplay>();
+            this.Return();
         }
     }
     public IncomeDisplay PrefabParent { get; set; }
