@@ -95,20 +95,20 @@ public class IncomeDisplay : MonoBehaviour, IPrefabPooled<IncomeDisplay>
     {
         float t = Mathf2.Unlerp(0f, 0.6f, TimeSinceCreated);
         float timeSinceAugment = TimeSinceAugment;
-        float t2 = Mathf2.Unlerp(0f, 0.6f, TimeSinceAction);
-        Transform transform = TextMesh.transform;
-        transform.localPosition = Vector3.up * Easing.PowerOut(0f, RaiseHeight, 5f, t);
+        float fadeT = Mathf2.Unlerp(0f, 0.6f, TimeSinceAction);
+        Transform textTransform = TextMesh.transform;
+        textTransform.localPosition = Vector3.up * Easing.PowerOut(0f, RaiseHeight, 5f, t);
         // Pulse of 30% at 60 rad/s that decays by 0.001 per second, so after 0.5 s it is about 3%
         // of its size.
-        transform.localScale = Vector3.one * Easing.PowerOut(0f, 1f, 5f, t) * (1f + 0.3f * Mathf.Sin(timeSinceAugment * 60f) * Mathf.Pow(0.001f, timeSinceAugment));
-        float a = Easing.PowerIn(1f, 0f, 4f, t2);
+        textTransform.localScale = Vector3.one * Easing.PowerOut(0f, 1f, 5f, t) * (1f + 0.3f * Mathf.Sin(timeSinceAugment * 60f) * Mathf.Pow(0.001f, timeSinceAugment));
+        float a = Easing.PowerIn(1f, 0f, 4f, fadeT);
         TextMesh.color = TextMesh.color.SetA(a);
         if (Icon != null)
         {
             Icon.color = Icon.color.SetA(a);
         }
         // After 0.6 s with no new addition, the label goes back to the pool.
-        if (t2 >= 1f)
+        if (fadeT >= 1f)
         {
             this.Return();
         }
