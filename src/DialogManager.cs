@@ -76,7 +76,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler {
 		gameObject.SetActive(true);
 		// The first instance takes the busy token. It is released when the list empties again.
 		if (instances.Count == 0) {
-			busy = new Scene.Busy(10);
+			busy = new Scene.Busy(Scene.BusyId_Conversation);
 		}
 		float lastTime = Time.time;
 		for (int i = 0; i < instances.Count; i++) {
