@@ -28,7 +28,7 @@ public class UIBoxDrop : MonoBehaviour
 
 		//==========
 		// Computing variables.
-		float time = Mathf.Repeat(Mathf.Clamp01(spawner.TimeSinceSpawn / spawner.Interval) - 0.8f * (1.0f - 0.97f), 1.0f);
+		float time = Mathf.Repeat(Mathf.Clamp01(spawner.TimeSinceSpawn / spawner.Interval) - 0.8f * (1.0f - EndTime), 1.0f);
 		// Shifted back by 0.024 so the shrink finishes slightly after the spawn, wrapping back to
 		// 1.
 		float completion = Mathf.InverseLerp(0, EndTime, time);
