@@ -68,7 +68,7 @@ public class DLG_TechItem : DialogBox
 
 		DynamicText.SetDynamic("Name", levelData.Name);
 		DynamicText.SetDynamic("Desc", levelData.Description);
-		DynamicText.SetDynamic("BuyCount", (double)Item.PurchaseCount);
+		DynamicText.SetDynamic("BuyCount", Item.PurchaseCount);
 		DynamicText.SetDynamic("Level", UIGame.StringifyValue(Item.CurrentLevel, false));
 		DynamicText.SetDynamic("EffectI", UITechItem.FormatField(next.Field, next.CurrentValue));
 		DynamicText.SetDynamic("EffectT", UITechItem.FormatField(current.Field, current.CurrentValue));

@@ -76,7 +76,7 @@ public class DLG_TowerHold : DialogBox
 
 		DynamicText.SetDynamic("Name", Type.Display.Name);
 		DynamicText.SetDynamic("Desc", Type.Display.Description);
-		DynamicText.SetDynamic("BuyCount", (double)towerData.BuyCountTotal);
+		DynamicText.SetDynamic("BuyCount", towerData.BuyCountTotal);
 		DynamicText.SetDynamic("CostS", UIGame.StringifyValue(Type.GetStandardCost(towerData.BuyCount_Standard).Amount, false));
 		DynamicText.SetDynamic("CostP", UIGame.StringifyValue(Type.GetPremiumCost(towerData.BuyCount_Premium).Amount, false));
 		DynamicText.SetDynamic("Income", UIGame.StringifyValue(Singleton<Game>.Instance.EstimateIncomePerSecond(Type), true));

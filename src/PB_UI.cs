@@ -1023,7 +1023,7 @@ public class DLG_Review : DLG_Confirm
         // The container waits 0.5 s after opening before it scales in, while the image moves in
         // straight away.
         float dt = !IsActive ? TimeSinceDeactivation : TimeSinceActivation - customDelay;
-        RectTransform rt = (RectTransform)IMG_Ranger.rectTransform;
+        RectTransform rt = IMG_Ranger.rectTransform;
         rt.pivot = VectorExt.OY(rt.pivot, !IsActive ?
 
             Easing.PowerIn(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.3f, TimeSinceDeactivation)) :

@@ -64,7 +64,7 @@ public class UIAchievementBar : MonoBehaviour
 		RectTransform rt = (RectTransform)transform;
 		// Pivot y starts at 0, the value LateUpdate computes at t = 0, so the first frame matches
 		// the slide-in.
-		rt.pivot =  (Vector2)rt.pivot.OY(0f);
+		rt.pivot = rt.pivot.OY(0f);
 
 		AudioSourceRandomizerExt.PlayOrNull(Singleton<Scene>.Instance.AudioManager.Achievement);
 
