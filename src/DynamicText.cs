@@ -329,9 +329,8 @@ public static class TextExt
 	static string StringifyMagnitude(double amnt, double magnitude, string magnitudeSuffix, int maxDecimals=1)
 	{
 		amnt /= magnitude;
-		int atMagnitude = maxDecimals;
-		return (atMagnitude >= 2 && amnt < 10? amnt.ToString("0.##") :
-			(atMagnitude >= 1 && amnt < 100? amnt.ToString("0.#") :
+		return (maxDecimals >= 2 && amnt < 10? amnt.ToString("0.##") :
+			(maxDecimals >= 1 && amnt < 100? amnt.ToString("0.#") :
 			amnt.ToString("0"))) + magnitudeSuffix;
 	}
 
@@ -342,8 +341,7 @@ public static class TextExt
 	static double MinifyMagnitude(double amnt, double magnitude, string magnitudeSuffix, int maxDecimals=1)
 	{
 		amnt /= magnitude;
-		int atMagnitude = maxDecimals;
-		return (atMagnitude >= 2 && amnt < 10? System.Math.Round(amnt * 100) / 100 : (atMagnitude >= 1 && amnt < 100? System.Math.Round(amnt * 10) / 10 : System.Math.Round(amnt))) * magnitude;
+		return (maxDecimals >= 2 && amnt < 10? System.Math.Round(amnt * 100) / 100 : (maxDecimals >= 1 && amnt < 100? System.Math.Round(amnt * 10) / 10 : System.Math.Round(amnt))) * magnitude;
 	}
 
 	public static string StringifyValue(double amnt, bool fraction=false)
