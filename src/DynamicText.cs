@@ -312,9 +312,9 @@ public struct DynamicText
 			for( int i=0; i < labels.Count; i++ )
 			{	
 				var rect = labels[i].rectTransform;
-				var pivot2 = rect.pivot;
-				pivot2.y = 0.5f + bob;
-				rect.pivot = pivot2;
+				var rectPivot = rect.pivot;
+				rectPivot.y = 0.5f + bob;
+				rect.pivot = rectPivot;
 			}
 		}
 	}
