@@ -37,8 +37,8 @@ public class GUIManagerCF:GUIManager {
 				// half-way between the authored one and the density-scaled screen, and never below
 				// the authored size.
 				float					dpiRatio				= 320f / dpi;
-				Vector2					res3					= new Vector2(Mathf.Max(res.x, Screen.width * dpiRatio), Mathf.Max(res.y, Screen.height * dpiRatio));
-				res								= Vector2.Lerp(res, res3, 0.5f);
+				Vector2					scaledRes				= new Vector2(Mathf.Max(res.x, Screen.width * dpiRatio), Mathf.Max(res.y, Screen.height * dpiRatio));
+				res								= Vector2.Lerp(res, scaledRes, 0.5f);
 				// Changes under 20 px snap back to the authored resolution, avoiding rescaling and
 				// object toggling for tiny differences.
 				if (Mathf.Abs(res.x - scalerRes.x) < 20) {	res.x = scalerRes.x;	}
@@ -49,14 +49,14 @@ public class GUIManagerCF:GUIManager {
 			// width passes each reference width.
 			if (Scaler.referenceResolution != res) {
 				for (int i=0;i<GO_EnableIfScaled.Length;i++) {
-					GameObject		go0						= GO_EnableIfScaled[i];
-					go0.SetActive(res.x > scalerRes.x + 0.5f);
+					GameObject		go						= GO_EnableIfScaled[i];
+					go.SetActive(res.x > scalerRes.x + 0.5f);
 					}
 				for (int i=0;i<EnableIfScaled.Length;i++) {
 					EnableIfScaledData	data				= EnableIfScaled[i];
 					for (int j=0;j<data.Objects.Length;j++) {
-						GameObject	go0						= data.Objects[j];
-						go0.SetActive(res.x>data.ReferenceWidth+0.5f);
+						GameObject	go						= data.Objects[j];
+						go.SetActive(res.x>data.ReferenceWidth+0.5f);
 						}
 					}
 				Scaler.referenceResolution					= res;
