@@ -125,18 +125,18 @@ public class GUITabManager : GUISubManager {
 			} else {
 				diffFactor = Easing.StatefulPowerInOut(sinceDeactive, Time.deltaTime, 0.2f, 2f);
 			}
-			Vector2 lt0 = offsetOpenOffset.min;
-			Vector2 lt1 = offsetOpenOffset.max;
+			Vector2 offsetMin = offsetOpenOffset.min;
+			Vector2 offsetMax = offsetOpenOffset.max;
 			if (Active != null) {
 				if (OffsetOpen.y != 0) {
 					// Mirrors the rest offsets around the edge picked by OffsetOpen's sign; for
 					// example min 10 and max 50 with a positive sign give -50 + 100 = 50 and -10 +
 					// 100 = 90.
-					lt0.y = -offsetOpenOffset.max.y + 2f * (OffsetOpen.y > 0 ? offsetOpenOffset.max.y : offsetOpenOffset.min.y);
-					lt1.y = -offsetOpenOffset.min.y + 2f * (OffsetOpen.y > 0 ? offsetOpenOffset.max.y : offsetOpenOffset.min.y);
+					offsetMin.y = -offsetOpenOffset.max.y + 2f * (OffsetOpen.y > 0 ? offsetOpenOffset.max.y : offsetOpenOffset.min.y);
+					offsetMax.y = -offsetOpenOffset.min.y + 2f * (OffsetOpen.y > 0 ? offsetOpenOffset.max.y : offsetOpenOffset.min.y);
 				} else {
-					lt0.x = -offsetOpenOffset.max.x + 2f * (OffsetOpen.x > 0 ? offsetOpenOffset.max.x : offsetOpenOffset.min.x);
-					lt1.x = -offsetOpenOffset.min.x + 2f * (OffsetOpen.x > 0 ? offsetOpenOffset.max.x : offsetOpenOffset.min.x);
+					offsetMin.x = -offsetOpenOffset.max.x + 2f * (OffsetOpen.x > 0 ? offsetOpenOffset.max.x : offsetOpenOffset.min.x);
+					offsetMax.x = -offsetOpenOffset.min.x + 2f * (OffsetOpen.x > 0 ? offsetOpenOffset.max.x : offsetOpenOffset.min.x);
 				}
 			}
 			// Slant the alignment if necessary.
@@ -158,8 +158,8 @@ public class GUITabManager : GUISubManager {
 			}
 			// The lerps run from the current values each frame, so they keep easing toward the
 			// target until they get there.
-			rt.offsetMin = Vector2.LerpUnclamped(rt.offsetMin, lt0, diffFactor);
-			rt.offsetMax = Vector2.LerpUnclamped(rt.offsetMax, lt1, diffFactor);
+			rt.offsetMin = Vector2.LerpUnclamped(rt.offsetMin, offsetMin, diffFactor);
+			rt.offsetMax = Vector2.LerpUnclamped(rt.offsetMax, offsetMax, diffFactor);
 			rt.anchorMin = Vector2.LerpUnclamped(rt.anchorMin, anchorMin, diffFactor);
 			rt.anchorMax = Vector2.LerpUnclamped(rt.anchorMax, anchorMax, diffFactor);
 		}
