@@ -254,19 +254,19 @@ public class GUITabManager : GUISubManager {
 		rt.anchorMax = anchorMax;
 
 		if (tab is UITab && ((UITab) tab).Title != null) {
-			UITab tabmtr = (UITab) tab;
+			UITab uiTab = (UITab) tab;
 
-			RectTransform title = tabmtr.Title.rectTransform;
+			RectTransform title = uiTab.Title.rectTransform;
 			Vector2 pivot = new Vector2(0.5f, 0.5f) + OffsetSlide * activation;
 
-			if (OffsetSlide.y == 0f && tabmtr.ScrollRect != null) {
+			if (OffsetSlide.y == 0f && uiTab.ScrollRect != null) {
 				// Apply the vertical scroll to this thing as well, sigh.
-				RectTransform ScrollContent = tabmtr.ScrollRect.content;
+				RectTransform ScrollContent = uiTab.ScrollRect.content;
 				pivot.y += ScrollContent.offsetMax.y * -0.003f;
 			}
 
 			title.pivot = pivot;
-            tabmtr.Title.color = tabmtr.Title.color.SetA(1f - Mathf.Abs(activation));
+            uiTab.Title.color = uiTab.Title.color.SetA(1f - Mathf.Abs(activation));
         }
 	}
 
