@@ -125,7 +125,7 @@ public class UIButton : MonoBehaviour
 		this.Affordable = affordable;
 		// Becomes true if any item remains visible, and controls the GameObject when DisableGO is
 		// set.
-		bool eye = false;
+		bool anyVisible = false;
 
 		// Iterating each item.
 		for (int i = 0; i < Items.Length; i++)
@@ -154,14 +154,14 @@ public class UIButton : MonoBehaviour
 
 			// Disabling if the graphic is invisible.
 			item.Target.enabled = visible;
-			eye |= visible;
+			anyVisible |= visible;
 		}
 
 		// Disabling the gameObject if desired.
 		if (this.DisableGO)
 		{
 			// With no items the object is always deactivated here.
-			this.gameObject.SetActive(eye);
+			this.gameObject.SetActive(anyVisible);
 		}
 	}
 }
