@@ -81,16 +81,16 @@ public class Ring:MaskableGraphic
 		{
 			// Angle is measured from +Y toward +X, since sin feeds x and cos feeds y.
 			float ang = 2f*Mathf.PI * ((float)i/segCount);
-			float xcos = Mathf.Sin(ang);
-			float ycos = Mathf.Cos(ang);
+			float unitX = Mathf.Sin(ang);
+			float unitY = Mathf.Cos(ang);
 			var v0 = new UIVertex()
 			{
-				position = rect.Lerp(.5f + .5f*xcos, .5f + .5f*ycos),
+				position = rect.Lerp(.5f + .5f*unitX, .5f + .5f*unitY),
 				color = color
 			};
 			var v1 = new UIVertex()
 			{
-				position = rect.Lerp(.5f + .5f*xcos*innerRadius, .5f + .5f*ycos*innerRadius),
+				position = rect.Lerp(.5f + .5f*unitX*innerRadius, .5f + .5f*unitY*innerRadius),
 				color = color
 			};
 			switch (uvMode)
