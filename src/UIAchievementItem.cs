@@ -111,11 +111,11 @@ public class UIAchievementItem : MonoBehaviour, IUIItem<UIAchievementItem, Achie
 			return;
 		}
 
-		var result = Singleton<Game>.Instance;
+		var game = Singleton<Game>.Instance;
 		// The reward is Claimable times the claimed count, animated out from the diamond
 		// container.
 		var delivery = new Game.ResourceDelivery(Item.Claimable * max, 1f, 0f);
-		result.Deliver(delivery.MakeAnimated(1f, -1f).SetSource(DiamondPrefab.transform.parent), true);
+		game.Deliver(delivery.MakeAnimated(1f, -1f).SetSource(DiamondPrefab.transform.parent), true);
 
 		claimTime = Time.time;
 		AudioSourceRandomizerExt.PlayOrNull(Sound_Claim);
