@@ -57,9 +57,6 @@ public class DLG_Settings : DialogBox
 	{
 		base.LateUpdate();
 
-		float rtA = GetActivation(0.15f, 0.15f, 0f, 0f);
-		float rtB = GetActivation(0.5f, 0.15f, 0.0f, 0.0f);
-
 		if (RT_Reset != null) {
 			// The reset control stays at zero scale for the first second after activation, then
 			// grows to full size by 1.7 seconds.

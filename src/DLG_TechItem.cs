@@ -49,7 +49,6 @@ public class DLG_TechItem : DialogBox
 	{
 		base.LateUpdate();
 
-		var		game = Singleton<Game>.Instance;
 		var		levelData = Item.GetLevelData();
 		var		upgrade = levelData.Upgrade;
 

@@ -191,7 +191,6 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler {
 	}
 	private void UpdateInstanceVisuals(int instanceId) {
 		var instance = instances[instanceId];
-		var character = instance.Character;
 		var template = Templates[instance.TemplateId];
 		float time = instance.TimeSinceActive;
 		bool active = instance.IsActive;

@@ -18,9 +18,6 @@ public class Line:MaskableGraphic
 
 	protected override void OnPopulateMesh(VertexHelper vh)
 	{
-		var rTrans = rectTransform;
-		var uiRect = rTrans.rect;
-
 		vh.Clear();
 
 		if (From!=null && To!=null)

@@ -616,8 +616,6 @@ public class DLG_IdleIncome : DLG_MessageBox
         // Lump idle and burst
         ResourceSet I = simTime.DeferredIncomeStd;
 
-        Upgrade.StateData Ntts = Game.Technology.State;
-
         // In case there's an idle upgrade to be purcahsed, maake the title indicate as such
         bool idleCap = IdleUpgrade.PurchaseCount == 0 || (!IdleUpgrade.IsComplete && Singleton<Game>.Instance.CanAfford(IdleUpgrade.GetLevelData().Cost));
         

@@ -49,7 +49,6 @@ public class UIAchievementItem : MonoBehaviour, IUIItem<UIAchievementItem, Achie
 			claimed = Mathf.Max(0, claimed - 1);
 		}
 
-		var achievements = Singleton<Game>.Instance.Achievements;
 		DynamicText.SetDynamic("Name", Item.Title);
 		// Clamped to the last value index so the description index stays valid once every level is
 		// claimed.
