@@ -608,13 +608,13 @@ public class DLG_IdleIncome : DLG_MessageBox
 
             // When both rewards are visible they sit side by side at x -250 and 250. When only one
             // shows, it is centered.
-            bool AnyP = RT_Gems.gameObject.activeSelf && RT_Souls.gameObject.activeSelf;
-            RT_Gems.localPosition = RT_Gems.localPosition.YZ().X(!AnyP ? 0 : -250);
-            RT_Souls.localPosition = RT_Souls.localPosition.YZ().X(!AnyP ? 0 : 250);
+            bool bothShown = RT_Gems.gameObject.activeSelf && RT_Souls.gameObject.activeSelf;
+            RT_Gems.localPosition = RT_Gems.localPosition.YZ().X(!bothShown ? 0 : -250);
+            RT_Souls.localPosition = RT_Souls.localPosition.YZ().X(!bothShown ? 0 : 250);
         }
 
         // Lump idle and burst
-        ResourceSet I = simTime.DeferredIncomeStd;
+        ResourceSet income = simTime.DeferredIncomeStd;
 
         // In case there's an idle upgrade to be purcahsed, maake the title indicate as such
         bool idleCap = IdleUpgrade.PurchaseCount == 0 || (!IdleUpgrade.IsComplete && Singleton<Game>.Instance.CanAfford(IdleUpgrade.GetLevelData().Cost));
@@ -625,7 +625,7 @@ public class DLG_IdleIncome : DLG_MessageBox
         }
         else
         {
-            base.Initialise("闲置收入", "你离开的时候得到了 " + I + "!" +
+            base.Initialise("闲置收入", "你离开的时候得到了 " + income + "!" +
                 ((_isCapped && idleCap) ? "\n升级碎片收集器以获取更多" : string.Empty));
 
             AndroidJavaClass adTools = new AndroidJavaClass("com.quararix.toutiaoads.Ads");
@@ -635,12 +635,12 @@ public class DLG_IdleIncome : DLG_MessageBox
         // Any display modifier left from an earlier call is ended before a new one is created, so
         // only one is active at a time.
         EndModifier(ref scrapModif);
-        if (I.Amount > 0)
+        if (income.Amount > 0)
         {
-            ResourceItem RI = Game.GetResource(Currency.Standard);
+            ResourceItem scraps = Game.GetResource(Currency.Standard);
             // The float.MaxValue delay holds the amount back until EndModifier restarts it; the
             // hold then ends at once and the delivery floating up from the button shows it.
-            scrapModif = RI.CreateDisplayModifier(I.Amount, 0f, float.MaxValue);
+            scrapModif = scraps.CreateDisplayModifier(income.Amount, 0f, float.MaxValue);
         }
     }
 
