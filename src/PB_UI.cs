@@ -658,10 +658,8 @@ public class DLG_IdleIncome : DLG_MessageBox
         // once, and only when there is standard income to double.
         if(doubleTime == -1f && simTime.DeferredIncomeStd.Amount > 0f) 
         {
-            bool ad = Singleton<Scene>.Instance.AdvertManager.RewardReady;
-
             // Watch the ad sweep in...
-            if (ad)
+            if (Singleton<Scene>.Instance.AdvertManager.RewardReady)
             {
                 doubleTime = Time.time;
             }
@@ -796,9 +794,7 @@ public class DLG_IdleIncome : DLG_MessageBox
         {
             if (!result)
                 return;
-            ResourceSet standardSet = simTime.DeferredIncomeStd;
-            ResourceSet Final = standardSet;
-            Game.Deliver(Final);
+            Game.Deliver(simTime.DeferredIncomeStd);
         });
     }
 
