@@ -33,7 +33,7 @@ public class UICModeBtn : MonoBehaviour
         visibleTime = -100;
     }
 
-    public void SetVisble(bool visible, bool animate = true)
+    public void SetVisible(bool visible, bool animate = true)
     {
         if (Visible != visible)
         {
