@@ -250,22 +250,22 @@ public class DLG_ActionBox : DLG_MessageBox
         }
         else if (Target is UIPage)
         {
-            List<UIPage> Stuffs = new List<UIPage>();
-            Stuffs.Add((UIPage)Target);
+            List<UIPage> Pages = new List<UIPage>();
+            Pages.Add((UIPage)Target);
             // Navigate to the target
-            for (Transform T = Stuffs[0].transform.parent; T != null; T = T.transform.parent)
+            for (Transform T = Pages[0].transform.parent; T != null; T = T.transform.parent)
             {
                 UIPage Page = T.GetComponent<UIPage>();
                 if (Page != null)
                 {
-                    Stuffs.Add(Page);
+                    Pages.Add(Page);
                 }
             }
             // Pages are collected from the target up to the root, then navigated from the root
             // down, so each parent is open before its child.
-            for (int i = Stuffs.Count - 1; i >= 0; --i)
+            for (int i = Pages.Count - 1; i >= 0; --i)
             {
-                UIPage Item = Stuffs[i];
+                UIPage Item = Pages[i];
                 Item.AttemptNavigateToSelf();
             }
         }
