@@ -49,7 +49,6 @@ public class DLG_TechItem : DialogBox
 	{
 		base.LateUpdate();
 
-		var		game = Singleton<Game>.Instance;
 		var		levelData = Item.GetLevelData();
 		var		upgrade = levelData.Upgrade;
 
@@ -68,7 +67,7 @@ public class DLG_TechItem : DialogBox
 
 		DynamicText.SetDynamic("Name", levelData.Name);
 		DynamicText.SetDynamic("Desc", levelData.Description);
-		DynamicText.SetDynamic("BuyCount", (double)Item.PurchaseCount);
+		DynamicText.SetDynamic("BuyCount", Item.PurchaseCount);
 		DynamicText.SetDynamic("Level", UIGame.StringifyValue(Item.CurrentLevel, false));
 		DynamicText.SetDynamic("EffectI", UITechItem.FormatField(next.Field, next.CurrentValue));
 		DynamicText.SetDynamic("EffectT", UITechItem.FormatField(current.Field, current.CurrentValue));

@@ -250,22 +250,22 @@ public class DLG_ActionBox : DLG_MessageBox
         }
         else if (Target is UIPage)
         {
-            List<UIPage> Stuffs = new List<UIPage>();
-            Stuffs.Add((UIPage)Target);
+            List<UIPage> Pages = new List<UIPage>();
+            Pages.Add((UIPage)Target);
             // Navigate to the target
-            for (Transform T = Stuffs[0].transform.parent; T != null; T = T.transform.parent)
+            for (Transform T = Pages[0].transform.parent; T != null; T = T.transform.parent)
             {
                 UIPage Page = T.GetComponent<UIPage>();
                 if (Page != null)
                 {
-                    Stuffs.Add(Page);
+                    Pages.Add(Page);
                 }
             }
             // Pages are collected from the target up to the root, then navigated from the root
             // down, so each parent is open before its child.
-            for (int i = Stuffs.Count - 1; i >= 0; --i)
+            for (int i = Pages.Count - 1; i >= 0; --i)
             {
-                UIPage Item = Stuffs[i];
+                UIPage Item = Pages[i];
                 Item.AttemptNavigateToSelf();
             }
         }
@@ -608,15 +608,13 @@ public class DLG_IdleIncome : DLG_MessageBox
 
             // When both rewards are visible they sit side by side at x -250 and 250. When only one
             // shows, it is centered.
-            bool AnyP = RT_Gems.gameObject.activeSelf && RT_Souls.gameObject.activeSelf;
-            RT_Gems.localPosition = RT_Gems.localPosition.YZ().X(!AnyP ? 0 : -250);
-            RT_Souls.localPosition = RT_Souls.localPosition.YZ().X(!AnyP ? 0 : 250);
+            bool bothShown = RT_Gems.gameObject.activeSelf && RT_Souls.gameObject.activeSelf;
+            RT_Gems.localPosition = RT_Gems.localPosition.YZ().X(!bothShown ? 0 : -250);
+            RT_Souls.localPosition = RT_Souls.localPosition.YZ().X(!bothShown ? 0 : 250);
         }
 
         // Lump idle and burst
-        ResourceSet I = simTime.DeferredIncomeStd;
-
-        Upgrade.StateData Ntts = Game.Technology.State;
+        ResourceSet income = simTime.DeferredIncomeStd;
 
         // In case there's an idle upgrade to be purcahsed, maake the title indicate as such
         bool idleCap = IdleUpgrade.PurchaseCount == 0 || (!IdleUpgrade.IsComplete && Singleton<Game>.Instance.CanAfford(IdleUpgrade.GetLevelData().Cost));
@@ -627,7 +625,7 @@ public class DLG_IdleIncome : DLG_MessageBox
         }
         else
         {
-            base.Initialise("闲置收入", "你离开的时候得到了 " + I + "!" +
+            base.Initialise("闲置收入", "你离开的时候得到了 " + income + "!" +
                 ((_isCapped && idleCap) ? "\n升级碎片收集器以获取更多" : string.Empty));
 
             AndroidJavaClass adTools = new AndroidJavaClass("com.quararix.toutiaoads.Ads");
@@ -637,12 +635,12 @@ public class DLG_IdleIncome : DLG_MessageBox
         // Any display modifier left from an earlier call is ended before a new one is created, so
         // only one is active at a time.
         EndModifier(ref scrapModif);
-        if (I.Amount > 0)
+        if (income.Amount > 0)
         {
-            ResourceItem RI = Game.GetResource(Currency.Standard);
+            ResourceItem scraps = Game.GetResource(Currency.Standard);
             // The float.MaxValue delay holds the amount back until EndModifier restarts it; the
             // hold then ends at once and the delivery floating up from the button shows it.
-            scrapModif = RI.CreateDisplayModifier(I.Amount, 0f, float.MaxValue);
+            scrapModif = scraps.CreateDisplayModifier(income.Amount, 0f, float.MaxValue);
         }
     }
 
@@ -660,10 +658,8 @@ public class DLG_IdleIncome : DLG_MessageBox
         // once, and only when there is standard income to double.
         if(doubleTime == -1f && simTime.DeferredIncomeStd.Amount > 0f) 
         {
-            bool ad = Singleton<Scene>.Instance.AdvertManager.RewardReady;
-
             // Watch the ad sweep in...
-            if (ad)
+            if (Singleton<Scene>.Instance.AdvertManager.RewardReady)
             {
                 doubleTime = Time.time;
             }
@@ -798,9 +794,7 @@ public class DLG_IdleIncome : DLG_MessageBox
         {
             if (!result)
                 return;
-            ResourceSet standardSet = simTime.DeferredIncomeStd;
-            ResourceSet Final = standardSet;
-            Game.Deliver(Final);
+            Game.Deliver(simTime.DeferredIncomeStd);
         });
     }
 
@@ -1023,7 +1017,7 @@ public class DLG_Review : DLG_Confirm
         // The container waits 0.5 s after opening before it scales in, while the image moves in
         // straight away.
         float dt = !IsActive ? TimeSinceDeactivation : TimeSinceActivation - customDelay;
-        RectTransform rt = (RectTransform)IMG_Ranger.rectTransform;
+        RectTransform rt = IMG_Ranger.rectTransform;
         rt.pivot = VectorExt.OY(rt.pivot, !IsActive ?
 
             Easing.PowerIn(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.3f, TimeSinceDeactivation)) :

@@ -49,7 +49,6 @@ public class UIAchievementItem : MonoBehaviour, IUIItem<UIAchievementItem, Achie
 			claimed = Mathf.Max(0, claimed - 1);
 		}
 
-		var achievements = Singleton<Game>.Instance.Achievements;
 		DynamicText.SetDynamic("Name", Item.Title);
 		// Clamped to the last value index so the description index stays valid once every level is
 		// claimed.
@@ -111,11 +110,11 @@ public class UIAchievementItem : MonoBehaviour, IUIItem<UIAchievementItem, Achie
 			return;
 		}
 
-		var result = Singleton<Game>.Instance;
+		var game = Singleton<Game>.Instance;
 		// The reward is Claimable times the claimed count, animated out from the diamond
 		// container.
-		var delivery = new Game.ResourceDelivery(Item.Claimable * (float)max, 1f, 0f);
-		result.Deliver(delivery.MakeAnimated(1f, -1f).SetSource(DiamondPrefab.transform.parent), true);
+		var delivery = new Game.ResourceDelivery(Item.Claimable * max, 1f, 0f);
+		game.Deliver(delivery.MakeAnimated(1f, -1f).SetSource(DiamondPrefab.transform.parent), true);
 
 		claimTime = Time.time;
 		AudioSourceRandomizerExt.PlayOrNull(Sound_Claim);
