@@ -1,5 +1,5 @@
 /// <summary>
-/// Items checked by ISerializdExt2.CheckDuplicates.
+/// Items checked by ISerializedItemExt.CheckDuplicates.
 /// </summary>
 public interface ISerializedItem
 {

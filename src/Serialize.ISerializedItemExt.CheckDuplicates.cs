@@ -1,4 +1,4 @@
-public static class ISerializdExt2
+public static partial class ISerializedItemExt
 {
     /// <summary>
     /// Counterpart of CheckDuplicatesChar for items without the char slot constraint.

@@ -1,4 +1,4 @@
-public static class ISerializdExt
+public static partial class ISerializedItemExt
 {
 	/// <summary>
 	/// For arrays whose items carry a char FileId slot.
