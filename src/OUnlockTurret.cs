@@ -98,8 +98,8 @@ public class OUnlockTurret : Overlay
             this.DestroyTowerInstance();
         }
         this.IMG_Glow.enabled = !towerTransitionDone;
-        Material material2 = this.IMG_Glow.material;
-        material2.color = material2.color.SetA(Mathf.InverseLerp(0f, 0.5f, this.TimeSinceActivation));
+        Material glowMaterial = this.IMG_Glow.material;
+        glowMaterial.color = glowMaterial.color.SetA(Mathf.InverseLerp(0f, 0.5f, this.TimeSinceActivation));
 
         float moveOffset = 0.0f;
         if (this.TargetStage != null)
@@ -112,10 +112,10 @@ public class OUnlockTurret : Overlay
             }
         }
 
-        bool towerIsFactory = this.TimeSinceActivation - moveOffset >= 0f;
+        bool towerShown = this.TimeSinceActivation - moveOffset >= 0f;
         if (this.IsActive)
         {
-            if (towerIsFactory && this.Tower.Animator != null && this.towerInstance == null)
+            if (towerShown && this.Tower.Animator != null && this.towerInstance == null)
             {
                 Tower.SetVisible(true);
                 // The copy starts hidden and frozen; it is shown at time zero and plays at half
@@ -130,12 +130,12 @@ public class OUnlockTurret : Overlay
         }
         if (this.towerInstance != null)
         {
-            this.towerInstance.gameObject.SetActive(towerIsFactory);
+            this.towerInstance.gameObject.SetActive(towerShown);
             if (this.Tower != null && this.Tower.Animator != null)
             {
-                this.Tower.Animator.gameObject.SetActive(!towerIsFactory);
+                this.Tower.Animator.gameObject.SetActive(!towerShown);
             }
-            if (towerIsFactory)
+            if (towerShown)
             {
                 AnimatorStateInfo currentAnimatorStateInfo = this.towerInstance.GetCurrentAnimatorStateInfo(0);
                 if (currentAnimatorStateInfo.normalizedTime >= OUnlockTurret.PauseNTime)
@@ -177,15 +177,15 @@ public class OUnlockTurret : Overlay
             // over 0.4 s eased toward the showcase offset, scale and rotation.
             mainCamera.Transform(this.Tower.transform, overlayCamera, pivotTransform);
 
-            float refreshValueL = Easing.PowerIn(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.4f, this.TimeSinceActivation - moveOffset));
-            pivotTransform.localScale = (Tower.Type.ShowoffScale * Vector3.Lerp(pivotTransform.localScale, Tower.Animator.transform.localScale, refreshValueL));
-            pivotTransform.localPosition = (Vector3.Lerp(pivotTransform.localPosition, this.Tower.Type.ShowOffOffset, refreshValueL));
-            pivotTransform.localRotation = (Tower.Type.ShowOffRotation * towerTransform.localRotation * Quaternion.Lerp(Quaternion.Inverse(towerTransform.localRotation) * pivotTransform.localRotation, Quaternion.identity, refreshValueL));
+            float poseBlend = Easing.PowerIn(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.4f, this.TimeSinceActivation - moveOffset));
+            pivotTransform.localScale = (Tower.Type.ShowoffScale * Vector3.Lerp(pivotTransform.localScale, Tower.Animator.transform.localScale, poseBlend));
+            pivotTransform.localPosition = (Vector3.Lerp(pivotTransform.localPosition, this.Tower.Type.ShowOffOffset, poseBlend));
+            pivotTransform.localRotation = (Tower.Type.ShowOffRotation * towerTransform.localRotation * Quaternion.Lerp(Quaternion.Inverse(towerTransform.localRotation) * pivotTransform.localRotation, Quaternion.identity, poseBlend));
 
-            float refreshValueG = Mathf.InverseLerp(0.4f, 1.4f, this.TimeSinceActivation - moveOffset);
+            float pulseProgress = Mathf.InverseLerp(0.4f, 1.4f, this.TimeSinceActivation - moveOffset);
             // Pulse of 20% at 50 rad/s over 0.4–1.4 s, decaying to a tenth of a percent by the
             // end.
-            pivotTransform.localScale *= (1f + 0.2f * Mathf.Sin(refreshValueG * 50f) * Mathf.Pow(0.001f, refreshValueG)) * 1f;
+            pivotTransform.localScale *= (1f + 0.2f * Mathf.Sin(pulseProgress * 50f) * Mathf.Pow(0.001f, pulseProgress)) * 1f;
         }
 
         this.DynamicText.Push();
