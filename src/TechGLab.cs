@@ -99,7 +99,7 @@ public class TechGLab : Technology
 
     public void Laboratory_LevelBenefit()
     {
-        Laboratory.BenefitLevel = Mathf.Clamp(Laboratory.BenefitLevel + 1, 0, 255);
+        Laboratory.BenefitLevel = Mathf.Clamp(Laboratory.BenefitLevel + 1, 0, byte.MaxValue);
     }
 
     public void Laboratory_LevelUpgrade(int upgradeId, float amount)
@@ -108,7 +108,7 @@ public class TechGLab : Technology
 
         // The level steps by one per call whatever the amount, and is held in 0 to 255 to fit the
         // saved byte.
-        Laboratory.Level = Mathf.Clamp(Laboratory.Level + (amount < 0 ? -1 : 1), 0, 255);
+        Laboratory.Level = Mathf.Clamp(Laboratory.Level + (amount < 0 ? -1 : 1), 0, byte.MaxValue);
         Laboratory.Items[upgradeId].Factor += amount;
         NotifyUpgradesChanged();
 
