@@ -76,8 +76,8 @@ public class TechnologyGame : TechGLab
 	{
 		if (itemId >= 0)
 		{
-			Upgrade ugrade = GetRouletteItem(itemId).Upgrade;
-			ugrade.Activate(Game, this, 1, intercept);
+			Upgrade upgrade = GetRouletteItem(itemId).Upgrade;
+			upgrade.Activate(Game, this, 1, intercept);
 		}
 
 		Roulette = GetRouletteActivation(itemId);
