@@ -124,7 +124,7 @@ public class TechnologyGame : TechGLab
 
 
 	public int GetRandomCode(int codeId) 	{
-		var time = (uint)(Singleton<Game>.Instance.Stats.GameEpoch.Ticks / 10000000) % 256;
+		var time = (uint)(Singleton<Game>.Instance.Stats.GameEpoch.Ticks / TimeSpan.TicksPerSecond) % 256;
 		uint days = 1 + (time % 3), hours = time / 3;
 		return (int)((codeId * days + hours) % RandomCodes.Length);
 	}
