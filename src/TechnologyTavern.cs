@@ -122,7 +122,7 @@ public class TechnologyTavern : Technology
 
     public static void Serialize(Serializer serializer, TechnologyTavern technology)
     {
-        using (SerializerDebug nzlDbg = new SerializerDebug(serializer, "Tech" + technology))
+        using (SerializerDebug debug = new SerializerDebug(serializer, "Tech" + technology))
         {
             if (technology != null)
             {
