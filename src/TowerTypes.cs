@@ -46,11 +46,11 @@ public class TowerTypes : MonoBehaviour
 
     public int GetId(TowerType type)
     {
-        var localValue = type.TowerId;
+        var towerId = type.TowerId;
         // Returns -1 for ids outside this list's range, otherwise the global id as it is.
-        if (localValue < BaseIndex)
+        if (towerId < BaseIndex)
             return -1;
-        if (localValue >= BaseIndex + Towers.Length)
+        if (towerId >= BaseIndex + Towers.Length)
             return -1;
 
         return type.TowerId;
