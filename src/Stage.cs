@@ -231,12 +231,12 @@ public class Stage : EntityContainer, ISerializedItemNotable
 	/// </summary>
 	public static void Serialize(Serializer serializer, Stage stage)
 	{
-		bool n = stage != null && stage.IsNotable;
+		bool notable = stage != null && stage.IsNotable;
 
 		var sslot = stage as SSlotted;
 		
 		// Casting -1 to byte yields 0xff, the marker for an empty stage.
-		byte slotCount = (byte)(n ? sslot != null ? sslot.Slots.Count : 0 : -1);
+		byte slotCount = (byte)(notable ? sslot != null ? sslot.Slots.Count : 0 : -1);
 		
 		serializer.Serialize(ref slotCount);
 
