@@ -310,9 +310,9 @@ public class WTavern : World
 
 	private void SendTavEvent(string name)
 	{
-		var a = new Dictionary<string, object> { { "bar", Technology.Bar }, { "table", Technology.Tables }, { "stool", Technology.Stools } };
-		a.Add("r2", Singleton<Game>.Instance.GetResource(Currency.Prestige).Amount);
-		Game.AnalyticEvent(name, a);
+		var data = new Dictionary<string, object> { { "bar", Technology.Bar }, { "table", Technology.Tables }, { "stool", Technology.Stools } };
+		data.Add("r2", Singleton<Game>.Instance.GetResource(Currency.Prestige).Amount);
+		Game.AnalyticEvent(name, data);
 	}
 
 	public float EstimateIncomePerSecond_Souls()
