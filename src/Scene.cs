@@ -257,8 +257,8 @@ public class Scene : Singleton<Scene> {
             var dayCounts = new List<float>() { 1.9f, 4.8f, 7.95f, 13.85f };
             int counter = 0;
             if (Game.Technology.State.PremiumPerDay > 0) {
-                int based = Game.Technology.State.PremiumPerDay;
-                list.Add(new NotifItem("GemsDelivery", "宝石运送", Consume(new List<string>() { "不要忘记你的每日宝石!", "获取您的每日" + based + "颗宝石.", "收集您的每日" + based + "颗宝石.", "您有" + based + "颗宝石等着你." }), TimeSpan.FromDays(dayCounts[counter++]), Notif_DailyGems));
+                int premiumPerDay = Game.Technology.State.PremiumPerDay;
+                list.Add(new NotifItem("GemsDelivery", "宝石运送", Consume(new List<string>() { "不要忘记你的每日宝石!", "获取您的每日" + premiumPerDay + "颗宝石.", "收集您的每日" + premiumPerDay + "颗宝石.", "您有" + premiumPerDay + "颗宝石等着你." }), TimeSpan.FromDays(dayCounts[counter++]), Notif_DailyGems));
             }
 
             while (counter < dayCounts.Count) {
