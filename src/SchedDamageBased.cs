@@ -573,8 +573,8 @@ public class SchedDamageBased : ScheduleManager
 
             // Towers at or before the last event's index skip shots at the same time, so ties
             // advance in index order without repeats.
-            var dtime = GetNextAttackId(tower, last.Time, i <= last.TowerId);
-            var time = GetAttackTime(tower, dtime);
+            var attackId = GetNextAttackId(tower, last.Time, i <= last.TowerId);
+            var time = GetAttackTime(tower, attackId);
 
             if (minOutput.TowerId == -1 || time < minOutput.Time)
             {
