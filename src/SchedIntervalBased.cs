@@ -34,7 +34,7 @@ public class SchedIntervalBased : ScheduleManager
 
     public Enemy GetNextEnemy(ETower tower, float stime, out double time)
     {
-        var attackId = -1;
+        var nearestId = -1;
         var dist = float.MaxValue;
         // The attack time is taken from the next scheduled shot after stime; the elephant nearest
         // the tower at that time is chosen.
@@ -47,13 +47,13 @@ public class SchedIntervalBased : ScheduleManager
 
             if (d < dist)
             {
-                attackId = i;
+                nearestId = i;
                 dist = d;
             }
         }
 
-        if (attackId >= 0)
-            return spawns[attackId].Elephant;
+        if (nearestId >= 0)
+            return spawns[nearestId].Elephant;
 
         return base.GetNextEnemy(tower, out time);
     }
