@@ -122,13 +122,13 @@ public class SchedIntervalBased : ScheduleManager
                 if (!tower.IsAttacking)
                     continue;
 
-                var num = GetAttacksWithin(tower, dt.OldTime, dt.NewTime);
-                if (num > 0)
+                var attackCount = GetAttacksWithin(tower, dt.OldTime, dt.NewTime);
+                if (attackCount > 0)
                 {
                     var game = Game.Instance;
                     var inc = tower.Type.IncomePerShot * game.Technology.State.StandardIncomeFactor;
 
-                    dt.Deliver(inc * num, Game.Instance);
+                    dt.Deliver(inc * attackCount, Game.Instance);
 
                     // Effects
                     if (jit && IsVisible)
