@@ -90,7 +90,6 @@ public class SGlobe : Stage
 			TryGetObjects();
 
 		// Compute forces on all towers
-		SGlobe self = this;
 		for (int iTower = 0; iTower < Towers.Count; iTower++)
 		{
 			ETower tower = Towers[iTower];
@@ -173,7 +172,7 @@ public class SGlobe : Stage
 				{
 					// The area clamp works in world space, so convert out of local space and back.
 					Vector3 wpos = t.parent.TransformPoint(pos);
-					wpos = self.RestrictToArea(wpos);
+					wpos = RestrictToArea(wpos);
 					pos = t.parent.InverseTransformPoint(wpos);
 				}
 
