@@ -146,10 +146,10 @@ public class SGlobe : Stage
 
 			// Without a sphere the ground is flat, so the normal is straight up.
 			Vector3 normal = SphereCollider != null ? tower.transform.position - SphereCollider.transform.position : Vector3.up;
-			Quaternion test = Quaternion.LookRotation(Vector3.Cross(Vector3.right, normal), normal);
+			Quaternion surfaceFrame = Quaternion.LookRotation(Vector3.Cross(Vector3.right, normal), normal);
 			// Rotate in a frame aligned with the sphere normal, easing toward a yaw of 70 degrees
 			// per unit of x velocity.
-			tower.transform.localRotation = test * Quaternion.Lerp(Quaternion.Inverse(test) * tower.transform.localRotation, Quaternion.AngleAxis(70 * velocity.x, Vector3.up), Time.deltaTime * 10);
+			tower.transform.localRotation = surfaceFrame * Quaternion.Lerp(Quaternion.Inverse(surfaceFrame) * tower.transform.localRotation, Quaternion.AngleAxis(70 * velocity.x, Vector3.up), Time.deltaTime * 10);
 
 			// Moves the tower along the x part of its facing, so a steered tower drifts sideways.
 			tower.transform.position += Vector3.Scale(tower.transform.forward, new Vector3(1, 0, 0)) * div;
