@@ -8,11 +8,11 @@ public static class StageSlottedExt
 	/// </summary>
 	public static ESlot TryGetSlotRandomAvailable(this Stage stage)
 	{
-		return !(stage is SSlotted) ? (ESlot)null : ((SSlotted)stage).GetSlotRandomAvailable();
+		return !(stage is SSlotted) ? null : ((SSlotted)stage).GetSlotRandomAvailable();
 	}
 
 	public static ESlot TryGetSlotForEntity(this Stage stage, Entity entity)
 	{
-		return !(stage is SSlotted) ? (ESlot)null : ((SSlotted)stage).GetSlotForEntity(entity);
+		return !(stage is SSlotted) ? null : ((SSlotted)stage).GetSlotForEntity(entity);
 	}
 }
