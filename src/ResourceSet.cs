@@ -50,11 +50,11 @@ public struct ResourceSet
 	{
 		// Values of zero and below are special currencies that have no entry in the resource
 		// table.
-		if (resourceId <= 0)
+		if (resourceId <= Currency.None)
 		{
 			if (resourceId == Currency.IAP)
 				return "2/2";
-			if (resourceId == 0)
+			if (resourceId == Currency.Unknown)
 				return "<Unknown>";
 			return resourceId.ToString();
 		}
