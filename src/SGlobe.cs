@@ -60,7 +60,7 @@ public class SGlobe : Stage
 		{
 			// A prestige count beyond the list reuses the last name, e.g. 3 names and prestige 5
 			// give index 2.
-			int id = Mathf.Clamp((int)Game.Stats.PrestigeCount, 0, NameOverrides.Length - 1);
+			int id = Mathf.Clamp(Game.Stats.PrestigeCount, 0, NameOverrides.Length - 1);
 			name = NameOverrides[id];
 		}
 		base.NotifyActivation(active);
