@@ -60,7 +60,7 @@ public class SGlobe : Stage
 		{
 			// A prestige count beyond the list reuses the last name, e.g. 3 names and prestige 5
 			// give index 2.
-			int id = Mathf.Clamp((int)Game.Stats.PrestigeCount, 0, NameOverrides.Length - 1);
+			int id = Mathf.Clamp(Game.Stats.PrestigeCount, 0, NameOverrides.Length - 1);
 			name = NameOverrides[id];
 		}
 		base.NotifyActivation(active);
@@ -90,7 +90,6 @@ public class SGlobe : Stage
 			TryGetObjects();
 
 		// Compute forces on all towers
-		SGlobe self = this;
 		for (int iTower = 0; iTower < Towers.Count; iTower++)
 		{
 			ETower tower = Towers[iTower];
@@ -147,10 +146,10 @@ public class SGlobe : Stage
 
 			// Without a sphere the ground is flat, so the normal is straight up.
 			Vector3 normal = SphereCollider != null ? tower.transform.position - SphereCollider.transform.position : Vector3.up;
-			Quaternion test = Quaternion.LookRotation(Vector3.Cross(Vector3.right, normal), normal);
+			Quaternion surfaceFrame = Quaternion.LookRotation(Vector3.Cross(Vector3.right, normal), normal);
 			// Rotate in a frame aligned with the sphere normal, easing toward a yaw of 70 degrees
 			// per unit of x velocity.
-			tower.transform.localRotation = test * Quaternion.Lerp(Quaternion.Inverse(test) * tower.transform.localRotation, Quaternion.AngleAxis(70 * velocity.x, Vector3.up), Time.deltaTime * 10);
+			tower.transform.localRotation = surfaceFrame * Quaternion.Lerp(Quaternion.Inverse(surfaceFrame) * tower.transform.localRotation, Quaternion.AngleAxis(70 * velocity.x, Vector3.up), Time.deltaTime * 10);
 
 			// Moves the tower along the x part of its facing, so a steered tower drifts sideways.
 			tower.transform.position += Vector3.Scale(tower.transform.forward, new Vector3(1, 0, 0)) * div;
@@ -173,7 +172,7 @@ public class SGlobe : Stage
 				{
 					// The area clamp works in world space, so convert out of local space and back.
 					Vector3 wpos = t.parent.TransformPoint(pos);
-					wpos = self.RestrictToArea(wpos);
+					wpos = RestrictToArea(wpos);
 					pos = t.parent.InverseTransformPoint(wpos);
 				}
 
