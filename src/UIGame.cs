@@ -325,7 +325,7 @@ public partial class UIGame : UIPage
         {
             // ShouldShow consumes descTime unit by unit and records the first unit shown in
             // firstI.
-            t_include[i] = ShouldShow(format.Get(i), ref descTime, t_timeSpans[i], (int)i, ref firstI);
+            t_include[i] = ShouldShow(format.Get(i), ref descTime, t_timeSpans[i], i, ref firstI);
         }
 
         // Append String

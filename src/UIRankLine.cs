@@ -59,7 +59,7 @@ public class UIRankLine : MonoBehaviour, IUIItem<UIRankLine, int>
 
     public UIRankLine Create()
     {
-        return (UIRankLine)UnityExt.Instantiate(this, transform.parent, true, true);
+        return UnityExt.Instantiate(this, transform.parent, true, true);
     }
 
     public void Select(UIRankBonus item)

@@ -130,7 +130,7 @@ public class UIShopItem : MonoBehaviour, IUIItem<UIShopItem, TowerType> {
 		if ( ICO_Icon != null ) {
 			ICO_Icon.sprite = display.Icon;
 		}
-		DynamicText.SetDynamic("Name", ((UnityEngine.Object)Item).name);
+		DynamicText.SetDynamic("Name", Item.name);
 		DynamicText.SetDynamic("Title", display.Name);
 		DynamicText.SetDynamic("Description", display.Description);
 		DynamicText.SetDynamic("CostS", costText);

@@ -6,6 +6,6 @@ public class UITMultiLanguage : MonoBehaviour {
 
 	public new void Awake() {
 		// Sets the text once in Awake; later changes to the language are not picked up.
-		GetComponent<Text>().text = (string) Text;
+		GetComponent<Text>().text = Text;
 	}
 }

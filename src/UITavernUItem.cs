@@ -123,6 +123,6 @@ public class UITavernUItem : MonoBehaviour, IUIItem<UITavernUItem, TechItem>
 
     public UITavernUItem Create()
     {
-        return (UITavernUItem)UnityExt.Instantiate(this, transform.parent, false, true);
+        return UnityExt.Instantiate(this, transform.parent, false, true);
     }
 }

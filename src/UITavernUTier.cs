@@ -51,6 +51,6 @@ public class UITavernUTier : MonoBehaviour, IUIItem<UITavernUTier, TavernTier>
 
     public UITavernUTier Create()
     {
-        return (UITavernUTier)UnityExt.Instantiate(this, transform.parent, false, true);
+        return UnityExt.Instantiate(this, transform.parent, false, true);
     }
 }

@@ -284,7 +284,7 @@ public class UIWorld : UIPage
         var castleStage = world == null ? null : world.Stages[3] as SCastle;
         var eCastle = castleStage == null ? null : castleStage.Castle;
 
-        var stage = world == null ? null : (Stage)world.Stage;
+        var stage = world == null ? null : world.Stage;
         float stageDelta = 0f;
         if (world != null)
         {
