@@ -54,7 +54,7 @@ public class UIRank : UITab
         RankLevel rs = Game.Instance.Rank;
         // Shared scratch list; it must be cleared before Update returns or the next frame starts
         // with stale levels.
-        List<int> wispy = StaticInstance<List<int>>.Item;
+        List<int> unpickedLevels = StaticInstance<List<int>>.Item;
 
         int level = rs.CurrentLevel;
         int lastLevel = level - 1;
@@ -66,7 +66,7 @@ public class UIRank : UITab
         float atime = rs.TimeSincePoint;
         for (int i = 0; i < level; i++)
             if (rs.GetBonusId(i) == -1)
-                wispy.Add(i);
+                unpickedLevels.Add(i);
 
         bool busy = false;
 
@@ -76,9 +76,9 @@ public class UIRank : UITab
         int ln = 0;
         // Visits every unpicked level and then the two levels at and above CurrentLevel. With
         // unpicked levels {2} and level 5 this visits 2, 5, 6.
-        for (int i = 0, l; i < wispy.Count + 2; i++)
+        for (int i = 0, l; i < unpickedLevels.Count + 2; i++)
         {
-            l = i >= wispy.Count ? (level + i - wispy.Count) : wispy[i];
+            l = i >= unpickedLevels.Count ? (level + i - unpickedLevels.Count) : unpickedLevels[i];
 
             if (!skipSelect)
             {
@@ -100,9 +100,9 @@ public class UIRank : UITab
                 // Caps the list at two lines, or three while the picked line is still shown.
                 if (rankLines.Count < (skipSelect ? 3 : 2))
                 {
-                    UIRankLine rtem = RankLinePrefab.Create();
-                    rankLines.Add(rtem);
-                    rtem.Initialise(l);
+                    UIRankLine newLine = RankLinePrefab.Create();
+                    rankLines.Add(newLine);
+                    newLine.Initialise(l);
                 }
             }
 
@@ -165,18 +165,18 @@ public class UIRank : UITab
 
         // Ready and next-rank items animate only once no level is left unpicked, starting 1.5 s
         // after the pick.
-        float i2 = wispy.Count == 0 ? (atime - 1.5f) : 0;
+        float readyTime = unpickedLevels.Count == 0 ? (atime - 1.5f) : 0;
         for (int i = 0; i < ReadyItems.Length; i++)
         {
-            SetOffset(ReadyItems[i], Mathf.InverseLerp(0, 0.5f, i2 - i * 0.1f), false);
+            SetOffset(ReadyItems[i], Mathf.InverseLerp(0, 0.5f, readyTime - i * 0.1f), false);
         }
 
         for (int i = 0; i < NextRankItems.Length; i++)
         {
-            SetOffset(NextRankItems[i], Mathf.InverseLerp(0, 0.5f, i2 - 0.5f - i * 0.1f), true);
+            SetOffset(NextRankItems[i], Mathf.InverseLerp(0, 0.5f, readyTime - 0.5f - i * 0.1f), true);
         }
 
-        wispy.Clear();
+        unpickedLevels.Clear();
 
         DynamicText.SetDynamic("Rank", rs.GetRankName());
         // The spent point still counts for the first 0.6 s after the pick, while the cards dim.
@@ -185,13 +185,13 @@ public class UIRank : UITab
         for (int i = 0; i < rs.Characters.Length; i++)
         {
             RankCharacter c = rs.Characters[i];
-            string cn = "Stat" + (i + 1);
-            float ccs = rs.ComputeBonusC(i, -1);
+            string statKey = "Stat" + (i + 1);
+            float bonus = rs.ComputeBonusC(i, -1);
             if (atime < 1.3f)
-                ccs = Mathf.Lerp(rs.ComputeBonusC(i, lastLevel), ccs, Easing.PowerOut(0, 1, 2, Mathf.InverseLerp(0.8f, 1.3f, atime)));
+                bonus = Mathf.Lerp(rs.ComputeBonusC(i, lastLevel), bonus, Easing.PowerOut(0, 1, 2, Mathf.InverseLerp(0.8f, 1.3f, atime)));
             // Each bonus point is shown as 5%, so a bonus of 3 reads "15".
-            DynamicText.SetDynamic(cn, (5f * ccs).ToString("0"));
-            DynamicText.SetDynamic(cn + "N", c.Name);
+            DynamicText.SetDynamic(statKey, (5f * bonus).ToString("0"));
+            DynamicText.SetDynamic(statKey + "N", c.Name);
         }
 
         DynamicText.Push();
