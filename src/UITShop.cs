@@ -118,7 +118,7 @@ public class UITShop : UITab
 
     public override int GetNotificationCount()
     {
-        int num = 0;
+        int count = 0;
 
         TowerTypeIterator ttiter = new TowerTypeIterator(Game.Earth);
         int maxIndex = Game.Stats.MaxTowerLevel + 1;
@@ -129,10 +129,10 @@ public class UITShop : UITab
 
             // The item is purchaseable
             if (towerType != null && GetIsNotable(towerType))
-                num++;
+                count++;
         }
 
-        return num;
+        return count;
     }
 
     public ETower Purchase(UIShopItem item, ResourceSet cost)

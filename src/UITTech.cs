@@ -219,11 +219,11 @@ public class UITTech : UITab
 
     public override int GetNotificationCount()
     {
-        int num = 0;
+        int count = 0;
 
         for (int i = 0; i < fixedItems.Count; i++)
             if (fixedItems[i].GetIsNotable())
-                num++;
+                count++;
 
         // Before the list has been built, the count is worked out from a filtered item set, so the
         // badge is right even if the tab has never opened.
@@ -231,7 +231,7 @@ public class UITTech : UITab
         {
             for (int i = 0; i < items.Count; i++)
                 if (items[i].GetIsNotable())
-                    num++;
+                    count++;
         }
         else
         {
@@ -245,14 +245,14 @@ public class UITTech : UITab
                 {
                     var item = _items[i];
                     if (GetIsNotable(item, false))
-                        num++;
+                        count++;
                 }
 
                 _items.Clear();
             }
         }
 
-        return num;
+        return count;
     }
 
     public bool GetIsNotable(TechItem item, bool lastSeenAvailable)
