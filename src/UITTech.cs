@@ -12,7 +12,7 @@ public class UITTech : UITab
     public ParticleSystem PART_Charge;
     public UIRouletteWheel RouletteUI;
     public InputField CodeField;
-    private bool requird;
+    private bool required;
     private static List<TechItem> _items = new List<TechItem>();
     protected List<UITechItem> fixedItems = new List<UITechItem>();
     protected List<UITechItem> items = new List<UITechItem>();
@@ -72,10 +72,10 @@ public class UITTech : UITab
     /// </summary>
     private void Require()
     {
-        if (requird)
+        if (required)
             return;
 
-        requird = true;
+        required = true;
 
         UITechItem[] items = GetComponentsInChildren<UITechItem>(true);
         for (int i = 0; i < items.Length; i++)
