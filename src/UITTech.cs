@@ -286,7 +286,7 @@ public class UITTech : UITab
         // Codes are matched in upper case, so input is case-insensitive.
         value = value.ToUpperInvariant();
 
-        bool success = false;
+        bool unknownCode = false;
         switch (value)
         {
             case "DVLMD":
@@ -321,11 +321,11 @@ public class UITTech : UITab
                         game.ShowMessage("CODE EXPIRED", "This code has already been used!");
                 }
                 else
-                    success = true;
+                    unknownCode = true;
 
                 break;
         }
 
-        return !success;
+        return !unknownCode;
     }
 }
