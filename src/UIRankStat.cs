@@ -61,14 +61,14 @@ public class UIRankStat : MonoBehaviour
                     anim0);
             }
         }
-        DynamicText dd, pdd;
-        dd = DynamicText.GetDynamic("ValueC");
-        pdd = DynamicText.GetDynamic("ValuePerc");
-        pdd.SetValue((5f * cBonusF).ToString("0"));
-        dd.SetValue(cBonus.ToString());
+        DynamicText valueText, percentText;
+        valueText = DynamicText.GetDynamic("ValueC");
+        percentText = DynamicText.GetDynamic("ValuePerc");
+        percentText.SetValue((5f * cBonusF).ToString("0"));
+        valueText.SetValue(cBonus.ToString());
 
-        pdd.SetColor(labelCol);
-        pdd.SetScale(Vector3.one * labelScale);
+        percentText.SetColor(labelCol);
+        percentText.SetScale(Vector3.one * labelScale);
 
         DynamicText.Push();
     }
