@@ -111,10 +111,10 @@ public class UITavern : UIPage
         review = review.Substring(0, Mathf.FloorToInt(Mathf.Clamp(review_dt*30, 0, review.Length)));
         if (TimeSinceActivation - 1 < 0)
             review = string.Empty;
-        DynamicText dt;
-        dt = DynamicText.GetDynamic("Review");
-        dt.SetValue(review);
-        List<MaskableGraphic> items = dt.GetTextItems();
+        DynamicText reviewText;
+        reviewText = DynamicText.GetDynamic("Review");
+        reviewText.SetValue(review);
+        List<MaskableGraphic> items = reviewText.GetTextItems();
         for (int i = 0; i < items.Count; i++)
         {
             items[i].color = items[i].color.SetA(Mathf.InverseLerp(10, 9, review_dt));
