@@ -169,7 +169,7 @@ public class UIWorld : UIPage
 
         // Holds -1 when the prestige overlay is inactive, otherwise seconds since it activated.
         // The "< 0" checks below mean "not prestiging".
-        var isPrestiging = Game.Action.Overlay_Prestige.IsActive
+        var prestigeTime = Game.Action.Overlay_Prestige.IsActive
                            ? Game.Action.Overlay_Prestige.TimeSinceActivation : -1;
 
         // Switch-out worlds
@@ -184,7 +184,7 @@ public class UIWorld : UIPage
                     continue;
 
                 var delta = world.StageIdF - i;
-                rt.gameObject.SetActive(activeManager == null && Mathf.Abs(delta) < 0.5f && isPrestiging < 0);
+                rt.gameObject.SetActive(activeManager == null && Mathf.Abs(delta) < 0.5f && prestigeTime < 0);
                 if (rt.gameObject.activeSelf)
                     rt.localScale = Vector3.one / (1 + Mathf.Pow(delta, 3));
             }
@@ -196,7 +196,7 @@ public class UIWorld : UIPage
         var level = LevelUp.Level;
         var timeSinceLevel = LevelUp.TimeSinceLevel;
 
-        var showRank = activeManager != SubManagers[1] && ((Game.Stats.PrestigeCount > 0 || Game.Rank.LevelF >= 1) && isPrestiging < 0);
+        var showRank = activeManager != SubManagers[1] && ((Game.Stats.PrestigeCount > 0 || Game.Rank.LevelF >= 1) && prestigeTime < 0);
         var rt_Rank = (RectTransform)BTN_Rank.transform;
         if (BTN_Rank.gameObject.activeSelf != showRank)
         {
@@ -354,7 +354,7 @@ public class UIWorld : UIPage
         }
 
         if (BTN_Tavern != null)
-            BTN_Tavern.gameObject.SetActive(Game.Stats.PrestigeCount > 0 && isPrestiging < 0);
+            BTN_Tavern.gameObject.SetActive(Game.Stats.PrestigeCount > 0 && prestigeTime < 0);
     }
 
     /// <summary>
