@@ -3,14 +3,14 @@ using UnityEngine.UI;
 
 public class UIMaxed : MonoBehaviour {
 
-	private float activTime = -1.0f;
+	private float activationTime = -1.0f;
 
 	// Adjustable
 	public RectTransform[] Doors;
 	public Image Dim;
 
 	public float TimeSinceActivation {
-		get { return activTime != -1.0f ? Time.time - activTime : -1.0f; }
+		get { return activationTime != -1.0f ? Time.time - activationTime : -1.0f; }
 	}
 
 	public bool IsComplete {
@@ -38,7 +38,7 @@ public class UIMaxed : MonoBehaviour {
 
 	[ContextMenu("Activte")]
 	public void Activate() {
-		this.activTime = Time.time;
+		this.activationTime = Time.time;
 	}
 
     public Vector2 GetParentPivotOffset() {
