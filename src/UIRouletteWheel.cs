@@ -75,11 +75,11 @@ public class UIRouletteWheel : UIPage, IUpgradeIntercept
 
 	int GetRouletteItem(bool live = true)
 	{
-		float a = Mathf.Repeat(live ? GetWheelRot() : spinEndAng, 360f);
-		int b = Mathf.FloorToInt(a / Arc);
+		float angle = Mathf.Repeat(live ? GetWheelRot() : spinEndAng, 360f);
+		int slot = Mathf.FloorToInt(angle / Arc);
 		// Wraps the slot index into range when Items has fewer than eight entries.
-		b = (b + Items.Length) % Items.Length;
-		return b;
+		slot = (slot + Items.Length) % Items.Length;
+		return slot;
 	}
 
 	string GetDurString(float dur)
