@@ -21,7 +21,7 @@ public class UIMessages : MonoBehaviour
 
     public void LateUpdate()
     {
-        float xOff = 0;
+        float slotOffset = 0;
 
         int itemsShown = 0;
         for (int i = 0; i < Instances.Count; i++)
@@ -83,7 +83,7 @@ public class UIMessages : MonoBehaviour
             if (itemUI != null)
             {
                 var rt = ((RectTransform)itemUI.transform);
-                rt.anchoredPosition = new Vector2(0, -xOff * 150);
+                rt.anchoredPosition = new Vector2(0, -slotOffset * 150);
 
                 rt.localScale = Vector3.one *
                     (!isActive ? Easing.PowerIn(1, 0, 3, Mathf.InverseLerp(0f, 0.3f, timeSince)) :
@@ -91,7 +91,7 @@ public class UIMessages : MonoBehaviour
 
                 // Each icon's slot opens and closes gradually, so the icons below glide by 150
                 // units per slot.
-                xOff += isActive ? Easing.PowerInOut(0, 1, 3, Mathf.InverseLerp(0f, 0.4f, timeSince)) :
+                slotOffset += isActive ? Easing.PowerInOut(0, 1, 3, Mathf.InverseLerp(0f, 0.4f, timeSince)) :
                     Easing.PowerInOut(1, 0, 3, Mathf.InverseLerp(0f, 0.5f, timeSince));
             }
         }
