@@ -194,8 +194,8 @@ public class UITAlchemy : UITab
             }
             // } Set button states
 
-            var cost2 = GetUpgradeCost(ModeId);
-            var costResourceSet = new ResourceSet(Currency.Premium, cost2);
+            var modeCost = GetUpgradeCost(ModeId);
+            var costResourceSet = new ResourceSet(Currency.Premium, modeCost);
 
             var labData = tech.Laboratory.Items[modeNew.Level % 3];
 
@@ -204,7 +204,7 @@ public class UITAlchemy : UITab
             DynamicText.SetDynamic("Bon2", StringifyPercentage(tech.Laboratory_GetUpgradePercentage(2), false));
             DynamicText.SetDynamic("Rwd", labData.Name);
             DynamicText.SetDynamic("MeltCue", (!Game.CanAfford(costResourceSet))
-                ? ("需要 " + UIGame.StringifyValue(cost2) + ((cost2 > 1) ? " 宝石" : " 宝石"))
+                ? ("需要 " + UIGame.StringifyValue(modeCost) + ((modeCost > 1) ? " 宝石" : " 宝石"))
                 : ("熔化宝石"));
 
             // Drains the bar back toward 0 at about five times the frame time.
