@@ -104,7 +104,7 @@ public class UIRankLine : MonoBehaviour, IUIItem<UIRankLine, int>
         return busy;
     }
 
-    public bool AnimateIn(float atime, int itmI, float dim)
+    public bool AnimateIn(float atime, int row, float dim)
     {
         bool busy = false;
         for (int i = 0; i < Bonuses.Length; i++)
@@ -112,10 +112,10 @@ public class UIRankLine : MonoBehaviour, IUIItem<UIRankLine, int>
             RectTransform trans = (RectTransform)Bonuses[i].transform;
             float d = Easing.PowerInOut(1, 0, 2, Mathf.InverseLerp(0, 0.5f, atime - i * 0.1f));
             // Each card starts one 1.2 pivot step lower and rises into its slot, with 0.1 s
-            // between cards. itmI gives the line's row offset.
-            trans.pivot = new Vector2(0.5f, 0.5f - 1.2f * (itmI + d));
+            // between cards. row gives the line's row offset.
+            trans.pivot = new Vector2(0.5f, 0.5f - 1.2f * (row + d));
             // Lower rows are dimmed more: row 1 adds 0.5 on top of dim.
-            Bonuses[i].SetDim(dim + Mathf.Lerp(0, 1, (d+itmI) * 0.5f));
+            Bonuses[i].SetDim(dim + Mathf.Lerp(0, 1, (d+row) * 0.5f));
             if (d > float.Epsilon)
                 busy = true;
         }
