@@ -87,9 +87,9 @@ public class UIResourceDetails : MonoBehaviour, IPointerDownHandler, IPointerUpH
 		if ( factor >= 9.8f ) { // means x10 and higher
 			return "x" + UIGame.StringifyValue(factor, false);
 		}
-		string z = ((factor * 100.0f) - 100).ToString("0");
-		return factor < 1.0f ? z + "%" :
-			(factor != 1.0f ? ("+" + z + "%") : "--");
+		string percent = ((factor * 100.0f) - 100).ToString("0");
+		return factor < 1.0f ? percent + "%" :
+			(factor != 1.0f ? ("+" + percent + "%") : "--");
 	}
 
 	public void Toggle() {
