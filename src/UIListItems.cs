@@ -104,7 +104,7 @@ public static class UIListItems {
 
         // Delete any outstanding items.
         while (itemc < items.Count) {
-            T itemLast = items[itemc]; ;
+            T itemLast = items[itemc];
             UnityEngine.Object.Destroy(itemLast.gameObject);
             items.RemoveAt(itemc);
         }
