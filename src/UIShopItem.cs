@@ -305,7 +305,7 @@ public class UIShopItem : MonoBehaviour, IUIItem<UIShopItem, TowerType> {
 	}
 
 	private string StringifyCount(ushort count) {
-		if ( count == 65535 ) {
+		if ( count == ushort.MaxValue ) {
 			return "很多!";
 		}
 		return count.ToString("0");
