@@ -30,13 +30,13 @@ public class UITQuestResult : MonoBehaviour
 
         // Each line counts up over 0.3 s, and each starts 0.4 s after the one before it: rounds at
         // 0.7 s, gems at 1.1 s, scraps at 1.5 s.
-        float timeDelegate = 0.7f;
+        float lineStart = 0.7f;
         // EndRound is zero-based, so one is added to show how many rounds were played.
-        DynamicText.SetDynamic("Rounds", ((QuestUI.Run.EndRound + 1) * Mathf.InverseLerp(timeDelegate, timeDelegate + 0.3f, TimeSinceShow)).ToString("0"));
-        timeDelegate += 0.4f;
-        DynamicText.SetDynamic("Gems", UIGame.StringifyValue(QuestUI.TotalGems * Mathf.InverseLerp(timeDelegate, timeDelegate + 0.3f, TimeSinceShow), false));
-        timeDelegate += 0.4f;
-        DynamicText.SetDynamic("Scraps", UIGame.StringifyValue(QuestUI.TotalScraps * Mathf.InverseLerp(timeDelegate, timeDelegate + 0.3f, TimeSinceShow), false));
+        DynamicText.SetDynamic("Rounds", ((QuestUI.Run.EndRound + 1) * Mathf.InverseLerp(lineStart, lineStart + 0.3f, TimeSinceShow)).ToString("0"));
+        lineStart += 0.4f;
+        DynamicText.SetDynamic("Gems", UIGame.StringifyValue(QuestUI.TotalGems * Mathf.InverseLerp(lineStart, lineStart + 0.3f, TimeSinceShow), false));
+        lineStart += 0.4f;
+        DynamicText.SetDynamic("Scraps", UIGame.StringifyValue(QuestUI.TotalScraps * Mathf.InverseLerp(lineStart, lineStart + 0.3f, TimeSinceShow), false));
         DynamicText.Push();
     }
 
