@@ -61,10 +61,10 @@ public class UIMenu : UIPage
 	public override void Activate()
 	{
 		// Acquiring the scene.
-		Scene manager = Singleton<Scene>.Instance;
+		Scene scene = Singleton<Scene>.Instance;
 
 		// The quality controller should respond to exit transition
-		manager.TimeQuality.Require(0.3f + 0.8f, 0);
+		scene.TimeQuality.Require(0.3f + 0.8f, 0);
 
 		// Notifying the animation handler.
 		base.Activate();
@@ -76,10 +76,10 @@ public class UIMenu : UIPage
 	public override void Deactivate()
 	{
 		// Acquiring the scene.
-		Scene manager = Singleton<Scene>.Instance;
+		Scene scene = Singleton<Scene>.Instance;
 
 		// The quality controller should no longer respond to exit transition, promoting better graphics.
-		manager.TimeQuality.Require(0.3f, 0);
+		scene.TimeQuality.Require(0.3f, 0);
 
 		// Notifying the animation handler.
 		Deactivate_NoDisable();
