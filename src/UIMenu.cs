@@ -201,9 +201,9 @@ public class UIMenu : UIPage
 
 			// Transitioning the container.
 			var tr = Socials[i].transform;
-			var x = tr.localPosition;
-			x.x = Easing.PowerOut(0, 300 * (i == 1 ? -1 : 1), 5, transition);
-			tr.localPosition = x;
+			var pos = tr.localPosition;
+			pos.x = Easing.PowerOut(0, 300 * (i == 1 ? -1 : 1), 5, transition);
+			tr.localPosition = pos;
 			tr.localScale = Vector3.one * Easing.PowerOut(0.5f, 1f, 2f, transition);
 		}
 
