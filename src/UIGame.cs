@@ -48,16 +48,16 @@ public partial class UIGame : UIPage
 		bool developerMode = Scene.Instance.Settings.GetDeveloperMode();
 
 		AdvertManager adManager = Scene.Instance.AdvertManager;
-        float bannerDensity = adManager.BannerHeight * DisplayMetricsAndroid.Density;
+        float bannerPixelHeight = adManager.BannerHeight * DisplayMetricsAndroid.Density;
 		float minOffset = 0f;
 		// Banner height times density gives the banner's screen height; converting that screen
 		// point into canvas space yields how far the top edge must move down to clear it.
-		if (bannerDensity > 0f)
+		if (bannerPixelHeight > 0f)
 		{
 			var canvas = GetComponentInParent<Canvas>();
 			RectTransform canvasRect = (RectTransform)canvas.transform;
 
-			float bannerScreenSpaceHeight = minOffset + bannerDensity;
+			float bannerScreenSpaceHeight = minOffset + bannerPixelHeight;
 			Vector2 bannerCanvasPos;
 			RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, new Vector2(0f, bannerScreenSpaceHeight), canvas.worldCamera, out bannerCanvasPos);
 			var rect = canvasRect.rect;
