@@ -61,10 +61,10 @@ public class UIMenu : UIPage
 	public override void Activate()
 	{
 		// Acquiring the scene.
-		Scene manager = Singleton<Scene>.Instance;
+		Scene scene = Singleton<Scene>.Instance;
 
 		// The quality controller should respond to exit transition
-		manager.TimeQuality.Require(0.3f + 0.8f, 0);
+		scene.TimeQuality.Require(0.3f + 0.8f, 0);
 
 		// Notifying the animation handler.
 		base.Activate();
@@ -76,10 +76,10 @@ public class UIMenu : UIPage
 	public override void Deactivate()
 	{
 		// Acquiring the scene.
-		Scene manager = Singleton<Scene>.Instance;
+		Scene scene = Singleton<Scene>.Instance;
 
 		// The quality controller should no longer respond to exit transition, promoting better graphics.
-		manager.TimeQuality.Require(0.3f, 0);
+		scene.TimeQuality.Require(0.3f, 0);
 
 		// Notifying the animation handler.
 		Deactivate_NoDisable();
@@ -201,9 +201,9 @@ public class UIMenu : UIPage
 
 			// Transitioning the container.
 			var tr = Socials[i].transform;
-			var x = tr.localPosition;
-			x.x = Easing.PowerOut(0, 300 * (i == 1 ? -1 : 1), 5, transition);
-			tr.localPosition = x;
+			var pos = tr.localPosition;
+			pos.x = Easing.PowerOut(0, 300 * (i == 1 ? -1 : 1), 5, transition);
+			tr.localPosition = pos;
 			tr.localScale = Vector3.one * Easing.PowerOut(0.5f, 1f, 2f, transition);
 		}
 

@@ -12,7 +12,7 @@ public class UITTech : UITab
     public ParticleSystem PART_Charge;
     public UIRouletteWheel RouletteUI;
     public InputField CodeField;
-    private bool requird;
+    private bool required;
     private static List<TechItem> _items = new List<TechItem>();
     protected List<UITechItem> fixedItems = new List<UITechItem>();
     protected List<UITechItem> items = new List<UITechItem>();
@@ -72,10 +72,10 @@ public class UITTech : UITab
     /// </summary>
     private void Require()
     {
-        if (requird)
+        if (required)
             return;
 
-        requird = true;
+        required = true;
 
         UITechItem[] items = GetComponentsInChildren<UITechItem>(true);
         for (int i = 0; i < items.Length; i++)
@@ -219,11 +219,11 @@ public class UITTech : UITab
 
     public override int GetNotificationCount()
     {
-        int num = 0;
+        int count = 0;
 
         for (int i = 0; i < fixedItems.Count; i++)
             if (fixedItems[i].GetIsNotable())
-                num++;
+                count++;
 
         // Before the list has been built, the count is worked out from a filtered item set, so the
         // badge is right even if the tab has never opened.
@@ -231,7 +231,7 @@ public class UITTech : UITab
         {
             for (int i = 0; i < items.Count; i++)
                 if (items[i].GetIsNotable())
-                    num++;
+                    count++;
         }
         else
         {
@@ -245,14 +245,14 @@ public class UITTech : UITab
                 {
                     var item = _items[i];
                     if (GetIsNotable(item, false))
-                        num++;
+                        count++;
                 }
 
                 _items.Clear();
             }
         }
 
-        return num;
+        return count;
     }
 
     public bool GetIsNotable(TechItem item, bool lastSeenAvailable)
@@ -286,7 +286,7 @@ public class UITTech : UITab
         // Codes are matched in upper case, so input is case-insensitive.
         value = value.ToUpperInvariant();
 
-        bool success = false;
+        bool unknownCode = false;
         switch (value)
         {
             case "DVLMD":
@@ -321,11 +321,11 @@ public class UITTech : UITab
                         game.ShowMessage("CODE EXPIRED", "This code has already been used!");
                 }
                 else
-                    success = true;
+                    unknownCode = true;
 
                 break;
         }
 
-        return !success;
+        return !unknownCode;
     }
 }
