@@ -25,7 +25,7 @@ public class Breadcrumbs : MonoBehaviour
     public Component TranslateTarget(Component target)
     {
         if (target is UITab)
-            return ((UITab)(Component)target).Button;
+            return ((UITab)target).Button;
         if (target is UITavern)
             return Singleton<Game>.Instance.GameUI.WorldUI.BTN_Tavern;
         if (target is UIWorld)
