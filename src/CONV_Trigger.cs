@@ -17,10 +17,10 @@ public class CONV_Trigger : MonoBehaviour {
 		// The requirement comes from the trailing digits and dots of parent name plus own name,
 		// e.g. "Floor" + "12.5" gives 12.5.
 		string name = transform.parent.name + this.name;
-		int prfixL = name.Length;
-		while (prfixL > 0 && (char.IsNumber(name[prfixL-1]) || name[prfixL-1] == '.')) {
-			prfixL --;
+		int prefixLength = name.Length;
+		while (prefixLength > 0 && (char.IsNumber(name[prefixLength-1]) || name[prefixLength-1] == '.')) {
+			prefixLength --;
 		}
-		RequiredTower = float.Parse(name.Substring(prfixL), System.Globalization.CultureInfo.InvariantCulture);
+		RequiredTower = float.Parse(name.Substring(prefixLength), System.Globalization.CultureInfo.InvariantCulture);
 	}
 }
