@@ -224,7 +224,7 @@ public class Coordinator : MonoBehaviour
 		public readonly Coordinator Coordinator;
 		public readonly Conversation Conversation;
 		public readonly ConversationData Data;
-		public int NoCancelablId;
+		public int NoCancelableId;
 
 		private int convId;
 		private DialogInstance dialog;
@@ -242,7 +242,7 @@ public class Coordinator : MonoBehaviour
 			this.Data = conversation.Select();
 			// -1 means every line may be skipped. Otherwise lines before this index can time out,
 			// and this line opens with -1 and so does not.
-			this.NoCancelablId = -1;
+			this.NoCancelableId = -1;
 
 			if (!cancelable)
 				MakeNonSkippable();
@@ -253,14 +253,14 @@ public class Coordinator : MonoBehaviour
 
 		/// <summary>
 		/// Marks the last line that is not Internal as the first one that can't be skipped. With
-		/// lines [Internal, A, Internal, B], NoCancelablId becomes 3.
+		/// lines [Internal, A, Internal, B], NoCancelableId becomes 3.
 		/// </summary>
 		public void MakeNonSkippable()
 		{
 			for (int i = 0; i < Data.Instances.Length; i++)
 			{
 				if (Data.Instances[i].Character.Character != Coordinator.References.Internal)
-					NoCancelablId = i;
+					NoCancelableId = i;
 			}
 		}
 
@@ -275,7 +275,7 @@ public class Coordinator : MonoBehaviour
 
 			if (dialog.Coordinator != null && dialog.Instance.TimeSinceActive > timeout)
 			{
-				if (NoCancelablId == -1 || this.convId < NoCancelablId)
+				if (NoCancelableId == -1 || this.convId < NoCancelableId)
 				{
 					if (!this.IterateNext())
 						return false;
@@ -446,7 +446,7 @@ public class Coordinator : MonoBehaviour
 			if (template == null) template = Coordinator.DialogManager.Templates[0];
 
 			dialog = new DialogInstance(Coordinator, Coordinator.DialogManager.BeginSpeech(
-				instance.Character, template, instance.Text, NoCancelablId != convId ? (convId != 0 ? 0f : 0.5f) : -1f));
+				instance.Character, template, instance.Text, NoCancelableId != convId ? (convId != 0 ? 0f : 0.5f) : -1f));
 
 			return true;
 		}
