@@ -514,8 +514,7 @@ public class Coordinator : MonoBehaviour
 
 	private int GetStateId(string state, string[] states)
 	{
-		int i = System.Array.IndexOf(states, state);
-		return i;
+		return System.Array.IndexOf(states, state);
 	}
 
 	public bool HasState(string state) { return HasState(GetStateId(state, DynamicStateNames)); }
@@ -673,9 +672,8 @@ public class Coordinator : MonoBehaviour
 			// is true. It is stepped up to 100 times so its using blocks close and its
 			// end-of-tutorial unlocks run. The real id is put back afterwards.
 			short id = tutorialId;
-			short goal = short.MaxValue;
 
-			tutorialId = goal;
+			tutorialId = short.MaxValue;
 			for (int i = 0; i < 100; i++)
 			{
 				if (!tutorialEnum.MoveNext())
