@@ -21,11 +21,10 @@ public struct DT_GameResource
 	float _res1A;
 	float _res2A;
 	/// <summary>
-	/// Both income labels are fed from this value even though it is named 1; the value itself is
-	/// game-wide income.
+	/// Last shown values of R0I and R0IM; both come from game-wide income.
 	/// </summary>
-	float _res1I;
-	float _res1IM;
+	float _res0I;
+	float _res0IM;
 
 	public DT_GameResource(DynamicTextSet set) : this(
 		set.GetDynamic("R0"),
@@ -66,8 +65,8 @@ public struct DT_GameResource
 		this._res0A = -1;
 		this._res1A = -1;
 		this._res2A = -1;
-		this._res1I = -1;
-		this._res1IM = -1;
+		this._res0I = -1;
+		this._res0IM = -1;
 	}
 
 	//==========[ PROPERTIES ]==========
@@ -116,13 +115,13 @@ public struct DT_GameResource
 		{
 			float inc = game.EstimateIncomePerSecond();
 			// The income values are passed with the flag set, unlike the resource amounts.
-			if (UIGame.ChangedValue(ref _res1I, inc, true))
+			if (UIGame.ChangedValue(ref _res0I, inc, true))
 			{
 				this.R0I.SetValue(UIGame.StringifyValue(inc, true));
 			}
 
 			// Per-minute income is 60 times the per-second rate, so 2.5/s shows as 150.
-			if (UIGame.ChangedValue(ref _res1IM, inc * 60, true))
+			if (UIGame.ChangedValue(ref _res0IM, inc * 60, true))
 			{
 				this.R0IM.SetValue(UIGame.StringifyValue(inc * 60, true));
 			}
