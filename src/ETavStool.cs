@@ -39,13 +39,13 @@ public class ETavStool : ETavGenerator
 			
 
 			// A patron sits on the stool only during the last 30 s before the next payout.
-			bool _Patron = timeEnd - timeTo < 30.0;
+			bool needsPatron = timeEnd - timeTo < 30.0;
 
-			if ((Patron != null) != _Patron)
+			if ((Patron != null) != needsPatron)
 			{
 				var tavern = TavernStage;
 
-				if (_Patron)
+				if (needsPatron)
 				{
 					Patron = tavern.RequirePatron();
 					Patron.Bind(this);
