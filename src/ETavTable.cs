@@ -36,11 +36,11 @@ public class ETavTable : ETavGenerator
             // same minute boundary; always within 0 to 10 seconds.
             float randomInterval = GetInstanceID() / 567.5f % 10f;
             float t = time + randomInterval;
-            int tickId = Mathf.FloorToInt(t / 60) / 1;
+            int tickId = Mathf.FloorToInt(t / 60);
 
             // Rerolls only when t crosses a 60 second boundary, so each table gets one 1 in
             // GemChance roll per minute.
-            if(tickId != Mathf.FloorToInt(oldTime / 60) / 1)
+            if(tickId != Mathf.FloorToInt(oldTime / 60))
             {
                 GemPivot.gameObject.SetActive(Random.Range(0, GemChance) == 0);
             }
