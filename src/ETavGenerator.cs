@@ -59,13 +59,13 @@ public class ETavGenerator : Entity
 
 	public void LateUpdate()
 	{
-		float itr = TimeSinceActivation;
+		float elapsed = TimeSinceActivation;
 
 		if (reqPropAnim)
 		{
 			if (Props.Length > 0)
 			{
-				float l = Mathf.InverseLerp(0f, 1f, itr);
+				float l = Mathf.InverseLerp(0f, 1f, elapsed);
 				
 				// Props start popping in one second after activation, staggered 0.1 s apart, and
 				// each drops 5 units along world-up into place.
@@ -78,28 +78,28 @@ public class ETavGenerator : Entity
 				for (int i = 0; i < Props.Length; i++)
 				{
 					var prop = Props[i];
-					float propItr = itr - 1f - i * 0.1f;
+					float propElapsed = elapsed - 1f - i * 0.1f;
 
-					prop.transform.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 3f, Mathf.InverseLerp(0f, 0.5f, propItr));
-					prop.transform.localPosition = propPositions[i] + propDir * Easing.PowerIn(5f, 0f, 3f, Mathf.InverseLerp(0.3f, 0.7f, propItr));
+					prop.transform.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 3f, Mathf.InverseLerp(0f, 0.5f, propElapsed));
+					prop.transform.localPosition = propPositions[i] + propDir * Easing.PowerIn(5f, 0f, 3f, Mathf.InverseLerp(0.3f, 0.7f, propElapsed));
 				}
 
 
 				// Three seconds covers the body plus a stagger of up to about 10 props.
-				if (itr >= 3f) reqPropAnim = false;
+				if (elapsed >= 3f) reqPropAnim = false;
 			}
 			else
 			{
 				// Generators without props spin in 720° and slide forward instead.
-				float l0 = Mathf.InverseLerp(0f, 1f, itr);
-				float l1 = Mathf.InverseLerp(1.1f, 1.8f, itr);
+				float l0 = Mathf.InverseLerp(0f, 1f, elapsed);
+				float l1 = Mathf.InverseLerp(1.1f, 1.8f, elapsed);
 
 				transform.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 5f, l0);
 				transform.localPosition = initialPosition + Vector3.forward * Easing.PowerIn(2f, 0f, 5f, l1);
 
-				transform.localRotation = Quaternion.AngleAxis(Easing.PowerInOut(720f, 0f, 3f, Mathf.InverseLerp(0f, 1.2f, itr)), Vector3.forward) * Quaternion.AngleAxis(Easing.PowerInOut(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.5f, itr)) * Easing.PowerInOut(30f, 0f, 2f, Mathf.InverseLerp(0.8f, 1.5f, itr)), Vector3.up) * initialRotation;
+				transform.localRotation = Quaternion.AngleAxis(Easing.PowerInOut(720f, 0f, 3f, Mathf.InverseLerp(0f, 1.2f, elapsed)), Vector3.forward) * Quaternion.AngleAxis(Easing.PowerInOut(0f, 1f, 2f, Mathf.InverseLerp(0f, 0.5f, elapsed)) * Easing.PowerInOut(30f, 0f, 2f, Mathf.InverseLerp(0.8f, 1.5f, elapsed)), Vector3.up) * initialRotation;
 				
-				if (itr >= 2f) reqPropAnim = false;
+				if (elapsed >= 2f) reqPropAnim = false;
 			}
 		}
 	}
