@@ -39,7 +39,7 @@ public class ETavGenerator : Entity
 
 	public WTavern TavernWorld
 	{
-		get { return (TavernStage).TavernWorld; }
+		get { return TavernStage.TavernWorld; }
 	}
 
 	/// <summary>
