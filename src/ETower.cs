@@ -368,7 +368,7 @@ public class ETower : Entity, IEntityDraggable
 
         var stage = result.Stage;
 
-        var hasOccured = false;
+        var hasOccurred = false;
         if (result.Type != null)
         {
             // Create merge target
@@ -391,16 +391,16 @@ public class ETower : Entity, IEntityDraggable
 
             result.Out_IsNew = towerResult.Out_IsNew;
             result.Out_Tower = newT;
-            hasOccured = true;
+            hasOccurred = true;
         }
 
         // Reaching stage index 3 counts as a merge even when no tower type came back.
         if (result.Stage == Game.Earth.Stages[3]) {
             Game.LevelCastle();
-            hasOccured = true;
+            hasOccurred = true;
         }
 
-        result.HasOccured = hasOccured;
+        result.HasOccurred = hasOccurred;
 
         // Track achievements
         Game.NotifyTowerMerge(this, other, result);
@@ -435,7 +435,7 @@ public class ETower : Entity, IEntityDraggable
         public bool Out_IsNew;
         public ETower Out_Tower;
         public Anim_Merge Out_Anim;
-        public bool HasOccured;
+        public bool HasOccurred;
 
         public bool GetCanMerge()
         {

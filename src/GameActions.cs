@@ -392,7 +392,7 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 				bool	mergeOP				= false;
 				if (thisTower!=null && trgTower!=null && thisTower.CanMerge(trgTower)) {
 					ETower.MergeParameters mergeParams	= PerformMerge(thisTower, trgTower);
-					if (mergeParams.HasOccured) {
+					if (mergeParams.HasOccurred) {
 						mergeOP				= true;
 						BeginAutoMerge(mergeParams.Out_Tower);
 						}
