@@ -303,8 +303,7 @@ public class ETower : Entity, IEntityDraggable
 
         // Ids past the count wrap around: with 4 locations, id 6 maps to 2. Negative ids give a
         // negative result.
-        var id = fragId % count;
-        return id;
+        return fragId % count;
     }
 
     public static string GetFragmentName(string name)
