@@ -843,12 +843,12 @@ public class Game : Singleton<Game> {
                 // Bonus availability is sampled at the old and new time before UpdateTime moves
                 // on, so the sale message spawns only on the transition into a bonus window.
                 bool wasBonusAvailable = Technology.GetIsBonusAvailable(UpdateTime);
-                bool isBonusAvaialble = Technology.GetIsBonusAvailable(crtTime);
+                bool isBonusAvailable = Technology.GetIsBonusAvailable(crtTime);
 
                 UpdateTime = crtTime;
 
                 // spawn new bonus messages
-                if (isBonusAvaialble && !wasBonusAvailable)
+                if (isBonusAvailable && !wasBonusAvailable)
                 {
                     GameUI.MessagesUI.ShowMessage(new MessageItem
                     {
