@@ -199,12 +199,12 @@ public class Game : Singleton<Game> {
 			// scraps message unless 4 or more messages are already queued.
 			if (nextWildcardTimer != -1.0f && GameUI.MessagesUI.Instances.Count < 4) {
 				// Reward equals two minutes of base income, with no tech factor applied.
-				float duration = EstimateIncomePerSecond_Base() * 60.0f * 2.0f;
+				float reward = EstimateIncomePerSecond_Base() * 60.0f * 2.0f;
 				ShowIncomeMessage(
 					"抽奖",
-					agents.SelectRandom() + awards.SelectRandom() + "!\n收集" + UIGame.StringifyValue(duration) + "个碎片.",
+					agents.SelectRandom() + awards.SelectRandom() + "!\n收集" + UIGame.StringifyValue(reward) + "个碎片.",
 					Action.IMG_LuckyScraps,
-					new ResourceSet(Currency.Standard, duration));
+					new ResourceSet(Currency.Standard, reward));
 				new AndroidJavaClass("com.quararix.toutiaoads.Ads").CallStatic("ShowFullScreenVideo");
 			}
 
