@@ -918,7 +918,7 @@ public class Game : Singleton<Game> {
                     // of deferred income.
                     DLG_IdleIncome idleDialog =
                         requestedIdleTime <= 0.0f ?
-                            (Coordinator.HasPassed(200) ? DialogBoxes.DLG_IdleIncomeNoUp : null) :
+                            (Coordinator.HasPassed(Coordinator.TutorialFinishId) ? DialogBoxes.DLG_IdleIncomeNoUp : null) :
                             (st.DeferredIncomeStd.Amount >= 1.0f ? DialogBoxes.DLG_IdleIncome : null);
                     if (idleDialog != null)
                     {
