@@ -749,7 +749,7 @@ public class Game : Singleton<Game> {
 		LevelStats		lvlStats	= game.ComputeLevelStats(3.0f);
 		// glvl packs prestige count into the hundreds and keeps the level within [MaxLevel,
 		// MaxLevel+0.99]: prestige 2, MaxLevel 7, LevelF 7.4 gives 207.4.
-		dictionary.Add("glvl",	(float) (game.Stats.PrestigeCount * 100 + Mathf.Clamp(lvlStats.LevelF, lvlStats.MaxLevel, lvlStats.MaxLevel + 0.99f)));
+		dictionary.Add("glvl",	game.Stats.PrestigeCount * 100 + Mathf.Clamp(lvlStats.LevelF, lvlStats.MaxLevel, lvlStats.MaxLevel + 0.99f));
 		dictionary.Add("agtime",game.Stats.ActiveGameTime);
 		dictionary.Add("ptime",	game.Stats.TimeSincePrestige);
 		dictionary.Add("r0",	game.GetResource(Currency.Standard).Amount);
@@ -758,7 +758,7 @@ public class Game : Singleton<Game> {
 	}
 
 	private static float Serialize(Serializer serializer, Game game, ResourceItem resource) {
-		float amount	= serializer.SerializeInline(resource != null ? (float) resource.Amount : 0.0f);
+		float amount	= serializer.SerializeInline(resource != null ? resource.Amount : 0.0f);
 		if (resource != null && serializer.IsReading)
 			resource.Amount	= amount;
 		return amount;
