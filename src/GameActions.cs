@@ -90,9 +90,9 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	public void						BeginInteraction(Performance performance) {
 		if (World==null) {	return;	}
-		Camera						camera400				= World.Camera;
-		if (camera400!=null) {
-			using (var enableScope  = new GOEnable(camera400, true)) {
+		Camera						camera					= World.Camera;
+		if (camera!=null) {
+			using (var enableScope  = new GOEnable(camera, true)) {
 				}
 			}
 
@@ -113,11 +113,11 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	public void						UpdateInteraction(Performance performance) {
 		if (World==null) {	return;	}
-		Camera						camera400				= World.Camera;
-		if (camera400==null) {	return;	}
+		Camera						camera					= World.Camera;
+		if (camera==null) {	return;	}
 
-		Ray							rayOld					= camera400.ScreenPointToRay(performance.OldPosition);
-		Ray							ray						= camera400.ScreenPointToRay(performance.CurrentPosition);
+		Ray							rayOld					= camera.ScreenPointToRay(performance.OldPosition);
+		Ray							ray						= camera.ScreenPointToRay(performance.CurrentPosition);
 
 		if (!Input.IsActive) {
 			if (IsDrag(performance, 16)) {
@@ -151,10 +151,10 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		switch (Input.Mode) {
 			case InputModes.CameraPan: {
 				if (Input.IsActive) {
-					Ray				screenMidRay			= camera400.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
+					Ray				screenMidRay			= camera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
 					Vector3			screenMidPoint			= screenMidRay.ProjectTo(Vector3.up, 0);
 					Vector3			pointMovement			= screenMidPoint - (ray.ProjectTo(Vector3.up, 0) - rayOld.ProjectTo(Vector3.up, 0));
-					camera400.transform.position			+= pointMovement - screenMidPoint;
+					camera.transform.position				+= pointMovement - screenMidPoint;
 					}
 				break;
 				}
