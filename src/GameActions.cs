@@ -489,8 +489,7 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	private Entity					Hittest(Ray mray) {
 		Stage						stage		= World.Stage;
-		Entity						result		= stage==null?null:stage.HitTest(mray);
-		return	result;
+		return	stage==null?null:stage.HitTest(mray);
 		}
 	private ESlot					HittestSlot(Ray mray) {
 		SSlotted					slotted		= World.Stage as SSlotted;
