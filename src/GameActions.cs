@@ -280,24 +280,24 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		// Shifts the target back along the drag velocity and squashes the error along the motion
 		// axis, so a fast flick toward a target snaps to it before the pointer arrives.
 		Vector3				direction_length		= Input.Velocity * (mergeSlot?0.01f:0.04f);
-		float				directionSqrLength		= direction_length.magnitude;
+		float				directionMagnitude		= direction_length.magnitude;
 		float				result					= 0;
 		const float			directionLengthPow		= 0.5f;
-		if (directionSqrLength <= float.Epsilon) {
+		if (directionMagnitude <= float.Epsilon) {
 			result	= ray.DistanceSqrTo(entity.transform.position);
 			}
 		else {
-			float			pow						= Mathf.Pow(directionSqrLength, directionLengthPow);
+			float			pow						= Mathf.Pow(directionMagnitude, directionLengthPow);
 			direction_length					*= pow;
-			directionSqrLength					*= pow;
+			directionMagnitude					*= pow;
 			Vector3			pos0					= entity.transform.position - direction_length;
 			Vector3			dir						= ray.ProjectTo(pos0) - pos0;
 			float			dot						= Vector3.Dot(dir, Input.Velocity);
 			Vector3			cross					= Vector3.Cross(Input.Velocity, ray.direction);
 			Vector3			zz						= cross.normalized;
 			Vector3 yy = Vector3.Cross(zz, ray.direction).normalized;
-			float			ygre					= Vector3.Dot(dir, yy) / (1+0.3f* directionSqrLength);
-			float			zgre					= Vector3.Dot(dir, zz) / (1+0.03f*directionSqrLength);
+			float			ygre					= Vector3.Dot(dir, yy) / (1+0.3f* directionMagnitude);
+			float			zgre					= Vector3.Dot(dir, zz) / (1+0.03f*directionMagnitude);
 			Vector2			center					= new Vector2(ygre, zgre);
 			result	= center.sqrMagnitude;
 			}
