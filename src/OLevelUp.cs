@@ -41,18 +41,18 @@ public class OLevelUp : Overlay
             return;
         }
         float t = TimeSinceActivation / 4f;
-        float num = (!IsActive) ? Mathf.InverseLerp(0f, 0.4f, TimeSinceDeactivation) : 0f;
+        float exitProgress = (!IsActive) ? Mathf.InverseLerp(0f, 0.4f, TimeSinceDeactivation) : 0f;
         // Time measured from the title's entrance at 1.6 s after activation.
         float x = TimeSinceActivation - 1.6f;
         TXT_Title.transform.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 5f, Mathf.InverseLerp(0f, 1f, x)) * ((!IsActive) ? Easing.PowerIn(1f, 0f, 2f, Mathf.InverseLerp(0.1f, 0.4f, TimeSinceDeactivation)) : 1f);
-        Animator.transform.localScale = Vector3.one * ((!IsActive) ? Easing.PowerIn(1f, 0f, 2f, num) : Mathf.Lerp(1.1f, 1f, t));
-        Animator.transform.localRotation = this.localRot * Quaternion.AngleAxis(Easing.PowerOut(-50f, 3f, 8f, Mathf.InverseLerp(0f, 1.1f, t)), Vector3.up) * Quaternion.AngleAxis(Easing.PowerOut(-10f, 0f, 3f, Mathf.InverseLerp(0f, 1.1f, t)) + Easing.PowerIn(0f, 120f, 2f, num), Vector3.right);
+        Animator.transform.localScale = Vector3.one * ((!IsActive) ? Easing.PowerIn(1f, 0f, 2f, exitProgress) : Mathf.Lerp(1.1f, 1f, t));
+        Animator.transform.localRotation = this.localRot * Quaternion.AngleAxis(Easing.PowerOut(-50f, 3f, 8f, Mathf.InverseLerp(0f, 1.1f, t)), Vector3.up) * Quaternion.AngleAxis(Easing.PowerOut(-10f, 0f, 3f, Mathf.InverseLerp(0f, 1.1f, t)) + Easing.PowerIn(0f, 120f, 2f, exitProgress), Vector3.right);
         var animatorStateInfo = Animator.GetCurrentAnimatorStateInfo(0);
         DynamicText DynamicTextLevel = DynamicText.GetDynamic("Level");
         // Shows the previous level until the animator clip reaches 90%, then the new one, so the
         // number changes on screen.
-        int num2 = Singleton<Game>.Instance.Rank.CurrentLevel + ((animatorStateInfo.normalizedTime < 0.9f) ? -1 : 0);
-        DynamicTextLevel.SetValue(num2.ToString());
+        int shownLevel = Singleton<Game>.Instance.Rank.CurrentLevel + ((animatorStateInfo.normalizedTime < 0.9f) ? -1 : 0);
+        DynamicTextLevel.SetValue(shownLevel.ToString());
         List<MaskableGraphic> textItems = DynamicTextLevel.GetTextItems();
         for (var i = 0; i < textItems.Count; i++)
         {
@@ -63,10 +63,10 @@ public class OLevelUp : Overlay
             textItem.transform.localScale = Vector3.one * Easing.PowerOut(0.5f, 1f, 6f, Mathf.InverseLerp(0f, 0.5f, animatorStateInfo.normalizedTime - 0.38f));
         }
         // Alpha rises from 1.2 s to 1.6 s, then drops to zero over 0.5 s.
-        float num3 = Mathf.InverseLerp(-0.4f, 0f, x) * Easing.PowerOut(1f, 0f, 3f, Mathf.InverseLerp(0f, 0.5f, x));
-        IMG_Pulse.enabled = (num3 > 1E-45f);
+        float pulseAlpha = Mathf.InverseLerp(-0.4f, 0f, x) * Easing.PowerOut(1f, 0f, 3f, Mathf.InverseLerp(0f, 0.5f, x));
+        IMG_Pulse.enabled = (pulseAlpha > 1E-45f);
         IMG_Pulse.transform.localScale = Vector3.one * Easing.PowerOut(1f, 3f, 1.5f, Mathf.InverseLerp(0f, 0.7f, x));
-        IMG_Pulse.color = IMG_Pulse.color.SetA(num3);
+        IMG_Pulse.color = IMG_Pulse.color.SetA(pulseAlpha);
         DynamicText.Push();
         if (IsActive && TimeSinceActivation > 4f)
         {
