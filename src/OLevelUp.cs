@@ -64,7 +64,7 @@ public class OLevelUp : Overlay
         }
         // Alpha rises from 1.2 s to 1.6 s, then drops to zero over 0.5 s.
         float pulseAlpha = Mathf.InverseLerp(-0.4f, 0f, x) * Easing.PowerOut(1f, 0f, 3f, Mathf.InverseLerp(0f, 0.5f, x));
-        IMG_Pulse.enabled = (pulseAlpha > 1E-45f);
+        IMG_Pulse.enabled = (pulseAlpha > float.Epsilon);
         IMG_Pulse.transform.localScale = Vector3.one * Easing.PowerOut(1f, 3f, 1.5f, Mathf.InverseLerp(0f, 0.7f, x));
         IMG_Pulse.color = IMG_Pulse.color.SetA(pulseAlpha);
         DynamicText.Push();
