@@ -31,7 +31,7 @@ public class OPrestige : Overlay
     private int stage;
 
     private CameraManager.Modification camModification;
-    private Coordinator.ConversationExecution converation;
+    private Coordinator.ConversationExecution conversation;
 
     private float timeSinceActivate;
 
@@ -51,7 +51,7 @@ public class OPrestige : Overlay
         this.stage = 0;
         this.Group.alpha = 0f;
         this.timeSinceActivate = 0f;
-        this.converation = Singleton<Game>.Instance.Coordinator.NotifyPrestigeBegin();
+        this.conversation = Singleton<Game>.Instance.Coordinator.NotifyPrestigeBegin();
         SR_SnowGlobe.Require();
     }
 
@@ -75,9 +75,9 @@ public class OPrestige : Overlay
         var orangeStage = earth.Stages[3];
         if (stage == 0 && timeSinceActivate > 2f)
         {
-            converation = Singleton<Game>.Instance.Coordinator.NotifyPrestigeEnd();
+            conversation = Singleton<Game>.Instance.Coordinator.NotifyPrestigeEnd();
             // If there is an end conversation, the timeline is held at 2 s until it finishes.
-            if (converation != null)
+            if (conversation != null)
                 this.timeSinceActivate = 2f;
             this.stage++;
         }
@@ -100,9 +100,9 @@ public class OPrestige : Overlay
         }
 
         bool showConversation = false;
-        if (converation != null)
+        if (conversation != null)
         {
-            if (converation.IsWaiting(false))
+            if (conversation.IsWaiting(false))
             {
                 showConversation = true;
             }
@@ -192,10 +192,10 @@ public class OPrestige : Overlay
 
     private void EndConversation()
     {
-        if (converation != null)
+        if (conversation != null)
         {
-            converation.Dispose();
-            converation = null;
+            conversation.Dispose();
+            conversation = null;
         }
     }
 }
