@@ -58,11 +58,11 @@ public class Achievement : MonoBehaviour
     public void SetProgress(float value)
 	{
         // Progress in 2 percent steps, so the platform is pushed at most once per step.
-        var prevGems = Mathf.FloorToInt(100 * Progress / Values.Length / 2) * 2;
+        var prevPercent = Mathf.FloorToInt(100 * Progress / Values.Length / 2) * 2;
 		Progress = value;
-        var nextGems = Mathf.FloorToInt(100 * Progress / Values.Length / 2) * 2;
+        var nextPercent = Mathf.FloorToInt(100 * Progress / Values.Length / 2) * 2;
 		
-		if (nextGems > prevGems && GPGames._IsLoggedIn)
+		if (nextPercent > prevPercent && GPGames._IsLoggedIn)
 			PushToPlatform();
 	}
 	
