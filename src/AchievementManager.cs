@@ -97,14 +97,14 @@ public class AchievementManager : MonoBehaviour
 				
 				for (var t=0;t<a.Values.Length;t++)
 				{
-					var etier = t > 0 ? a.Values[t - 1] : 0;
+					var prevTier = t > 0 ? a.Values[t - 1] : 0;
 					var tier = a.Values[t];
 					
 					if (value < tier)
 					{
 						// Fraction between the previous and the current tier, e.g. value 15
 						// between 10 and 20 gives t + 0.5.
-						progress = t + Mathf.Clamp01((float)((value - etier) / (tier - etier)));
+						progress = t + Mathf.Clamp01((float)((value - prevTier) / (tier - prevTier)));
 						break;
 					}
 				}
