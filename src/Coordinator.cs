@@ -605,7 +605,7 @@ public class Coordinator : MonoBehaviour
 				}
 
 				if (!this.triggeredBusy.IsValid)
-					this.triggeredBusy = new Scene.Busy(10);
+					this.triggeredBusy = new Scene.Busy(Scene.BusyId_Conversation);
 
 				SetCounter("ConvTriggers", triggers);
 			}
@@ -658,7 +658,7 @@ public class Coordinator : MonoBehaviour
 		{
 			this.triggeredConv = new ConversationExecution(this, conversation, cancelable);
 			if (!this.triggeredBusy.IsValid)
-				this.triggeredBusy = new Scene.Busy(10);
+				this.triggeredBusy = new Scene.Busy(Scene.BusyId_Conversation);
 		}
 		else if (this.triggeredBusy.IsValid)
 			this.triggeredBusy.Dispose();
@@ -1148,8 +1148,8 @@ public class Coordinator : MonoBehaviour
 	
 
 
-	public Scene.Busy Busy_PreConv() { return new Scene.Busy(8); }
-	public Scene.Busy Busy_Conv() { return new Scene.Busy(10); }
+	public Scene.Busy Busy_PreConv() { return new Scene.Busy(Scene.BusyId_PreConversation); }
+	public Scene.Busy Busy_Conv() { return new Scene.Busy(Scene.BusyId_Conversation); }
 
 	/// <summary>
 	/// False only on the coroutine's first frame. That frame restores state on load, and animations
