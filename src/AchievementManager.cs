@@ -66,7 +66,7 @@ public class AchievementManager : MonoBehaviour
         {
 			// The popup shows only while the Busy window is active, one achievement per frame.
 			if (!beginBusy.IsValid)
-                beginBusy = new Scene.Busy(20);
+                beginBusy = new Scene.Busy(Scene.BusyId_AchievementBegin);
 			
 			if (beginBusy.IsActive)
 			{
