@@ -141,7 +141,7 @@ public class EBox : Entity
 		if (IsOpened)
 			return false;
 		
-		Singleton<Scene>.Instance.TimeQuality.Require(4.8f, 0f);
+		Singleton<Scene>.Instance.TimeQuality.Require(Scene.TQ_BoxOpen, 0f);
 		
 		if (isActiveAndEnabled)
 			Sound_Open.PlayOrNull();
