@@ -946,10 +946,10 @@ public class Coordinator : MonoBehaviour
 							}
 						}
 
-						var arr = new List<ETower>();
-						this.Game.World.Stage.GetTowersByTId(i, arr);
-						if (arr.Count >= 2)
-							Hand_DoDragAnim(arr.ToArray());
+						var towers = new List<ETower>();
+						this.Game.World.Stage.GetTowersByTId(i, towers);
+						if (towers.Count >= 2)
+							Hand_DoDragAnim(towers.ToArray());
 						while (true)
 						{
 							if (this.Game.Stats.MaxTowerLevel >= 2)
