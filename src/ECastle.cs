@@ -104,29 +104,29 @@ public class ECastle : Entity
 			
 			// Each level takes 3 s of the clip, e.g. a 30 s clip puts level 4 between 0.3 and 0.4;
 			// the end is pulled back one frame.
-			float normalizedDuration = 3 * (level-1) / anim.length;
-			float normalizedDurationT = 3 * level / anim.length - (1f/60f);
+			float normalizedStart = 3 * (level-1) / anim.length;
+			float normalizedTarget = 3 * level / anim.length - (1f/60f);
 			
 			// With no animation waiting, start and target match, so the animator just holds at the
 			// target.
 			if (!hatchSeq.IsAnimationWaiting)
-				normalizedDuration = normalizedDurationT;
+				normalizedStart = normalizedTarget;
 			
 			// During the first second the start is held, so playback only begins after that.
 			if (hatchSeq.TimeSinceActivation < 1)
-				normalizedDurationT = normalizedDuration;
+				normalizedTarget = normalizedStart;
 			
-			if (animState.normalizedTime < normalizedDurationT && normalizedDurationT > normalizedDuration)
+			if (animState.normalizedTime < normalizedTarget && normalizedTarget > normalizedStart)
 			{
 				Animator.speed = 1.0f;
-				if (animState.normalizedTime < normalizedDuration)
-					Animator.Play(animState.shortNameHash, 0, normalizedDuration);
+				if (animState.normalizedTime < normalizedStart)
+					Animator.Play(animState.shortNameHash, 0, normalizedStart);
 			}
 			else
 			{
 				Animator.speed = 0.0f;
-				if (Mathf.Abs(animState.normalizedTime - normalizedDurationT) > 0.01f)
-					Animator.Play(animState.shortNameHash, 0, normalizedDurationT);
+				if (Mathf.Abs(animState.normalizedTime - normalizedTarget) > 0.01f)
+					Animator.Play(animState.shortNameHash, 0, normalizedTarget);
 			}
 		}
 	}
