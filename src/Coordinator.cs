@@ -224,7 +224,7 @@ public class Coordinator : MonoBehaviour
 		public readonly Coordinator Coordinator;
 		public readonly Conversation Conversation;
 		public readonly ConversationData Data;
-		public int NoCancelablId;
+		public int NoCancelableId;
 
 		private int convId;
 		private DialogInstance dialog;
@@ -242,7 +242,7 @@ public class Coordinator : MonoBehaviour
 			this.Data = conversation.Select();
 			// -1 means every line may be skipped. Otherwise lines before this index can time out,
 			// and this line opens with -1 and so does not.
-			this.NoCancelablId = -1;
+			this.NoCancelableId = -1;
 
 			if (!cancelable)
 				MakeNonSkippable();
@@ -253,14 +253,14 @@ public class Coordinator : MonoBehaviour
 
 		/// <summary>
 		/// Marks the last line that is not Internal as the first one that can't be skipped. With
-		/// lines [Internal, A, Internal, B], NoCancelablId becomes 3.
+		/// lines [Internal, A, Internal, B], NoCancelableId becomes 3.
 		/// </summary>
 		public void MakeNonSkippable()
 		{
 			for (int i = 0; i < Data.Instances.Length; i++)
 			{
 				if (Data.Instances[i].Character.Character != Coordinator.References.Internal)
-					NoCancelablId = i;
+					NoCancelableId = i;
 			}
 		}
 
@@ -275,7 +275,7 @@ public class Coordinator : MonoBehaviour
 
 			if (dialog.Coordinator != null && dialog.Instance.TimeSinceActive > timeout)
 			{
-				if (NoCancelablId == -1 || this.convId < NoCancelablId)
+				if (NoCancelableId == -1 || this.convId < NoCancelableId)
 				{
 					if (!this.IterateNext())
 						return false;
@@ -446,7 +446,7 @@ public class Coordinator : MonoBehaviour
 			if (template == null) template = Coordinator.DialogManager.Templates[0];
 
 			dialog = new DialogInstance(Coordinator, Coordinator.DialogManager.BeginSpeech(
-				instance.Character, template, instance.Text, NoCancelablId != convId ? (convId != 0 ? 0f : 0.5f) : -1f));
+				instance.Character, template, instance.Text, NoCancelableId != convId ? (convId != 0 ? 0f : 0.5f) : -1f));
 
 			return true;
 		}
@@ -514,8 +514,7 @@ public class Coordinator : MonoBehaviour
 
 	private int GetStateId(string state, string[] states)
 	{
-		int i = System.Array.IndexOf(states, state);
-		return i;
+		return System.Array.IndexOf(states, state);
 	}
 
 	public bool HasState(string state) { return HasState(GetStateId(state, DynamicStateNames)); }
@@ -606,7 +605,7 @@ public class Coordinator : MonoBehaviour
 				}
 
 				if (!this.triggeredBusy.IsValid)
-					this.triggeredBusy = new Scene.Busy(10);
+					this.triggeredBusy = new Scene.Busy(Scene.BusyId_Conversation);
 
 				SetCounter("ConvTriggers", triggers);
 			}
@@ -659,7 +658,7 @@ public class Coordinator : MonoBehaviour
 		{
 			this.triggeredConv = new ConversationExecution(this, conversation, cancelable);
 			if (!this.triggeredBusy.IsValid)
-				this.triggeredBusy = new Scene.Busy(10);
+				this.triggeredBusy = new Scene.Busy(Scene.BusyId_Conversation);
 		}
 		else if (this.triggeredBusy.IsValid)
 			this.triggeredBusy.Dispose();
@@ -673,9 +672,8 @@ public class Coordinator : MonoBehaviour
 			// is true. It is stepped up to 100 times so its using blocks close and its
 			// end-of-tutorial unlocks run. The real id is put back afterwards.
 			short id = tutorialId;
-			short goal = short.MaxValue;
 
-			tutorialId = goal;
+			tutorialId = short.MaxValue;
 			for (int i = 0; i < 100; i++)
 			{
 				if (!tutorialEnum.MoveNext())
@@ -948,10 +946,10 @@ public class Coordinator : MonoBehaviour
 							}
 						}
 
-						var arr = new List<ETower>();
-						this.Game.World.Stage.GetTowersByTId(i, arr);
-						if (arr.Count >= 2)
-							Hand_DoDragAnim(arr.ToArray());
+						var towers = new List<ETower>();
+						this.Game.World.Stage.GetTowersByTId(i, towers);
+						if (towers.Count >= 2)
+							Hand_DoDragAnim(towers.ToArray());
 						while (true)
 						{
 							if (this.Game.Stats.MaxTowerLevel >= 2)
@@ -1150,8 +1148,8 @@ public class Coordinator : MonoBehaviour
 	
 
 
-	public Scene.Busy Busy_PreConv() { return new Scene.Busy(8); }
-	public Scene.Busy Busy_Conv() { return new Scene.Busy(10); }
+	public Scene.Busy Busy_PreConv() { return new Scene.Busy(Scene.BusyId_PreConversation); }
+	public Scene.Busy Busy_Conv() { return new Scene.Busy(Scene.BusyId_Conversation); }
 
 	/// <summary>
 	/// False only on the coroutine's first frame. That frame restores state on load, and animations

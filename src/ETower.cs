@@ -303,8 +303,7 @@ public class ETower : Entity, IEntityDraggable
 
         // Ids past the count wrap around: with 4 locations, id 6 maps to 2. Negative ids give a
         // negative result.
-        var id = fragId % count;
-        return id;
+        return fragId % count;
     }
 
     public static string GetFragmentName(string name)
@@ -368,7 +367,7 @@ public class ETower : Entity, IEntityDraggable
 
         var stage = result.Stage;
 
-        var hasOccured = false;
+        var hasOccurred = false;
         if (result.Type != null)
         {
             // Create merge target
@@ -391,16 +390,16 @@ public class ETower : Entity, IEntityDraggable
 
             result.Out_IsNew = towerResult.Out_IsNew;
             result.Out_Tower = newT;
-            hasOccured = true;
+            hasOccurred = true;
         }
 
         // Reaching stage index 3 counts as a merge even when no tower type came back.
         if (result.Stage == Game.Earth.Stages[3]) {
             Game.LevelCastle();
-            hasOccured = true;
+            hasOccurred = true;
         }
 
-        result.HasOccured = hasOccured;
+        result.HasOccurred = hasOccurred;
 
         // Track achievements
         Game.NotifyTowerMerge(this, other, result);
@@ -435,7 +434,7 @@ public class ETower : Entity, IEntityDraggable
         public bool Out_IsNew;
         public ETower Out_Tower;
         public Anim_Merge Out_Anim;
-        public bool HasOccured;
+        public bool HasOccurred;
 
         public bool GetCanMerge()
         {

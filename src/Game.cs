@@ -199,12 +199,12 @@ public class Game : Singleton<Game> {
 			// scraps message unless 4 or more messages are already queued.
 			if (nextWildcardTimer != -1.0f && GameUI.MessagesUI.Instances.Count < 4) {
 				// Reward equals two minutes of base income, with no tech factor applied.
-				float duration = EstimateIncomePerSecond_Base() * 60.0f * 2.0f;
+				float reward = EstimateIncomePerSecond_Base() * 60.0f * 2.0f;
 				ShowIncomeMessage(
 					"抽奖",
-					agents.SelectRandom() + awards.SelectRandom() + "!\n收集" + UIGame.StringifyValue(duration) + "个碎片.",
+					agents.SelectRandom() + awards.SelectRandom() + "!\n收集" + UIGame.StringifyValue(reward) + "个碎片.",
 					Action.IMG_LuckyScraps,
-					new ResourceSet(Currency.Standard, duration));
+					new ResourceSet(Currency.Standard, reward));
 				new AndroidJavaClass("com.quararix.toutiaoads.Ads").CallStatic("ShowFullScreenVideo");
 			}
 
@@ -749,7 +749,7 @@ public class Game : Singleton<Game> {
 		LevelStats		lvlStats	= game.ComputeLevelStats(3.0f);
 		// glvl packs prestige count into the hundreds and keeps the level within [MaxLevel,
 		// MaxLevel+0.99]: prestige 2, MaxLevel 7, LevelF 7.4 gives 207.4.
-		dictionary.Add("glvl",	(float) (game.Stats.PrestigeCount * 100 + Mathf.Clamp(lvlStats.LevelF, lvlStats.MaxLevel, lvlStats.MaxLevel + 0.99f)));
+		dictionary.Add("glvl",	game.Stats.PrestigeCount * 100 + Mathf.Clamp(lvlStats.LevelF, lvlStats.MaxLevel, lvlStats.MaxLevel + 0.99f));
 		dictionary.Add("agtime",game.Stats.ActiveGameTime);
 		dictionary.Add("ptime",	game.Stats.TimeSincePrestige);
 		dictionary.Add("r0",	game.GetResource(Currency.Standard).Amount);
@@ -758,7 +758,7 @@ public class Game : Singleton<Game> {
 	}
 
 	private static float Serialize(Serializer serializer, Game game, ResourceItem resource) {
-		float amount	= serializer.SerializeInline(resource != null ? (float) resource.Amount : 0.0f);
+		float amount	= serializer.SerializeInline(resource != null ? resource.Amount : 0.0f);
 		if (resource != null && serializer.IsReading)
 			resource.Amount	= amount;
 		return amount;
@@ -843,12 +843,12 @@ public class Game : Singleton<Game> {
                 // Bonus availability is sampled at the old and new time before UpdateTime moves
                 // on, so the sale message spawns only on the transition into a bonus window.
                 bool wasBonusAvailable = Technology.GetIsBonusAvailable(UpdateTime);
-                bool isBonusAvaialble = Technology.GetIsBonusAvailable(crtTime);
+                bool isBonusAvailable = Technology.GetIsBonusAvailable(crtTime);
 
                 UpdateTime = crtTime;
 
                 // spawn new bonus messages
-                if (isBonusAvaialble && !wasBonusAvailable)
+                if (isBonusAvailable && !wasBonusAvailable)
                 {
                     GameUI.MessagesUI.ShowMessage(new MessageItem
                     {
@@ -918,7 +918,7 @@ public class Game : Singleton<Game> {
                     // of deferred income.
                     DLG_IdleIncome idleDialog =
                         requestedIdleTime <= 0.0f ?
-                            (Coordinator.HasPassed(200) ? DialogBoxes.DLG_IdleIncomeNoUp : null) :
+                            (Coordinator.HasPassed(Coordinator.TutorialFinishId) ? DialogBoxes.DLG_IdleIncomeNoUp : null) :
                             (st.DeferredIncomeStd.Amount >= 1.0f ? DialogBoxes.DLG_IdleIncome : null);
                     if (idleDialog != null)
                     {

@@ -90,9 +90,9 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	public void						BeginInteraction(Performance performance) {
 		if (World==null) {	return;	}
-		Camera						camera400				= World.Camera;
-		if (camera400!=null) {
-			using (var enableScope  = new GOEnable(camera400, true)) {
+		Camera						camera					= World.Camera;
+		if (camera!=null) {
+			using (var enableScope  = new GOEnable(camera, true)) {
 				}
 			}
 
@@ -113,11 +113,11 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	public void						UpdateInteraction(Performance performance) {
 		if (World==null) {	return;	}
-		Camera						camera400				= World.Camera;
-		if (camera400==null) {	return;	}
+		Camera						camera					= World.Camera;
+		if (camera==null) {	return;	}
 
-		Ray							rayOld					= camera400.ScreenPointToRay(performance.OldPosition);
-		Ray							ray						= camera400.ScreenPointToRay(performance.CurrentPosition);
+		Ray							rayOld					= camera.ScreenPointToRay(performance.OldPosition);
+		Ray							ray						= camera.ScreenPointToRay(performance.CurrentPosition);
 
 		if (!Input.IsActive) {
 			if (IsDrag(performance, 16)) {
@@ -151,10 +151,10 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		switch (Input.Mode) {
 			case InputModes.CameraPan: {
 				if (Input.IsActive) {
-					Ray				screenMidRay			= camera400.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
+					Ray				screenMidRay			= camera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
 					Vector3			screenMidPoint			= screenMidRay.ProjectTo(Vector3.up, 0);
 					Vector3			pointMovement			= screenMidPoint - (ray.ProjectTo(Vector3.up, 0) - rayOld.ProjectTo(Vector3.up, 0));
-					camera400.transform.position			+= pointMovement - screenMidPoint;
+					camera.transform.position				+= pointMovement - screenMidPoint;
 					}
 				break;
 				}
@@ -280,24 +280,24 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		// Shifts the target back along the drag velocity and squashes the error along the motion
 		// axis, so a fast flick toward a target snaps to it before the pointer arrives.
 		Vector3				direction_length		= Input.Velocity * (mergeSlot?0.01f:0.04f);
-		float				directionSqrLength		= direction_length.magnitude;
+		float				directionMagnitude		= direction_length.magnitude;
 		float				result					= 0;
 		const float			directionLengthPow		= 0.5f;
-		if (directionSqrLength <= float.Epsilon) {
+		if (directionMagnitude <= float.Epsilon) {
 			result	= ray.DistanceSqrTo(entity.transform.position);
 			}
 		else {
-			float			pow						= Mathf.Pow(directionSqrLength, directionLengthPow);
+			float			pow						= Mathf.Pow(directionMagnitude, directionLengthPow);
 			direction_length					*= pow;
-			directionSqrLength					*= pow;
+			directionMagnitude					*= pow;
 			Vector3			pos0					= entity.transform.position - direction_length;
 			Vector3			dir						= ray.ProjectTo(pos0) - pos0;
 			float			dot						= Vector3.Dot(dir, Input.Velocity);
 			Vector3			cross					= Vector3.Cross(Input.Velocity, ray.direction);
 			Vector3			zz						= cross.normalized;
 			Vector3 yy = Vector3.Cross(zz, ray.direction).normalized;
-			float			ygre					= Vector3.Dot(dir, yy) / (1+0.3f* directionSqrLength);
-			float			zgre					= Vector3.Dot(dir, zz) / (1+0.03f*directionSqrLength);
+			float			ygre					= Vector3.Dot(dir, yy) / (1+0.3f* directionMagnitude);
+			float			zgre					= Vector3.Dot(dir, zz) / (1+0.03f*directionMagnitude);
 			Vector2			center					= new Vector2(ygre, zgre);
 			result	= center.sqrMagnitude;
 			}
@@ -392,7 +392,7 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 				bool	mergeOP				= false;
 				if (thisTower!=null && trgTower!=null && thisTower.CanMerge(trgTower)) {
 					ETower.MergeParameters mergeParams	= PerformMerge(thisTower, trgTower);
-					if (mergeParams.HasOccured) {
+					if (mergeParams.HasOccurred) {
 						mergeOP				= true;
 						BeginAutoMerge(mergeParams.Out_Tower);
 						}
@@ -489,8 +489,7 @@ public class GameActions:MonoBehaviour, IInteractionBegin, IInteractionEnd, IInt
 		}
 	private Entity					Hittest(Ray mray) {
 		Stage						stage		= World.Stage;
-		Entity						result		= stage==null?null:stage.HitTest(mray);
-		return	result;
+		return	stage==null?null:stage.HitTest(mray);
 		}
 	private ESlot					HittestSlot(Ray mray) {
 		SSlotted					slotted		= World.Stage as SSlotted;
