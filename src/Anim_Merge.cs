@@ -77,7 +77,7 @@ public class Anim_Merge : MonoBehaviour
         // A null new tower or a change of container switches to the longer 1.1 second, two-half
         // animation.
         isDifStage = (NewTower == null || NewTower.Container != OTower1.Container);
-        Singleton<Scene>.Instance.TimeQuality.Require(5f, 0f);
+        Singleton<Scene>.Instance.TimeQuality.Require(Scene.TQ_TowerMerge, 0f);
         Sound_Begin.PlayOrNull();
     }
 
