@@ -44,13 +44,13 @@ public class UITab : UIPage {
 	public override void Activate() {
 		base.Activate();
 
-		Singleton<Scene>.Instance.TimeQuality.Require(1f);
+		Singleton<Scene>.Instance.TimeQuality.Require(Scene.TQ_TabOpen);
 
 		Singleton<Game>.Instance.Coordinator.NotifyButtonPressed(Button);
 	}
 
 	public override void Deactivate() {
-		Singleton<Scene>.Instance.TimeQuality.Require(0.3f);
+		Singleton<Scene>.Instance.TimeQuality.Require(Scene.TQ_TabClose);
 
 		// When no page follows, or when the manager slides pages, the page stays enabled so it can
 		// animate out; Update hides it after 0.12 s.
