@@ -24,9 +24,9 @@ public class StageExtras : MonoBehaviour
 		{
 			int activeCount = 0;
 			
-			// The sale sign is shown only after coordinator step 200 has passed, and only when any
+			// The sale sign is shown only after the tutorial has finished, and only when any
 			// tech item has an active bonus.
-			if (game.Coordinator.HasPassed(200))
+			if (game.Coordinator.HasPassed(Coordinator.TutorialFinishId))
 			{
 				for (int i = 0; i < items.Count; i++)
 				{
